@@ -1,0 +1,217 @@
+using System;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+namespace AX_Tools.Dialogs
+{
+    /// <summary>
+    /// NCCLinkWindow.xaml の相互作用ロジック
+    /// </summary>
+    public partial class NCCLinkWindow : Window
+    {
+        // ValrivelComm
+        private readonly ValrivelCommLibrary.ValrivelComm ValrivelComm = App.Resource.ValrivelComm;
+
+        // アプリ名
+        private readonly string AppName = App.Resource.getLanguage("RES_ID_APPNAME");
+
+        public Func<string, Window, bool> CheckNetworkMethod;
+
+        /// <summary>
+        /// 初期化処理
+        /// </summary>
+        public NCCLinkWindow()
+        {
+            InitializeComponent();
+            StationNoValue.Minimum = 1;
+            StationNoValue.Maximum = 63;
+            BaudRateCmb.SelectedValuePath = "Key";
+            BaudRateCmb.DisplayMemberPath = "Value";
+            BaudRateCmb.ItemsSource = new Dictionary<int, string>
+            {
+                { 0, "0 : 156kbps" },
+                { 1, "1 : 625kbps" },
+                { 2, "2 : 2.5Mbps" },
+                { 3, "3 : 5Mbps" },
+                { 4, "4 : 10Mbps" }
+            };
+            StationNoValue.Value = 1;
+            BaudRateCmb.SelectedValue = 4;
+
+            SetInitValue();
+        }
+
+        /// <summary>
+        /// ウィンドウのマウスボタン押下イベント
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void BaseGrid_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            BaseGrid.Focus();
+        }
+
+        /// <summary>
+        /// ステーション番号入力コントロールテキスト入力前イベント
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void StationNoValue_PreviewTextInput(object sender, TextCompositionEventArgs e)
+        {
+            if (!Regex.IsMatch(e.Text, @"[0-9]"))
+            {
+                e.Handled = true;
+            }
+
+            // 入力可能か判定
+            int maxLength = StationNoValue.Maximum.ToString().Length;
+            int cursorLeftLength = StationNoValue.Value.ToString().Length;
+            if (maxLength <= cursorLeftLength && maxLength <= (cursorLeftLength - StationNoValue.SelectionLength))
+            {
+                // 入力不可
+                e.Handled = true;
+                return;
+            }
+        }
+
+        /// <summary>
+        /// ステーション番号入力コントロールキー押下イベント
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void StationNoValue_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key != Key.Enter)
+            {
+                return;
+            }
+
+            // ウィンドウにフォーカスを移動
+            BaseGrid.Focus();
+            return;
+        }
+
+        /// <summary>
+        /// ステーション番号入力コントロール変更イベント
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void StationNoValue_ValueChanged(object sender, C1.WPF.PropertyChangedEventArgs<double> e)
+        {
+            // 入力値更新
+            UpdateRegistValue();
+        }
+
+        /// <summary>
+        /// 通信速度選択コントロール選択変更イベント
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void BaudRateCmb_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // 入力値更新
+            UpdateRegistValue();
+        }
+
+        /// <summary>
+        /// OKボタンクリックイベント
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void OKBtn_Click(object sender, RoutedEventArgs e)
+        {
+            bool ret = CheckNetworkMethod.Invoke(2.ToString(), this);
+            if (ret == false)
+            {
+                return;
+            }
+
+            // シリアルにデータを送信
+            DialogResult = true;
+            ValrivelCommLibrary.ValrivelCommResult result = ValrivelComm.L7_ParamDataIn(61, RegistDecText.Text, false);
+            System.Threading.Thread.Sleep(1500);
+            if (result.Result != 0)
+            {
+                ShowMessageOK(App.Resource.getLanguage("RES_ID_CCLINK_REG_FAIL"));
+                return;
+            }
+            else
+            {
+                ShowMessageOK(App.Resource.getLanguage("RES_ID_CCLINK_REG_CMP"));
+                return;
+            }
+        }
+
+        /// <summary>
+        /// 初期値設定
+        /// </summary>
+        private void SetInitValue()
+        {
+            // 現在値取得
+            string value = null;
+            ValrivelCommLibrary.ValrivelCommResult result = ValrivelComm.L9_ParamDataOut(61, false);
+            if (result.Result == 0)
+            {
+                value = result.Value;
+            }
+
+            // 現在値を10進数⇒16進数に変換
+            if (Int32.TryParse(value, out int decValue) == false)
+            {
+                return;
+            }
+            string hexValue = decValue.ToString("X4");
+
+            // ステーション番号
+            string stationNoStr = hexValue.Substring(2);
+            Int32.TryParse(stationNoStr, out int stationNo);
+            if (!Regex.IsMatch(stationNoStr, @"[A-F]") && StationNoValue.Minimum <= stationNo && stationNo <= StationNoValue.Maximum)
+            {
+                StationNoValue.Value = stationNo;
+            }
+            else
+            {
+                ShowMessageOK(string.Format(App.Resource.getLanguage("RES_ID_STATION_NUM_RANGE_OVER"), StationNoValue.Minimum, StationNoValue.Maximum));
+            }
+
+            // 通信速度
+            string baudRateStr = hexValue.Substring(1, 1);
+            Int32.TryParse(baudRateStr, out int baudRate);
+            if (!Regex.IsMatch(baudRateStr, @"[A-F]") && 0 <= baudRate && baudRate <= BaudRateCmb.Items.Count - 1)
+            {
+                BaudRateCmb.SelectedValue = baudRate;
+            }
+            else
+            {
+                ShowMessageOK(string.Format(App.Resource.getLanguage("RES_ID_BAURATE_RANGE_OVER"), 0, BaudRateCmb.Items.Count - 1));
+            }
+        }
+
+        /// <summary>
+        /// 入力欄DEC値HEX値更新処理
+        /// </summary>
+        private void UpdateRegistValue()
+        {
+            double stationNo = StationNoValue.Value;
+            var badurate = BaudRateCmb.SelectedValue;
+
+            // 16進数
+            RegistHexText.Text = $"0{badurate}{(int)stationNo / 10}{stationNo % 10}";
+
+            // 10進数
+            Int32.TryParse(RegistHexText.Text, System.Globalization.NumberStyles.HexNumber, null, out var value);
+            RegistDecText.Text = value.ToString();
+        }
+
+        /// <summary>
+        /// メッセージウィンドウ（OK）表示処理
+        /// </summary>
+        private void ShowMessageOK(string msg)
+        {
+            System.Windows.MessageBox.Show(this, msg, AppName, MessageBoxButton.OK, MessageBoxImage.None);
+        }
+    }
+}

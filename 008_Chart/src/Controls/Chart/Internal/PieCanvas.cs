@@ -1,0 +1,38 @@
+namespace C1.WPF.Chart
+{
+	using System.ComponentModel;
+	using System.Windows;
+	using System.Windows.Controls;
+	using C1.Chart;
+
+	[EditorBrowsable(EditorBrowsableState.Never)]
+	public class PieCanvas : Canvas
+	{
+		internal PieRenderer PieRenderer { get; set; }
+
+		internal IPieChart Chart { get; set; }
+
+		internal bool Dirty { get; set; }
+
+		private Size last = Size.Empty;
+		CanvasRenderEngine engine = new CanvasRenderEngine();
+
+		protected override Size ArrangeOverride(Size arrangeSize)
+		{
+			if (arrangeSize != last || Dirty)
+			{
+				if (PieRenderer != null && Chart != null)
+				{
+					engine.SetCanvas(this);
+
+					PieRenderer.Render(engine, (int)arrangeSize.Width, (int)arrangeSize.Height);
+
+					last = arrangeSize;
+				}
+				Dirty = false;
+			}
+
+			return base.ArrangeOverride(arrangeSize);
+		}
+	}
+}
