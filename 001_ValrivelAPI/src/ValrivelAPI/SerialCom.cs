@@ -143,7 +143,7 @@ namespace ValrivelCommLibrary
             {
                 if (!send(sendMsg))
                 {
-                    return result;
+                    return new ValrivelCommResult(CONNECT_RESULT.SENDL_ERR, "");
                 }
                 result = ReceiveMultiData(TimeOut, 1);
                 if (terminalMode)
@@ -204,7 +204,7 @@ namespace ValrivelCommLibrary
             {
                 if (!send(sendMsg))
                 {
-                    return result;
+                    return new ValrivelCommResult(CONNECT_RESULT.SENDL_ERR, "");
                 }
                 result = ReceiveMultiData(timeout,recvCount);
             }
@@ -218,6 +218,7 @@ namespace ValrivelCommLibrary
             string[] arrayRecvData = new string[recvCount];
             int[] arrayIntData = new int[recvCount];
             string recvData = "";
+            bool occurAlarm = false;
         
             for (i = 0; i < recvCount; i++)
             {
@@ -226,6 +227,12 @@ namespace ValrivelCommLibrary
 
                 string responseData;
                 responseData = DataFrame.getResponseData();
+                if (connectResult == CONNECT_RESULT.SUCCESS && responseData.StartsWith("!"))
+                {
+                    // アラーム発生中の応答
+                    responseData = responseData.Substring(1);
+                    occurAlarm = true;
+                }
                 arrayRecvData[i] = responseData;
                 if (responseData == "*")
                 {
@@ -270,6 +277,10 @@ namespace ValrivelCommLibrary
                 }
             }
 
+            if (occurAlarm && connectResult == CONNECT_RESULT.SUCCESS)
+            {
+                connectResult = CONNECT_RESULT.OccurAlarm;
+            }
             return new ValrivelCommResult(connectResult, recvData, arrayRecvData, arrayIntData);
         }
 

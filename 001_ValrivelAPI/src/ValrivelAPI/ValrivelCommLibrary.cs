@@ -45,7 +45,24 @@ namespace ValrivelCommLibrary
         /// <summary>
         /// データ受信途中
         /// </summary>
-        INCOMPLETE
+        INCOMPLETE,
+
+        /// <summary>
+        /// コマンド送信失敗
+        /// </summary>
+        SENDL_ERR,
+
+        /// <summary>
+        /// アラーム発生中の応答（先頭が"!"の応答）
+        /// </summary>
+        OccurAlarm,
+
+        // 各画面が使う別名
+        OK = SUCCESS, Success = SUCCESS, NORMAL = SUCCESS, RESULT_OK = SUCCESS, NO_ERROR = SUCCESS,
+        CONNECT_NORMAL = SUCCESS, NORMALEND = SUCCESS, ACM_OK = SUCCESS, NONE = SUCCESS,
+        TIMEOUT = TIMEOUT_ERR, TIMEOUT_NG = TIMEOUT_ERR, RecErr = TIMEOUT_ERR,
+        SENDL = SENDL_ERR, SENDL_NG = SENDL_ERR, SENDL_ERROR = SENDL_ERR, SendErr = SENDL_ERR,
+        ERROR = ABNORMAL, ERR_DISCONNECTED = CONNECT_ERR
     }
     public enum IO_MONITOR_DATA_RESULT
     {

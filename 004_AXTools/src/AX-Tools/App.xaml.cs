@@ -103,7 +103,7 @@ namespace AX_Tools
             }
 
             /*ツールを起動しているユーザの種別を設定する*/
-            _userAccount = ResourceManager.ResourceManager.USER_KIND.USER_KIND_ADMIN;
+            _userAccount = ResourceManager.ResourceManager.USER_KIND.ADMIN;
 
             _valrivelComm = new ValrivelComm();
 

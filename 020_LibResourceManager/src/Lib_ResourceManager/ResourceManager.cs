@@ -48,7 +48,8 @@ namespace ResourceManager
         public enum USER_KIND
         {
             ADMIN,
-            USER
+            USER,
+            MEISTER
         }
 
         private readonly string ZipPassword = "<zip-password>";
