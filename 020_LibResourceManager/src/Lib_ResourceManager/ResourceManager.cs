@@ -166,6 +166,14 @@ namespace ResourceManager
             return true;
         }
 
+        /// <summary>
+        /// Settings.datに指定言語の文字列ファイルがあるか
+        /// </summary>
+        public bool HasLanguage(string lang)
+        {
+            return this._zipFileOperation.GetMatchZipEntry(ROOT_FOLDER + "/Strings_" + lang + ".xml") != null;
+        }
+
         public ResourceDictionary GetResouceDictionary()
         {
             return _resDir;
