@@ -61,7 +61,7 @@ namespace DriverStandIn
         {
             lock (_lock)
             {
-                if (no == 1014) _resolution = int.Parse(value, Inv);
+                if (no == 1014) _resolution = Int(value, out int r) && r > 0 ? r : _resolution;
                 else if (no >= 1000) _status[no] = value;
                 else _memoryPrm[no] = _ramPrm[no] = value;
             }
@@ -177,9 +177,10 @@ namespace DriverStandIn
                 case "S5": case "S6": return One(StartJog(head == "S5" ? 1 : -1));
                 case "S7": _alarms.Clear(); return One("0");
                 case "S8": case "S10": return One("0");
-                // スタンドイン専用（実機には無い）: アラーム発生、次の n コマンドに応答しない、入出力信号
+                // スタンドイン専用（実機には無い）: アラーム発生、次の n コマンドに応答しない、パラメータ設定、入出力信号
                 case "#ALARM": RaiseAlarm(arg); return One("0");
                 case "#MUTE": _mute = Int(arg, out int m) ? m : 1; return One("0");
+                case "#PARAM": return One(arg.Split(' ') is { Length: 2 } p && Int(p[0], out int no) ? Set(() => SetParam(no, p[1])) : "*");
                 case "#IN": return One(Hex(arg, out uint i) ? Set(() => _in = i) : "*");
                 case "#OUT": return One(Hex(arg, out uint o) ? Set(() => _out = o) : "*");
                 default: return One("*");

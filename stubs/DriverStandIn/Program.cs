@@ -10,6 +10,8 @@
 //   --in hex / --out hex  入力・出力信号
 //   --io-interval ms    I/O モニタの周期（既定 100）
 // 起動してポートを開くと標準出力に READY と書く。
+// スタンドイン専用コマンド（実機には無い）: "#ALARM code", "#MUTE n"（次の n コマンドに応答しない）,
+//   "#PARAM n v", "#IN hex", "#OUT hex"。いずれも "0" と答える。
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -68,8 +70,11 @@ namespace DriverStandIn
             {
                 try
                 {
-                    string line = driver.Tick();
-                    if (line != null) Write(new[] { line });
+                    lock (writeLock)
+                    {
+                        string line = driver.Tick();
+                        if (line != null) Write(new[] { line });
+                    }
                 }
                 catch (Exception)
                 {
@@ -95,7 +100,11 @@ namespace DriverStandIn
                 if (b < 0) return 0;
                 if (b == '\r')
                 {
-                    Write(driver.Handle(command.ToString()));
+                    lock (writeLock)
+                    {
+                        // 応答とモニタ行が前後しないよう、処理と書込みをまとめて行う
+                        Write(driver.Handle(command.ToString()));
+                    }
                     command.Clear();
                 }
                 else if (b != '\n')
