@@ -71,6 +71,7 @@ namespace DriverStandIn
         {
             lock (_lock)
             {
+                if (code.Length == 0) return;
                 if (!_alarms.Contains(code)) _alarms.Add(code);
                 _history.Add(code);
                 _jogDir = 0;
@@ -151,15 +152,18 @@ namespace DriverStandIn
                 case "L10": return One(_programNo.ToString(Inv));
                 case "L11": return One(StoreProgram(arg));
                 case "L12": return One(Int(arg, out int n12) && _programs.TryGetValue(n12, out var text) ? text : "*");
+                // L13: 項目名に続けて登録済みの番号（呼出し側は先頭を除き、5 文字以下を空とみなす）
                 case "L13": return One("PROG" + string.Concat(_programs.Keys.Select(k => " " + k)));
                 case "L15": return Lines(Wave(false), InternalScale);
                 case "L16": return One(SelectProgram(arg));
+                // L17: 無い番号の削除も受け付ける（CopyProcessing は未登録番号も削除して成功を期待する）
                 case "L17": return One(Int(arg, out int n17) ? Set(() => _programs.Remove(n17)) : "*");
                 case "L18": return One(Renumber(arg));
                 case "L19": return One(Blocks(_programNo) is { } b && b.Length > 0 ? b[_nextBlock % b.Length] : "*");
                 case "L20": return Lines(Wave(true), InternalScale);
                 case "L21": return One(_mode);
                 case "L22": return One(_alarms.Count == 0 ? "NO ALARM" : string.Concat(_alarms.Select(a => a + " ")));
+                // L23: トリガ位置 [pulse] と記録点数の 2 行
                 case "L23": return new[] { Wrap(Pos).ToString(Inv), Samples.ToString(Inv) };
                 case "L25": return One(SwitchResolution(arg));
                 case "L80": return Monitor(arg);
