@@ -150,7 +150,7 @@ namespace C1.Chart
 				int sampleCount = Math.Max(_sampleCount - 1, 1);
 				_coeffs = new double[ordercount];
 
-				if (!LeastSquaresMethod.SolveLeastSquares(count, xvals, yvals, ordercount, _coeffs, _fitType))
+				if (!LeastSquaresMethod.SolveLeastSquares(count, xvals, yvals, ordercount, _coeffs, _fitType, false))
 				{
 					return false;
 				}

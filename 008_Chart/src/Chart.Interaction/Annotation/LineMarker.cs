@@ -5,6 +5,7 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Input;
 using C1.WPF.Core;
+using C1.Chart;
 using System.Diagnostics.CodeAnalysis;
 
 namespace C1.WPF.Chart.Interaction

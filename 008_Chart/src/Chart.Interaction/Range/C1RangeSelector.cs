@@ -34,7 +34,7 @@ namespace C1.WPF.Chart.Interaction
 
         private bool IsVertical
         {
-            get { return Orientation == Orientation.Vertical; }
+            get { return Orientation == System.Windows.Controls.Orientation.Vertical; }
         }
 
         /// <summary>

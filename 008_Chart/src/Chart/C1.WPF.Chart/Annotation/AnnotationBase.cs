@@ -150,6 +150,14 @@ namespace C1.WPF.Chart.Annotation
             set { _chart = value; }
         }
 
+        // 最後に描いた位置と大きさ（AnnotationRenderer が記録する）
+        internal C1.Chart._Rect Bounds { get; set; }
+
+        internal double Distance(double x, double y)
+        {
+            return C1.Chart.MathUtils.Distance(Bounds, new C1.Chart._Point(x, y));
+        }
+
         #region IAnnotationBase implementation
 
         C1.Chart._Point C1.Chart.Annotation.IAnnotationBase.Location

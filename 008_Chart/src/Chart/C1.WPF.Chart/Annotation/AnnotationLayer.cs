@@ -117,7 +117,7 @@ namespace C1.WPF.Chart.Annotation
 
         private void HandleTooltip(Point pt, RoutedEventArgs e)
         {
-            var hitTest = _renderer.HitTest(new C1.Chart._Point(pt.X, pt.Y));
+            var hitTest = _renderer.HitTest(new C1.Chart._Point(pt.X, pt.Y), 0);
             var tooltip = Chart.ToolTip;
             var text = hitTest == null ? string.Empty : hitTest.TooltipText;
             if (hitTest != null && !string.IsNullOrEmpty(text))

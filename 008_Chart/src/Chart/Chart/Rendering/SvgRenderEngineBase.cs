@@ -5,9 +5,6 @@ using System.Text;
 using System.Windows;
 using System.Xml.Linq;
 
-using _Point = System.Windows.Point;
-using _Size = System.Windows.Size;
-using _Rect = System.Windows.Rect;
 
 namespace C1.Chart
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Windows = System.Windows;
 using C1.Chart;
 using Cc = System.Windows.Controls;
 using System.ComponentModel;
@@ -11,6 +10,7 @@ using C1.WPF.Chart.Interaction;
 
 namespace C1.WPF.Chart
 {
+	using Windows = System.Windows;
 	/// <summary>
 	/// Represents axis of Chart.
 	/// </summary>

@@ -572,7 +572,7 @@ namespace C1.WPF.Chart
             object itemsSource = fs != null && fs.GroupInfo != null ? fs.GroupInfo.Data : ItemsSource;
             if (fs != null && fs.GroupInfo != null && fs.GroupInfo.AxisGroupedLabels.Any())
             {
-                xvals = fs.GroupInfo.AxisGroupedLabels[0].Select(p => p.Name).ToList();
+                xvals = fs.GroupInfo.AxisGroupedLabels[0].Select(p => p.Name).ToList<object>();
             }
             else
             {

@@ -62,7 +62,7 @@ namespace C1.Chart
                         rot= a;
                         break;
                 }
-                a *= MathUtils.DEG2RAD;
+                a *= MathUtils.ToRadians;
 
                 double rt = r ;
                 if (position == PieLabelPosition.Outside)
@@ -218,7 +218,7 @@ namespace C1.Chart
             double radiusLine = 0.5 * seg.Radius;
             if (seg is DonutSegment)
                 radiusLine = 0.5 * (seg.Radius + ((DonutSegment)seg).InnerRadius);
-            double maxArcSize = radiusLine * seg.Sweep * MathUtils.DEG2RAD, arcSize = size.Width;
+            double maxArcSize = radiusLine * seg.Sweep * MathUtils.ToRadians, arcSize = size.Width;
             if (over == PieLabelOverlapping.Hide)
             {
                 if (arcSize > maxArcSize)
@@ -236,8 +236,8 @@ namespace C1.Chart
             // choord X-values corresponding to line Y0
             double dy = (1 - va) * 0.5 * size.Height;
             pt.Y += dy;
-            double a0 = (seg.Angle - seg.Sweep) * MathUtils.DEG2RAD; 
-            double a1 = (seg.Angle + seg.Sweep) * MathUtils.DEG2RAD;
+            double a0 = (seg.Angle - seg.Sweep) * MathUtils.ToRadians; 
+            double a1 = (seg.Angle + seg.Sweep) * MathUtils.ToRadians;
             double cx = seg.Center.X, cy = seg.Center.Y;
             // segment sides:
             double x1s = seg.Center.X + seg.Radius * Math.Cos(a0);

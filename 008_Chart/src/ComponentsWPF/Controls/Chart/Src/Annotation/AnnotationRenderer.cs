@@ -12,9 +12,6 @@ using System.Windows;
 
 namespace C1.Chart.Annotation
 {
-    using _Rect = System.Windows.Rect;
-    using _Point = System.Windows.Point;
-    using _Size = System.Windows.Size;
 
     internal class AnnotationRenderEventArgs : EventArgs
     {
@@ -371,6 +368,7 @@ namespace C1.Chart.Annotation
 
         internal void SaveBufferSize(IAnnotationBase anno, _Rect rect, _Point[] pArray = null)
         {
+            if (anno is C1.WPF.Chart.Annotation.AnnotationBase ab) ab.Bounds = rect;
             _sizesBufferArray.Add(new AnnotationSize
             {
                 Annotation = anno,

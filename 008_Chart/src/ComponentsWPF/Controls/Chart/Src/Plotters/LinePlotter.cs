@@ -13,9 +13,6 @@ using Windows.UI.Xaml;
 
 namespace C1.Chart.Plotters
 {
-    using _Rect = System.Windows.Rect;
-    using _Point = System.Windows.Point;
-    using _Size = System.Windows.Size;
 
     [SmartAssembly.Attributes.DoNotObfuscateTypeAttribute()]
     internal class LinePlotter : BasePlotter

@@ -3,8 +3,6 @@ using System;
 
 namespace C1.Chart.Plotters
 {
-    using _Rect = System.Windows.Rect;
-    using _Point = System.Windows.Point;
 
     [SmartAssembly.Attributes.DoNotObfuscateTypeAttribute()]
     internal class WaterfallPlotter : ColumnPlotter

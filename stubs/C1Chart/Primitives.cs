@@ -1,0 +1,125 @@
+// Stand-in for the geometry structs of ComponentOne's chart core (C1.Chart._Rect, _Point, _Size, _Margin):
+// plain value types with the members the 008_Chart sources use.
+using System;
+
+namespace C1.Chart
+{
+    public struct _Point
+    {
+        public double X;
+        public double Y;
+
+        public _Point(double x, double y)
+        {
+            X = x;
+            Y = y;
+        }
+
+        public _Point Clone() => this;
+
+        public static bool operator ==(_Point a, _Point b) => a.X == b.X && a.Y == b.Y;
+        public static bool operator !=(_Point a, _Point b) => !(a == b);
+        public override bool Equals(object obj) => obj is _Point p && p == this;
+        public override int GetHashCode() => X.GetHashCode() ^ (Y.GetHashCode() * 31);
+        public override string ToString() => X + "," + Y;
+    }
+
+    public struct _Size
+    {
+        public double Width;
+        public double Height;
+
+        public _Size(double width, double height)
+        {
+            Width = width;
+            Height = height;
+        }
+
+        public static readonly _Size Empty = new _Size(0, 0);
+
+        public bool IsEmpty => Width == 0 && Height == 0;
+
+        public static bool operator ==(_Size a, _Size b) => a.Width == b.Width && a.Height == b.Height;
+        public static bool operator !=(_Size a, _Size b) => !(a == b);
+        public override bool Equals(object obj) => obj is _Size s && s == this;
+        public override int GetHashCode() => Width.GetHashCode() ^ (Height.GetHashCode() * 31);
+    }
+
+    public struct _Rect
+    {
+        public double Left;
+        public double Top;
+        public double Width;
+        public double Height;
+
+        public _Rect(double left, double top, double width, double height)
+        {
+            Left = left;
+            Top = top;
+            Width = width;
+            Height = height;
+        }
+
+        public _Rect(_Point location, _Size size) : this(location.X, location.Y, size.Width, size.Height)
+        {
+        }
+
+        public static readonly _Rect Empty = new _Rect(0, 0, 0, 0);
+
+        public double X { get => Left; set => Left = value; }
+        public double Y { get => Top; set => Top = value; }
+        public double Right => Left + Width;
+        public double Bottom => Top + Height;
+        public bool IsEmpty => Width <= 0 || Height <= 0;
+        public _Point Center => new _Point(Left + Width / 2, Top + Height / 2);
+
+        public bool Contains(double x, double y) => x >= Left && x <= Right && y >= Top && y <= Bottom;
+        public bool Contains(_Point pt) => Contains(pt.X, pt.Y);
+
+        // 重なりがあるか
+        public bool Intersect(_Rect r) => r.Left < Right && r.Right > Left && r.Top < Bottom && r.Bottom > Top;
+
+        // 二つの矩形の重なり（重ならなければ Empty）
+        public static _Rect Intersect(_Rect a, _Rect b)
+        {
+            double l = Math.Max(a.Left, b.Left), t = Math.Max(a.Top, b.Top);
+            double r = Math.Min(a.Right, b.Right), btm = Math.Min(a.Bottom, b.Bottom);
+            return r >= l && btm >= t ? new _Rect(l, t, r - l, btm - t) : Empty;
+        }
+
+        public static _Rect Union(_Rect a, _Rect b)
+        {
+            double l = Math.Min(a.Left, b.Left), t = Math.Min(a.Top, b.Top);
+            return new _Rect(l, t, Math.Max(a.Right, b.Right) - l, Math.Max(a.Bottom, b.Bottom) - t);
+        }
+
+        public static bool operator ==(_Rect a, _Rect b) => a.Left == b.Left && a.Top == b.Top && a.Width == b.Width && a.Height == b.Height;
+        public static bool operator !=(_Rect a, _Rect b) => !(a == b);
+        public override bool Equals(object obj) => obj is _Rect r && r == this;
+        public override int GetHashCode() => Left.GetHashCode() ^ (Top.GetHashCode() * 7) ^ (Width.GetHashCode() * 31) ^ (Height.GetHashCode() * 131);
+        public override string ToString() => Left + "," + Top + "," + Width + "," + Height;
+    }
+
+    public struct _Margin
+    {
+        public double Left;
+        public double Top;
+        public double Right;
+        public double Bottom;
+
+        public _Margin(double left, double top, double right, double bottom)
+        {
+            Left = left;
+            Top = top;
+            Right = right;
+            Bottom = bottom;
+        }
+
+        // 矩形を余白の分だけ内側へ縮める
+        public _Rect Apply(_Rect rect)
+        {
+            return new _Rect(rect.Left + Left, rect.Top + Top,
+                Math.Max(0, rect.Width - Left - Right), Math.Max(0, rect.Height - Top - Bottom));
+        }
+    }
+}
