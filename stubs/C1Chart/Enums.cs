@@ -48,6 +48,7 @@ namespace C1.Chart
 
     public enum LabelPosition { None, Left, Top, Right, Bottom, Center, Auto }
 
+    // 既定は Show（Hide だけが名指しされる）
     public enum LabelOverlapping { Show, Hide }
 
     [Flags]
@@ -89,7 +90,7 @@ namespace C1.Chart
 
     public enum ElementSizeType { Pixel, Percentage }
 
-    public enum TreeMapType { Squarified, Horizontal, Vertical }
+    public enum TreeMapType { Squarified, Horizontal }
 
     public enum RadarChartType { Area, Line, LineSymbols, Scatter }
 
@@ -104,14 +105,15 @@ namespace C1.Chart
 
     public enum LineMarkerLines { None, Vertical, Horizontal, Both }
 
-    public enum LineMarkerInteraction { None, Move, Drag }
+    public enum LineMarkerInteraction { Move, Drag }
 
     public enum DragElement { None, Lines, Content }
 
     [Flags]
-    public enum HistogramAppearance { Histogram = 1, FrequencyPolygon = 2, HistogramAndFrequencyPolygon = Histogram | FrequencyPolygon }
+    public enum HistogramAppearance { Histogram = 1, FrequencyPolygon = 2 }
 
-    public enum ChartSeriesDescriptorIndex { Values = 0, XValues = 1, HighValues = 2 }
+    // 系列の値の次元（0 は Y, 1 は X）
+    public enum ChartSeriesDescriptorIndex { HighValues = 2 }
 
     [Flags]
     public enum ContentOptions { None = 0, WordWrap = 1, Trim = 2 }

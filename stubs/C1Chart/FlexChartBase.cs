@@ -30,10 +30,6 @@ namespace C1.WPF.Chart
             DependencyProperty.Register("SelectedIndex", typeof(int), typeof(FlexChartBase), new PropertyMetadata(-1, OnSelectionChanged));
         public static readonly DependencyProperty LegendToggleProperty =
             DependencyProperty.Register("LegendToggle", typeof(bool), typeof(FlexChartBase), new PropertyMetadata(false));
-        public static readonly DependencyProperty LegendPositionProperty =
-            DependencyProperty.Register("LegendPosition", typeof(Position), typeof(FlexChartBase), new PropertyMetadata(Position.Right, OnLegendPositionChanged));
-        public static readonly DependencyProperty ToolTipContentProperty =
-            DependencyProperty.Register("ToolTipContent", typeof(string), typeof(FlexChartBase), new PropertyMetadata(null));
 
         internal Legend _legend;
         internal int _updating;
@@ -108,20 +104,6 @@ namespace C1.WPF.Chart
             set { SetValue(LegendToggleProperty, value); }
         }
 
-        public Position LegendPosition
-        {
-            get { return (Position)GetValue(LegendPositionProperty); }
-            set { SetValue(LegendPositionProperty, value); }
-        }
-
-        /// <summary>ツールチップの書式（"{seriesName}" などのキーワード）。未設定なら系列名と値。</summary>
-        public string ToolTipContent
-        {
-            get { return (string)GetValue(ToolTipContentProperty); }
-            set { SetValue(ToolTipContentProperty, value); }
-        }
-
-        public ChartStyle ChartStyle { get; set; }
         public ChartStyle PlotStyle { get; set; }
         public ChartStyle SelectionStyle { get; set; }
         public ChartStyle HeaderStyle { get; set; }
@@ -138,7 +120,6 @@ namespace C1.WPF.Chart
 
         public event EventHandler<RenderEventArgs> Rendering;
         public event EventHandler<RenderEventArgs> Rendered;
-        public event EventHandler SelectionChanged;
 
         internal bool IsDesignMode
         {
@@ -157,17 +138,7 @@ namespace C1.WPF.Chart
             InvalidateArrange();
         }
 
-        public void BeginUpdate()
-        {
-            _updating++;
-        }
-
-        public void EndUpdate()
-        {
-            if (_updating > 0 && --_updating == 0)
-                Invalidate();
-        }
-
+        // 選択を変える間は描き直さず、終わりに一度描き直す
         internal void BeginSelection()
         {
             _updating++;
@@ -175,8 +146,8 @@ namespace C1.WPF.Chart
 
         internal void EndSelection()
         {
-            EndUpdate();
-            SelectionChanged?.Invoke(this, EventArgs.Empty);
+            if (_updating > 0 && --_updating == 0)
+                Invalidate();
         }
 
         internal LegendRenderer CreateLegendRenderer(ILegend legend)
@@ -212,7 +183,7 @@ namespace C1.WPF.Chart
             var hti = CanShowTooltip ? HitTest(pt) : null;
             if (hti != null && hti.Series != null && hti.Distance < 2)
             {
-                _toolTip.Content = GetContent(hti, ToolTipContent);
+                _toolTip.Content = GetContent(hti, null);
                 UpdateTooltipPosition(pt);
                 _toolTip.IsOpen = true;
             }
@@ -259,11 +230,6 @@ namespace C1.WPF.Chart
             chart.OnItemsSourceChanged(e.OldValue);
         }
 
-        private static void OnLegendPositionChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
-        {
-            ((FlexChartBase)obj)._legend.Position = (Position)e.NewValue;
-        }
-
         #region IChartBase
 
         ILegend IChartBase.Legend
@@ -300,16 +266,13 @@ namespace C1.WPF.Chart
         _Style IStyleProvider.GetStyle(string name)
         {
             var font = new XamlFont { FontFamily = FontFamily, FontSize = FontSize, FontStyle = FontStyle, FontWeight = FontWeight, FontStretch = FontStretch };
-            var baseStyle = new _Style { Stroke = Foreground, StrokeThickness = 1, Font = font };
-            if (ChartStyle != null)
-                baseStyle = ChartStyle.ToStyle().Combine(baseStyle);
             switch (name)
             {
-                case null: return baseStyle;
-                case "Plot": return PlotStyle == null ? null : PlotStyle.ToStyle();
-                case "Selected": return SelectionStyle == null ? new _Style { Stroke = System.Windows.Media.Brushes.Red, StrokeThickness = 2 } : SelectionStyle.ToStyle();
-                case "Header": return HeaderStyle == null ? null : HeaderStyle.ToStyle();
-                case "Footer": return FooterStyle == null ? null : FooterStyle.ToStyle();
+                case null: return new _Style { Stroke = Foreground, Font = font };
+                case "Plot": return PlotStyle?.ToStyle();
+                case "Selected": return SelectionStyle?.ToStyle();
+                case "Header": return HeaderStyle?.ToStyle();
+                case "Footer": return FooterStyle?.ToStyle();
                 default: return null;
             }
         }
@@ -319,7 +282,6 @@ namespace C1.WPF.Chart
             var cs = style == null ? null : new ChartStyle(style);
             switch (name)
             {
-                case null: ChartStyle = cs; break;
                 case "Plot": PlotStyle = cs; break;
                 case "Selected": SelectionStyle = cs; break;
                 case "Header": HeaderStyle = cs; break;

@@ -53,7 +53,7 @@ namespace C1.WPF.Core
 {
     internal enum C1DragHelperMode { XY, Both = XY, Horizontal, Vertical }
 
-    internal enum C1PointerDeviceType { Mouse, Touch, Pen }
+    internal enum C1PointerDeviceType { Mouse }
 
     internal class C1DragEventArgs : EventArgs
     {

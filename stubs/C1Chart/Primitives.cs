@@ -17,11 +17,6 @@ namespace C1.Chart
 
         public _Point Clone() => this;
 
-        public static bool operator ==(_Point a, _Point b) => a.X == b.X && a.Y == b.Y;
-        public static bool operator !=(_Point a, _Point b) => !(a == b);
-        public override bool Equals(object obj) => obj is _Point p && p == this;
-        public override int GetHashCode() => X.GetHashCode() ^ (Y.GetHashCode() * 31);
-        public override string ToString() => X + "," + Y;
     }
 
     public struct _Size
@@ -35,14 +30,6 @@ namespace C1.Chart
             Height = height;
         }
 
-        public static readonly _Size Empty = new _Size(0, 0);
-
-        public bool IsEmpty => Width == 0 && Height == 0;
-
-        public static bool operator ==(_Size a, _Size b) => a.Width == b.Width && a.Height == b.Height;
-        public static bool operator !=(_Size a, _Size b) => !(a == b);
-        public override bool Equals(object obj) => obj is _Size s && s == this;
-        public override int GetHashCode() => Width.GetHashCode() ^ (Height.GetHashCode() * 31);
     }
 
     public struct _Rect
@@ -60,21 +47,16 @@ namespace C1.Chart
             Height = height;
         }
 
-        public _Rect(_Point location, _Size size) : this(location.X, location.Y, size.Width, size.Height)
-        {
-        }
-
         public static readonly _Rect Empty = new _Rect(0, 0, 0, 0);
 
         public double X { get => Left; set => Left = value; }
         public double Y { get => Top; set => Top = value; }
         public double Right => Left + Width;
         public double Bottom => Top + Height;
-        public bool IsEmpty => Width <= 0 || Height <= 0;
         public _Point Center => new _Point(Left + Width / 2, Top + Height / 2);
 
-        public bool Contains(double x, double y) => x >= Left && x <= Right && y >= Top && y <= Bottom;
-        public bool Contains(_Point pt) => Contains(pt.X, pt.Y);
+        // Empty は何も含まない
+        public bool Contains(double x, double y) => this != Empty && x >= Left && x <= Right && y >= Top && y <= Bottom;
 
         // 重なりがあるか
         public bool Intersect(_Rect r) => r.Left < Right && r.Right > Left && r.Top < Bottom && r.Bottom > Top;
@@ -87,17 +69,10 @@ namespace C1.Chart
             return r >= l && btm >= t ? new _Rect(l, t, r - l, btm - t) : Empty;
         }
 
-        public static _Rect Union(_Rect a, _Rect b)
-        {
-            double l = Math.Min(a.Left, b.Left), t = Math.Min(a.Top, b.Top);
-            return new _Rect(l, t, Math.Max(a.Right, b.Right) - l, Math.Max(a.Bottom, b.Bottom) - t);
-        }
-
         public static bool operator ==(_Rect a, _Rect b) => a.Left == b.Left && a.Top == b.Top && a.Width == b.Width && a.Height == b.Height;
         public static bool operator !=(_Rect a, _Rect b) => !(a == b);
         public override bool Equals(object obj) => obj is _Rect r && r == this;
         public override int GetHashCode() => Left.GetHashCode() ^ (Top.GetHashCode() * 7) ^ (Width.GetHashCode() * 31) ^ (Height.GetHashCode() * 131);
-        public override string ToString() => Left + "," + Top + "," + Width + "," + Height;
     }
 
     public struct _Margin

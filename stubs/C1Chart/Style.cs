@@ -10,7 +10,7 @@ namespace C1.Chart
     {
         public object Fill { get; set; }
         public object Stroke { get; set; }
-        public double StrokeThickness { get; set; } = double.NaN;
+        public double StrokeThickness { get; set; } = 1;
         public double[] StrokePattern { get; set; }
         public object Font { get; set; }
         // 0 左, 1 中央, 2 右
@@ -20,11 +20,11 @@ namespace C1.Chart
         public void SetStroke(IRenderEngine engine)
         {
             engine.SetStroke(Stroke);
-            engine.SetStrokeThickness(double.IsNaN(StrokeThickness) ? 1 : StrokeThickness);
+            engine.SetStrokeThickness(StrokeThickness);
             engine.SetStrokePattern(StrokePattern);
         }
 
-        // 自分で決めていない値を other から補う
+        // 自分で決めていない値（null）を other から補う
         public _Style Combine(_Style other)
         {
             if (other == null)
@@ -33,7 +33,7 @@ namespace C1.Chart
             {
                 Fill = Fill ?? other.Fill,
                 Stroke = Stroke ?? other.Stroke,
-                StrokeThickness = double.IsNaN(StrokeThickness) ? other.StrokeThickness : StrokeThickness,
+                StrokeThickness = StrokeThickness,
                 StrokePattern = StrokePattern ?? other.StrokePattern,
                 Font = Font ?? other.Font,
                 HAlign = HAlign
@@ -57,7 +57,7 @@ namespace C1.WPF.Chart
     {
         public static readonly DependencyProperty FillProperty = DependencyProperty.Register("Fill", typeof(Brush), typeof(ChartStyle));
         public static readonly DependencyProperty StrokeProperty = DependencyProperty.Register("Stroke", typeof(Brush), typeof(ChartStyle));
-        public static readonly DependencyProperty StrokeThicknessProperty = DependencyProperty.Register("StrokeThickness", typeof(double), typeof(ChartStyle), new PropertyMetadata(double.NaN));
+        public static readonly DependencyProperty StrokeThicknessProperty = DependencyProperty.Register("StrokeThickness", typeof(double), typeof(ChartStyle), new PropertyMetadata(1d));
         public static readonly DependencyProperty StrokeDashArrayProperty = DependencyProperty.Register("StrokeDashArray", typeof(DoubleCollection), typeof(ChartStyle));
         public static readonly DependencyProperty FontFamilyProperty = DependencyProperty.Register("FontFamily", typeof(FontFamily), typeof(ChartStyle));
         public static readonly DependencyProperty FontSizeProperty = DependencyProperty.Register("FontSize", typeof(double), typeof(ChartStyle), new PropertyMetadata(0d));

@@ -15,7 +15,7 @@ using System.Windows;
 
 namespace C1.Chart
 {
-    public enum EllipsisFormat { None, Start, Middle, End }
+    public enum EllipsisFormat { End }
 
     internal interface IMultiPieChart : IPieChart
     {
@@ -303,13 +303,11 @@ namespace C1.Chart
         // width に収まるよう末尾を "..." で切る
         public static string Compact(IRenderEngine engine, string text, double width, EllipsisFormat format = EllipsisFormat.End)
         {
-            if (string.IsNullOrEmpty(text) || format == EllipsisFormat.None || engine.MeasureString(text).Width <= width)
+            if (string.IsNullOrEmpty(text) || engine.MeasureString(text).Width <= width)
                 return text;
             for (int n = text.Length - 1; n > 0; n--)
             {
-                string s = format == EllipsisFormat.Start ? "..." + text.Substring(text.Length - n)
-                    : format == EllipsisFormat.Middle ? text.Substring(0, (n + 1) / 2) + "..." + text.Substring(text.Length - n / 2)
-                    : text.Substring(0, n) + "...";
+                string s = text.Substring(0, n) + "...";
                 if (engine.MeasureString(s).Width <= width)
                     return s;
             }
@@ -359,7 +357,7 @@ namespace C1.Chart
             {
                 engine.SetFill(bdrStyle.Fill);
                 engine.SetStroke(bdrStyle.Stroke);
-                engine.SetStrokeThickness(double.IsNaN(bdrStyle.StrokeThickness) ? 1 : bdrStyle.StrokeThickness);
+                engine.SetStrokeThickness(bdrStyle.StrokeThickness);
                 engine.SetStrokePattern(bdrStyle.StrokePattern);
                 engine.DrawRect(rect.Left - 1, rect.Top - 1, rect.Width + 2, rect.Height + 2);
             }
