@@ -18,7 +18,7 @@ namespace Microsoft.Xaml.Behaviors
         protected DependencyObject AssociatedObject => _associatedObject;
 
         /// <summary>Attaches the behavior to an object of its type (once).</summary>
-        public void Attach(DependencyObject dependencyObject)
+        internal void Attach(DependencyObject dependencyObject)
         {
             if (dependencyObject == _associatedObject)
             {
@@ -36,7 +36,7 @@ namespace Microsoft.Xaml.Behaviors
             OnAttached();
         }
 
-        public void Detach()
+        internal void Detach()
         {
             OnDetaching();
             _associatedObject = null;

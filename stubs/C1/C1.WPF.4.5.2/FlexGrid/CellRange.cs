@@ -24,17 +24,14 @@ namespace C1.WPF.FlexGrid
         ColumnHeaders = 2,
         RowHeaders = 4,
         AllHeaders = ColumnHeaders | RowHeaders,
-        All = Cells | AllHeaders,
     }
 
-    /// <summary>選択の単位</summary>
+    /// <summary>選択の単位: セル1つ、セル範囲、行1つ、行を個別に(Ctrl/Shift)複数</summary>
     public enum SelectionMode
     {
-        None,
         Cell,
         CellRange,
         Row,
-        RowRange,
         ListBox,
     }
 
@@ -77,7 +74,7 @@ namespace C1.WPF.FlexGrid
 
         public bool IsValid => Row > -1 && Column > -1 && Row2 > -1 && Column2 > -1;
 
-        public bool Contains(int row, int column)
+        internal bool Contains(int row, int column)
         {
             return IsValid && row >= TopRow && row <= BottomRow && column >= LeftColumn && column <= RightColumn;
         }
@@ -103,7 +100,7 @@ namespace C1.WPF.FlexGrid
             CellRange = rng;
         }
 
-        public GridPanel Panel { get; }
+        internal GridPanel Panel { get; }
 
         public CellRange CellRange { get; }
 
@@ -124,7 +121,7 @@ namespace C1.WPF.FlexGrid
         }
 
         /// <summary>The editor in the cell (TextBox or ComboBox), once there is one.</summary>
-        public FrameworkElement Editor { get; internal set; }
+        internal FrameworkElement Editor { get; set; }
     }
 
     /// <summary>HitTest の結果: マウス位置のパネルとセル</summary>
@@ -137,7 +134,7 @@ namespace C1.WPF.FlexGrid
             Column = column;
         }
 
-        public GridPanel Panel { get; }
+        internal GridPanel Panel { get; }
 
         public int Row { get; }
 

@@ -26,7 +26,7 @@ namespace C1.WPF.FlexGrid
             VerticalAlignment = VerticalAlignment.Top;
         }
 
-        public CellType CellType { get; }
+        internal CellType CellType { get; }
 
         public RowCollection Rows { get; }
 
