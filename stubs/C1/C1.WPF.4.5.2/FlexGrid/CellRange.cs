@@ -94,7 +94,7 @@ namespace C1.WPF.FlexGrid
     /// <summary>セル範囲についてのイベント(SelectionChanged)の引数</summary>
     public class CellRangeEventArgs : EventArgs
     {
-        public CellRangeEventArgs(GridPanel panel, CellRange rng)
+        internal CellRangeEventArgs(GridPanel panel, CellRange rng)
         {
             Panel = panel;
             CellRange = rng;
@@ -116,7 +116,7 @@ namespace C1.WPF.FlexGrid
     /// <summary>セル編集イベント(BeginningEdit, PrepareCellForEdit, CellEditEnding, CellEditEnded)の引数</summary>
     public class CellEditEventArgs : CellRangeEventArgs
     {
-        public CellEditEventArgs(GridPanel panel, CellRange rng) : base(panel, rng)
+        internal CellEditEventArgs(GridPanel panel, CellRange rng) : base(panel, rng)
         {
         }
 

@@ -50,7 +50,7 @@ namespace C1.WPF.FlexGrid
             set { _background = value; Changed(); }
         }
 
-        protected void Changed()
+        private protected void Changed()
         {
             Grid?.Invalidate();
         }
