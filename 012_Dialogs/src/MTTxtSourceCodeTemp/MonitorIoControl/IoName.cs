@@ -1,0 +1,93 @@
+namespace MonitorIoControl
+{
+    /// <summary>
+    /// I/Oモニタの信号名（文字列リソースのキー）
+    /// 行番号 = IoMonitorData のビット位置（ReadData / ReadAxdData）
+    /// 列0 = 既定の信号名、列1 = パラメータ（36,52,53,54,56,57,58）で切り替わる信号名（無ければ空）
+    /// </summary>
+    public static class IoName
+    {
+        /// <summary>
+        /// 標準ドライバ: bit0～13 入力 No.5～18、bit14～31 出力 No.33～50
+        /// </summary>
+        public static readonly string[,] IoNameArray = new string[,]
+        {
+            { "RES_ID_IOSIGNAL_5", "" },
+            { "RES_ID_IOSIGNAL_6", "" },
+            { "RES_ID_IOSIGNAL_7", "" },
+            { "RES_ID_IOSIGNAL_8", "" },
+            { "RES_ID_IOSIGNAL_9_PRG2", "RES_ID_IOSIGNAL_9_PRG4" },
+            { "RES_ID_IOSIGNAL_10_PRG1", "RES_ID_IOSIGNAL_10_PRG5" },
+            { "RES_ID_IOSIGNAL_11", "" },
+            { "RES_ID_IOSIGNAL_12", "" },
+            { "RES_ID_IOSIGNAL_13", "" },
+            { "RES_ID_IOSIGNAL_14_SRV_ON", "RES_ID_IOSIGNAL_14_PRG_STOP" },
+            { "RES_ID_IOSIGNAL_15_READY_RET", "RES_ID_IOSIGNAL_15_ROT_STOP" },
+            { "RES_ID_IOSIGNAL_16_ANSWER", "RES_ID_IOSIGNAL_16_CNT_RESET" },
+            { "RES_ID_IOSIGNAL_17", "" },
+            { "RES_ID_IOSIGNAL_18", "" },
+            { "RES_ID_IOSIGNAL_33", "" },
+            { "RES_ID_IOSIGNAL_34", "" },
+            { "RES_ID_IOSIGNAL_35", "" },
+            { "RES_ID_IOSIGNAL_36", "" },
+            { "RES_ID_IOSIGNAL_37", "" },
+            { "RES_ID_IOSIGNAL_38", "" },
+            { "RES_ID_IOSIGNAL_39", "" },
+            { "RES_ID_IOSIGNAL_40", "" },
+            { "RES_ID_IOSIGNAL_41", "" },
+            { "RES_ID_IOSIGNAL_42", "" },
+            { "RES_ID_IOSIGNAL_43", "" },
+            { "RES_ID_IOSIGNAL_44", "" },
+            { "RES_ID_IOSIGNAL_45", "" },
+            { "RES_ID_IOSIGNAL_46_INDEX1", "RES_ID_IOSIGNAL_46_HOME_POS" },
+            { "RES_ID_IOSIGNAL_47_INDEX2", "RES_ID_IOSIGNAL_47_SRV_STATE" },
+            { "RES_ID_IOSIGNAL_48_READY_STATE", "RES_ID_IOSIGNAL_48_TIMING" },
+            { "RES_ID_IOSIGNAL_49", "" },
+            { "RES_ID_IOSIGNAL_50", "" },
+        };
+
+        /// <summary>
+        /// AXD: bit0～13 入力 No.5～18、bit14～16 入力（安全停止、安全入力1・2）、
+        /// bit17～34 出力 No.33～50、bit35 STOモニタ出力
+        /// </summary>
+        public static readonly string[,] IoAxdNameArray = new string[,]
+        {
+            { "RES_ID_IOSIGNAL_5", "" },
+            { "RES_ID_IOSIGNAL_6", "" },
+            { "RES_ID_IOSIGNAL_7", "" },
+            { "RES_ID_IOSIGNAL_8", "" },
+            { "RES_ID_IOSIGNAL_9_PRG2", "RES_ID_IOSIGNAL_9_PRG4" },
+            { "RES_ID_IOSIGNAL_10_PRG1", "RES_ID_IOSIGNAL_10_PRG5" },
+            { "RES_ID_IOSIGNAL_11", "" },
+            { "RES_ID_IOSIGNAL_12", "" },
+            { "RES_ID_IOSIGNAL_13", "" },
+            { "RES_ID_IOSIGNAL_14_SRV_ON", "RES_ID_IOSIGNAL_14_PRG_STOP" },
+            { "RES_ID_IOSIGNAL_15_READY_RET", "RES_ID_IOSIGNAL_15_ROT_STOP" },
+            { "RES_ID_IOSIGNAL_16_ANSWER", "RES_ID_IOSIGNAL_16_CNT_RESET" },
+            { "RES_ID_IOSIGNAL_AXD_17", "" },
+            { "RES_ID_IOSIGNAL_18", "" },
+            { "RES_ID_IOSIGNAL_AXD_19", "" },
+            { "RES_ID_IOSIGNAL_SAFETY1", "" },
+            { "RES_ID_IOSIGNAL_SAFETY2", "" },
+            { "RES_ID_IOSIGNAL_33", "" },
+            { "RES_ID_IOSIGNAL_34", "" },
+            { "RES_ID_IOSIGNAL_35", "" },
+            { "RES_ID_IOSIGNAL_36", "" },
+            { "RES_ID_IOSIGNAL_37", "" },
+            { "RES_ID_IOSIGNAL_38", "" },
+            { "RES_ID_IOSIGNAL_39", "" },
+            { "RES_ID_IOSIGNAL_40", "" },
+            { "RES_ID_IOSIGNAL_41", "" },
+            { "RES_ID_IOSIGNAL_42", "" },
+            { "RES_ID_IOSIGNAL_43", "" },
+            { "RES_ID_IOSIGNAL_44", "" },
+            { "RES_ID_IOSIGNAL_45", "" },
+            { "RES_ID_IOSIGNAL_46_INDEX1", "RES_ID_IOSIGNAL_46_HOME_POS" },
+            { "RES_ID_IOSIGNAL_47_INDEX2", "RES_ID_IOSIGNAL_47_SRV_STATE" },
+            { "RES_ID_IOSIGNAL_48_READY_STATE", "RES_ID_IOSIGNAL_48_TIMING" },
+            { "RES_ID_IOSIGNAL_49", "" },
+            { "RES_ID_IOSIGNAL_50", "" },
+            { "RES_ID_IOSIGNAL_OUTPUT_STO_MONITOR", "" },
+        };
+    }
+}
