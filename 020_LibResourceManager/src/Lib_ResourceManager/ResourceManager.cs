@@ -152,6 +152,8 @@ namespace ResourceManager
 
                 _resDir = new ResourceDictionary();
                 _resDir.Add(DictionaryKey, xmlDataProvider);
+                // 画面の {DynamicResource RES_ID_…} が引けるように文字列をキーで持たせる
+                foreach (System.Xml.XmlNode node in xmlDataProvider.Document.SelectNodes(XPath + "/string")) _resDir[node.Attributes["name"].Value] = node.Attributes["value"].Value;
 
                 Thread.CurrentThread.CurrentCulture = new CultureInfo(lang);
                 Thread.CurrentThread.CurrentUICulture = new CultureInfo(lang);

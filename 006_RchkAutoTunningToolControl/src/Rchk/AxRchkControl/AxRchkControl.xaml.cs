@@ -242,7 +242,7 @@ namespace AxRchkControl
             UpdateRdataView();
 
             // 停止していなければここで終了
-            if (_rchkData.MoveStartAngResult == RchckData.STATUS_TYPE.Progress)
+            if (_rchkData.MoveStartAngResult == RchckData.STATUS_TYPE.Start)
             {
                 return;
             }
@@ -282,7 +282,7 @@ namespace AxRchkControl
             UpdateRdataView();
 
             // 停止していなければここで終了
-            if (_rchkData.RchckStatus == RchckData.STATUS_TYPE.Progress)
+            if (_rchkData.RchckStatus == RchckData.STATUS_TYPE.Start)
             {
                 return;
             }

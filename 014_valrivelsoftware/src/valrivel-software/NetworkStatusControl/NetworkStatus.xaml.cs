@@ -111,7 +111,7 @@ namespace NetworkStatusControl
             if (_isAxdStart)
             {
                 UpdateIOName();
-                _control.Start(StartNo);
+                _control.Start((short)StartNo);
             }
 
         }
