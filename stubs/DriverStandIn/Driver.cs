@@ -223,6 +223,7 @@ namespace DriverStandIn
 
         string Status(int no)
         {
+            if (_status.TryGetValue(no, out var preset)) return preset;                // --param / #PARAM で与えた値はそのまま答える
             switch (no)
             {
                 case 1014: return _resolution.ToString(Inv);                           // 分解能
@@ -231,7 +232,7 @@ namespace DriverStandIn
                 case 1025: return $"{_in:X8} 00000000";                                 // AXD 入力
                 case 1026: return $"{_out:X8} 00000000";                                // AXD 出力
             }
-            return _status.TryGetValue(no, out var v) ? v : no < 1100 ? "0" : null;
+            return no < 1100 ? "0" : null;
         }
 
         string SwitchResolution(string arg)
