@@ -1,5 +1,6 @@
 using ValrivelCommLibrary;
 using Operation1Library.Dialogs;
+using ProgressWindow = MonitorFFTControl.Dialogs.ProgressWindow;
 using System;
 using System.Threading.Tasks;
 using System.Windows;

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Operation1Library
 {
     public static class AutoTurnDefinition
