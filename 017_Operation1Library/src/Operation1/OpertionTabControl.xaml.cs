@@ -24,6 +24,9 @@ namespace Operation1Library
 
             Model = new OpertionTabModel(_resource, _adjustmentControl);
 
+            OperationTab.Header = _resource.getLanguage("RES_ID_RIBBON_OPERATION");
+            AdjustmentTab.Header = _resource.getLanguage("RES_ID_RIBBON_ADJUST");
+            TerminalTab.Header = _resource.getLanguage("RES_ID_TERMINAL_TAB");
             OperationTab.Content = _operation1Control;
             AdjustmentTab.Content = _adjustmentControl;
             TerminalTab.Content = _TerminalTabControl;
