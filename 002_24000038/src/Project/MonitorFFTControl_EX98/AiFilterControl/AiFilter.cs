@@ -705,10 +705,10 @@ namespace AiFilterControl
                 = new List<AiFilterVibData>(MaxNumGain);
             StPeekFreq stPeekFreq = new StPeekFreq();
             //	ゲイン、変換、回帰直線とか付ける処理
-            CreateVibData(pGainAry, stVibDataAry);
+            CreateVibData(pGainAry, stVibDataAry, _filterSetting.DetailSetting);
 
             //	上記を視行して解決
-            if (SerchVib(stVibDataAry, stPeekFreq))
+            if (SerchVib(stVibDataAry, stPeekFreq, _filterSetting.DetailSetting))
             {
                 //	ピークデータからフィルタに入力する値を決定し
                 //	ROMに入力して、RAMに入力
@@ -907,7 +907,7 @@ namespace AiFilterControl
             if (!(StoreFilterPrm(iPrmFreq, RoundDecimalInt(stPeekFreq.dPeekFreq)))) return AI_FILTER_RESULT.ABNORMAL;
 
             //	ノッチフィルタnN(n=1,2)幅指定←ピーク判定点、回帰直線値からQ値求める
-            if (!(StoreFilterPrm(iPrmQuality, CalcQ(stVibDataAry, stPeekFreq)))) return AI_FILTER_RESULT.ABNORMAL;
+            if (!(StoreFilterPrm(iPrmQuality, CalcQ(stVibDataAry, stPeekFreq, _filterSetting.DetailSetting)))) return AI_FILTER_RESULT.ABNORMAL;
 
             return AI_FILTER_RESULT.VIB_EXIST;
         }
@@ -918,11 +918,11 @@ namespace AiFilterControl
         /// <param name="stVibDataAry">振動データ</param>     
         /// <param name="stPeekFreq">ピーク値</param>     
         /// <returns>Q値</returns>
-        private double CalcQ(List<AiFilterVibData> stVibDataAry, StPeekFreq stPeekFreq)
+        internal static double CalcQ(List<AiFilterVibData> stVibDataAry, StPeekFreq stPeekFreq, AiFilterDetailSetting detail)
         {
-            if (NOTCH_Q_SELECT.Q_FIX == GetQValSel())
+            if (NOTCH_Q_SELECT.Q_FIX == GetQValSel(detail))
             {
-                return GetQVal();
+                return GetQVal(detail);
             }
             else
             {
@@ -985,11 +985,11 @@ namespace AiFilterControl
         /// <param name="stVibDataAry">振動データ</param>     
         /// <param name="stPeekFreq">ピークデータ</param>     
         /// <returns>成功失敗</returns>
-        private bool SerchVib(List<AiFilterVibData> stVibDataAry, StPeekFreq stPeekFreq)
+        internal static bool SerchVib(List<AiFilterVibData> stVibDataAry, StPeekFreq stPeekFreq, AiFilterDetailSetting detail)
         {
             //	判定範囲取得
-            int iUpper = GetUpperFreq();    /** 上限値取得 **/
-            int iLower = GetLowerFreq();    /** 下限値取得 **/
+            int iUpper = GetUpperFreq(detail);    /** 上限値取得 **/
+            int iLower = GetLowerFreq(detail);    /** 下限値取得 **/
             int iVibCnt = 0;        //  判定点比較点(回帰直線よりプラス側)
             int iMaxGainPointCnt = 0;	/**  単にゲインがプラスであるカウン **/
             double drTmpDiffDb = 0.0;
@@ -1056,7 +1056,7 @@ namespace AiFilterControl
             {
 
                 stPeekFreq.iVibCnt = iVibCnt;
-                NOTCH_CALC notchCalc = GetNotchFreqSel();
+                NOTCH_CALC notchCalc = GetNotchFreqSel(detail);
                 if (NOTCH_CALC.CALC_MAX == notchCalc ||
                     (NOTCH_CALC.CALC_MAX_DIFF == notchCalc && 0 < iMaxGainPointCnt))
                 {
@@ -1102,32 +1102,32 @@ namespace AiFilterControl
         /// ノッチの周検出数設定取得
         /// </summary>
         /// <returns>ノッチの周検出数設定</returns>
-        private NOTCH_CALC GetNotchFreqSel() { return _filterSetting.DetailSetting.NotchFreq; }
+        private static NOTCH_CALC GetNotchFreqSel(AiFilterDetailSetting detail) { return detail.NotchFreq; }
         /// <summary>
         /// ノッチ周波数判定範囲の下限値
         /// </summary>
         /// <returns>判定範囲の下限値</returns>
-        private int GetLowerFreq() { return _filterSetting.DetailSetting.LowerFreq; }
+        private static int GetLowerFreq(AiFilterDetailSetting detail) { return detail.LowerFreq; }
         /// <summary>
         /// ノッチ周波数判定範囲の上限値
         /// </summary>
         /// <returns>判定範囲の上限値</returns>
-        private int GetUpperFreq() { return _filterSetting.DetailSetting.UpperFreq; }
+        private static int GetUpperFreq(AiFilterDetailSetting detail) { return detail.UpperFreq; }
         /// <summary>
         /// フィルタ検出数設定取得
         /// </summary>
         /// <returns>フィルタ検出数設定</returns>
-        private FILTER_APPLY_NUM GetSigma() { return _filterSetting.DetailSetting.Sigma; }
+        private static FILTER_APPLY_NUM GetSigma(AiFilterDetailSetting detail) { return detail.Sigma; }
         /// <summary>
         /// 単発AIフィルタ画面画面のノッチのQ値選択取得
         /// </summary>
         /// <returns>ノッチのQ値選択</returns>
-        private NOTCH_Q_SELECT GetQValSel() { return _filterSetting.DetailSetting.QSelect; }
+        private static NOTCH_Q_SELECT GetQValSel(AiFilterDetailSetting detail) { return detail.QSelect; }
         /// <summary>
         /// 単発AIフィルタ画面画面のノッチのQ値取得
         /// </summary>
         /// <returns>ノッチのQ値</returns>
-        private double GetQVal() { return _filterSetting.DetailSetting.QVal; }
+        private static double GetQVal(AiFilterDetailSetting detail) { return detail.QVal; }
         /// <summary>
         /// LPFの設定値
         /// </summary>
@@ -1143,8 +1143,8 @@ namespace AiFilterControl
         /// </summary>
         /// <param name="pGainAry">Gain配列</param>        
         /// <param name="stVibDataAry">Gain配列</param>        
-        private void CreateVibData(double[] pGainAry,
-            List<AiFilterVibData> stVibDataAry)
+        internal static void CreateVibData(double[] pGainAry,
+            List<AiFilterVibData> stVibDataAry, AiFilterDetailSetting detail)
         {
             ReglineCorreCoeff stReglineCorreCoeff = new ReglineCorreCoeff();
             for (int i = 0; i < MaxNumGain; i++)
@@ -1171,11 +1171,11 @@ namespace AiFilterControl
             stReglineCorreCoeff.ddBStdDev = Math.Sqrt(stReglineCorreCoeff.dSumdBPow2 / 256 - stReglineCorreCoeff.dAvgdB * stReglineCorreCoeff.dAvgdB);		//	標準偏差
 
             //		較差から回帰直線との較差が何発生しているか検索
-            if (FILTER_APPLY_NUM.NUM_NORMAL == GetSigma())
+            if (FILTER_APPLY_NUM.NUM_NORMAL == GetSigma(detail))
             {
                 stReglineCorreCoeff.ddBStdDev *= 2;
             }
-            else if (FILTER_APPLY_NUM.NUM_LITTLE == GetSigma())
+            else if (FILTER_APPLY_NUM.NUM_LITTLE == GetSigma(detail))
             {
                 stReglineCorreCoeff.ddBStdDev *= 3;
             }
