@@ -863,6 +863,12 @@ namespace PointTableControl
             }
         }
 
+        private void grid_PrepareCellForEdit(object sender, C1.WPF.FlexGrid.CellEditEventArgs e)
+        {
+            // 編集するセルの説明を表示する
+            SetDescription(e.Column, e.Row);
+        }
+
         private void grid_CellEditEnding(object sender, C1.WPF.FlexGrid.CellEditEventArgs e)
         {
 
