@@ -582,7 +582,7 @@ public partial class SegmentProgramControl : UserControl
     {
     }
 
-    public string ConvertToNcCode(bool isAddLast)
+    public string ConvertToNcCode(bool isAddLast = false)
     {
         string ret = string.Empty;
 

@@ -402,7 +402,7 @@ namespace VisualProgramControl
         /// NCコードに変換する
         /// </summary>
         /// <param name="isAddLast">最終コードを付加するか</param>
-        public string ConvertToNcCode(bool isAddLast)
+        public string ConvertToNcCode(bool isAddLast = false)
         {
             var headCode = _xmlTableProgramCode.TableCodes.FirstOrDefault(x => x.CommandSelect == string.Empty && x.IsLastCode == false);
             var lastCode = _xmlTableProgramCode.TableCodes.FirstOrDefault(x => x.CommandSelect == string.Empty && x.IsLastCode == true);

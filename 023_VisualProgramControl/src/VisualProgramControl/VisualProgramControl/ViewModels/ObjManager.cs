@@ -114,7 +114,7 @@ namespace VisualProgramControl.ViewModels
         /// </summary>
         public void Copy()
         {
-            _copyList = _targetObjList;
+            _copyList = _targetObjList.ToList();
         }
 
         /// <summary>

@@ -52,11 +52,11 @@ namespace VisualProgramControl.Models
         /// <param name="resource">リソース</param>
         /// <param name="driverInfo">ドライバ情報</param>
         /// <returns>プログラム</returns>
-        public static Dictionary<int, (string, Control, string)> GetPrgData(Dictionary<int, string> prgDic,
+        public static Dictionary<int, (string note, Control program, string prgMode)> GetPrgData(Dictionary<int, string> prgDic,
             ResourceManager.ResourceManager resource, DriverInfo driverInfo)
         {
             // プログラム情報格納
-            var prgData = new Dictionary<int, (string, Control, string)>();
+            var prgData = new Dictionary<int, (string note, Control program, string prgMode)>();
 
             // プログラム取得
             foreach (var data in prgDic)
