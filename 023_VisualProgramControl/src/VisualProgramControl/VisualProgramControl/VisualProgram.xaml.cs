@@ -898,6 +898,7 @@ namespace VisualProgramControl
                     Manager.CreateDummy(new Size(_pressSample.ActualWidth, _pressSample.ActualHeight), Subtract(pt, _grabOffset), vm, SaveChangeValue);
                     DummyArea.DataContext = Manager.DummyObj;
                     DummyArea.Content = Manager.DummyObj;
+                    DummyArea.Visibility = Visibility.Visible;
                     Manager.SetTempList();
                     return true;
 
@@ -987,6 +988,7 @@ namespace VisualProgramControl
                         Manager.AddTargetObjList();
                         Manager.AddObjSetAreaList();
                     }
+                    DummyArea.Visibility = Visibility.Collapsed;
                     DummyArea.Content = null;
                     DummyArea.DataContext = null;
                     Manager.DeleteDummy();
