@@ -113,10 +113,10 @@ namespace AiGainControl
         {
             switch (_driverInfo.DriverType)
             {
-                case ResourceManager.ResourceManager.MU_TYPE:
-                case ResourceManager.ResourceManager.TS_TYPE:
-                case ResourceManager.ResourceManager.TH_TYPE:
-                case ResourceManager.ResourceManager.XS_TYPE:
+                case var _ when _driverInfo.DriverType == ResourceManager.ResourceManager.MU_TYPE:
+                case var _ when _driverInfo.DriverType == ResourceManager.ResourceManager.TS_TYPE:
+                case var _ when _driverInfo.DriverType == ResourceManager.ResourceManager.TH_TYPE:
+                case var _ when _driverInfo.DriverType == ResourceManager.ResourceManager.XS_TYPE:
                     return true;
                 default:
                     ShowMessage(_resource.getLanguage("RES_ID_NOT_TS_TH_MU_XS_TYPE_MESSAGE"));
@@ -185,7 +185,7 @@ namespace AiGainControl
             }
 
             //MU形式以外の場合
-            var prm1015Out = _valrivelComm.L9_ParamDataOut(1015, isDispProgress: true);
+            var prm1015Out = _valrivelComm.L9_ParamDataOut(1015, true);
             //G1G200区分をOTAセッティングにて確認
             if (!int.TryParse(prm1015Out.Result != CONNECT_RESULT.RESULT_OK ? "FF" : prm1015Out.Value,
                 System.Globalization.NumberStyles.HexNumber, null, out int prm1015Value)) return false;
@@ -624,11 +624,11 @@ namespace AiGainControl
         {
             switch (_driverInfo.DriverType)
             {
-                case ResourceManager.ResourceManager.TS_TYPE:
-                case ResourceManager.ResourceManager.MU_TYPE:
-                case ResourceManager.ResourceManager.XS_TYPE:
-                case ResourceManager.ResourceManager.S_TYPE:
-                case ResourceManager.ResourceManager.GS_TYPE:
+                case var _ when _driverInfo.DriverType == ResourceManager.ResourceManager.TS_TYPE:
+                case var _ when _driverInfo.DriverType == ResourceManager.ResourceManager.MU_TYPE:
+                case var _ when _driverInfo.DriverType == ResourceManager.ResourceManager.XS_TYPE:
+                case var _ when _driverInfo.DriverType == ResourceManager.ResourceManager.S_TYPE:
+                case var _ when _driverInfo.DriverType == ResourceManager.ResourceManager.GS_TYPE:
                     return true;
                 default:
                     return false;
@@ -2435,10 +2435,10 @@ namespace AiGainControl
             //対象機種のパラメータ情報を取得する
             switch (_driverInfo.DriverType)
             {
-                case ResourceManager.ResourceManager.TS_TYPE:
-                case ResourceManager.ResourceManager.TH_TYPE:
-                case ResourceManager.ResourceManager.MU_TYPE:
-                case ResourceManager.ResourceManager.XS_TYPE:
+                case var _ when _driverInfo.DriverType == ResourceManager.ResourceManager.TS_TYPE:
+                case var _ when _driverInfo.DriverType == ResourceManager.ResourceManager.TH_TYPE:
+                case var _ when _driverInfo.DriverType == ResourceManager.ResourceManager.MU_TYPE:
+                case var _ when _driverInfo.DriverType == ResourceManager.ResourceManager.XS_TYPE:
                     paramInfo = _resource.GetXmlParamInfo(_driverInfo.DriverType);
                     break;
             }
@@ -2740,10 +2740,10 @@ namespace AiGainControl
         {
             switch (_driverInfo.DriverType)
             {
-                case ResourceManager.ResourceManager.TS_TYPE:
-                case ResourceManager.ResourceManager.XS_TYPE:
+                case var _ when _driverInfo.DriverType == ResourceManager.ResourceManager.TS_TYPE:
+                case var _ when _driverInfo.DriverType == ResourceManager.ResourceManager.XS_TYPE:
                     return "700";
-                case ResourceManager.ResourceManager.MU_TYPE:
+                case var _ when _driverInfo.DriverType == ResourceManager.ResourceManager.MU_TYPE:
                     return "1500";
                 default:
                     return "0";
@@ -2758,9 +2758,9 @@ namespace AiGainControl
         {
             switch (_driverInfo.DriverType)
             {
-                case ResourceManager.ResourceManager.MU_TYPE:
-                case ResourceManager.ResourceManager.TS_TYPE:
-                case ResourceManager.ResourceManager.XS_TYPE:   // 12：ﾁｭｰﾆﾝｸﾞ＋初回のみ、負荷ｲﾝﾗｲ2倍実施
+                case var _ when _driverInfo.DriverType == ResourceManager.ResourceManager.MU_TYPE:
+                case var _ when _driverInfo.DriverType == ResourceManager.ResourceManager.TS_TYPE:
+                case var _ when _driverInfo.DriverType == ResourceManager.ResourceManager.XS_TYPE:   // 12：ﾁｭｰﾆﾝｸﾞ＋初回のみ、負荷ｲﾝﾗｲ2倍実施
                     return "12";
                 default:    // SGタイプ/GSタイプは「0」
                     return "0";
