@@ -274,6 +274,10 @@ namespace AX_Tools
                         ret = OpenFileBinary(br, FunctionIndex.AXI, false);
                         break;
 
+                    case ".axr":
+                        ret = OpenFileBinary(br, FunctionIndex.AXR, false);
+                        break;
+
                     default:
                         break;
                 }
@@ -565,7 +569,7 @@ namespace AX_Tools
                             Memo = string.Empty
                         };
                         FileAxr.SetData(activeTab);
-                        FileAxr.SaveFileTxt(encoding, fullPath);
+                        FileAxr.SaveFile(encoding, fullPath);
                         break;
 
                     case ".txt":
