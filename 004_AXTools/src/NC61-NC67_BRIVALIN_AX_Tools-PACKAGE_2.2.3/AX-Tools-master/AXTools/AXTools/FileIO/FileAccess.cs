@@ -139,7 +139,7 @@ namespace AX_Tools
         /// <summary>
         /// アプリケーション名
         /// </summary>
-        private readonly string AppName = App.Resource.getLanguage("RES_ID_APPNAME");
+        private string AppName => App.Resource.getLanguage("RES_ID_APPNAME");
         /// <summary>
         /// バージョン
         /// </summary>
