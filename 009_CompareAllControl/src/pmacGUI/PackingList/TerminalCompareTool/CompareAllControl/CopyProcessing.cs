@@ -48,6 +48,8 @@ namespace CompareAllControl
         private ValrivelComm _valrivelComm;
         /// <summary>ドライバー情報</summary>
         private ResourceManager.DriverInfo _driverInfo;
+        /// <summary>指定点テーブルの入力範囲</summary>
+        private PointTableRange _pointRange;
         /// <summary>パラメータ編集データがあるか</summary>
         private bool _hasEditParam = false;
         /// <summary>プログラム編集データがあるか</summary>
@@ -72,6 +74,7 @@ namespace CompareAllControl
             _resource = resource;
             _valrivelComm = valrivelComm;
             _driverInfo = driverInfo;
+            _pointRange = new PointTableRange(driverInfo);
 
             AppName = _resource.getLanguage("RES_ID_APPNAME");
         }
@@ -271,7 +274,7 @@ namespace CompareAllControl
                     // 範囲チェックをしながら編集へコピー
                     GridRowItem.PointTableItem? common = copyList.FirstOrDefault(x => x.IsDriver && x.IsCommon)
                                                          ?? commonList.FirstOrDefault(x=>!x.IsDriver);
-                    if (!CheckRangePoint(ref copyList, common, pointView))
+                    if (!CheckRangePoint(ref copyList, common))
                     {
                         ShowMessage("RES_ID_COPY_SKIP_MESSAGE");
                     }
@@ -293,7 +296,7 @@ namespace CompareAllControl
                     // 範囲チェックをしながらドライバへコピー
                     GridRowItem.PointTableItem? remote = copyList.FirstOrDefault(x => !x.IsDriver && x.IsCommon)
                                                          ?? commonList.FirstOrDefault(x => x.IsDriver);
-                    if (!CheckRangePoint(ref copyList, remote, pointView))
+                    if (!CheckRangePoint(ref copyList, remote))
                     {
                         ShowMessage("RES_ID_COPY_SKIP_MESSAGE");
                     }
@@ -318,9 +321,8 @@ namespace CompareAllControl
         /// </summary>
         /// <param name="copyList">コピー予定一覧</param>
         /// <param name="common">共通設定</param>
-        /// <param name="pointView">指定点編集コントローラー</param>
         private bool CheckRangePoint(ref List<GridRowItem.PointTableItem> copyList
-            , GridRowItem.PointTableItem common, PointTableControl.PointTableControl pointView)
+            , GridRowItem.PointTableItem common)
         {
             if (copyList.Count >= 65)
             {
@@ -340,58 +342,11 @@ namespace CompareAllControl
                     continue;
                 }
 
-                if (int.TryParse(item.PointValue.CommandValue, out int command))
+                if (!CheckRangePoint(item.PointValue, unit1, unit2))
                 {
-                    string value1 = item.PointValue.Value1Value;
-                    string value2 = item.PointValue.Value2Value;
-                    switch (command)
-                    {
-                        case 0:     // OFF
-                        case 1:     // 正転POS
-                        case 2:     // 正転位置
-                        case 3:     // 正転速度
-                        case 4:     // 逆転POS
-                        case 5:     // 逆転位置
-                        case 6:     // 逆転速度
-                            // 位置決め動作
-                            if (!int.TryParse(item.PointValue.Unit1Value, out int unit1Value)
-                                || !int.TryParse(item.PointValue.Unit2Value, out int unit2Value))
-                            {
-                                continue;
-                            }
-
-                            if (!pointView.CheckValue1Range(unit1Value, value1, unit1))
-                            {
-                                continue;
-                            }
-                            if (!pointView.CheckValue2Range(unit2Value, value2, unit2))
-                            {
-                                continue;
-                            }
-                            break;
-                        case 7: // 停止
-                            break;
-                        case 8: // 割出し
-                            if (!pointView.CheckSegmentsRange(value1))
-                            {
-                                continue;
-                            }
-                            break;
-                        case 9: // 回転送り
-                            if (!pointView.CheckGainRange(value1))
-                            {
-                                continue;
-                            }
-                            break;
-                        case 10: // 原点復帰
-                            break;
-                        case 11: // 外部入力点
-                            break;
-                        default:
-                            continue;
-                    }
-                    resultList.Add(item);
+                    continue;
                 }
+                resultList.Add(item);
             }
 
             // リストが変わっていたらスキップ発生
@@ -399,6 +354,71 @@ namespace CompareAllControl
             copyList = resultList;
 
             return result;
+        }
+
+        /// <summary>
+        /// 指定点1件の範囲チェック
+        /// </summary>
+        /// <param name="point">指定点</param>
+        /// <param name="unit1">共通設定の単位1</param>
+        /// <param name="unit2">共通設定の単位2</param>
+        /// <returns>範囲内か</returns>
+        public bool CheckRangePoint(PointTableItem point, int unit1, int unit2)
+        {
+            if (int.TryParse(point.CommandValue, out int command))
+            {
+                string value1 = point.Value1Value;
+                string value2 = point.Value2Value;
+                switch (command)
+                {
+                    case 0:     // OFF
+                    case 1:     // 正転POS
+                    case 2:     // 正転位置
+                    case 3:     // 正転速度
+                    case 4:     // 逆転POS
+                    case 5:     // 逆転位置
+                    case 6:     // 逆転速度
+                        // 位置決め動作
+                        if (!int.TryParse(point.Unit1Value, out int unit1Value)
+                            || !int.TryParse(point.Unit2Value, out int unit2Value))
+                        {
+                            return false;
+                        }
+
+                        if (!_pointRange.CheckValue1Range(unit1Value, value1, unit1))
+                        {
+                            return false;
+                        }
+                        if (!_pointRange.CheckValue2Range(unit2Value, value2, unit2))
+                        {
+                            return false;
+                        }
+                        break;
+                    case 7: // 停止
+                        break;
+                    case 8: // 割出し
+                        if (!_pointRange.CheckSegmentsRange(value1))
+                        {
+                            return false;
+                        }
+                        break;
+                    case 9: // 回転送り
+                        if (!_pointRange.CheckGainRange(value1))
+                        {
+                            return false;
+                        }
+                        break;
+                    case 10: // 原点復帰
+                        break;
+                    case 11: // 外部入力点
+                        break;
+                    default:
+                        return false;
+                }
+                return true;
+            }
+
+            return false;
         }
 
         /// <summary>
@@ -475,31 +495,14 @@ namespace CompareAllControl
                         continue;
                     }
 
-                    if (no == 83)
-                    {
-                        ValrivelCommResult modeResult = _valrivelComm.L21_ModeOut();
-                        if(modeResult.Result != CONNECT_RESULT.Success
-                            && modeResult.Result != CONNECT_RESULT.OccurAlarm)
-                        {
-                            continue;
-                        }
-
-                        if(modeResult.Value == Mode5
-                            || modeResult.Result == CONNECT_RESULT.OccurAlarm)
-                        {
-                            _prm83Result = storePrm83Result.NotStore;
-                            continue;
-                        }
-
-                        _prm83Result = storePrm83Result.Store;
-                    }
-
-                    // ドライバへ書込
-                    ValrivelCommResult result = _valrivelComm.L7_ParamDataIn(no, item.EditData, false);
-                    if (result.Result != CONNECT_RESULT.Success
-                        && result.Result != CONNECT_RESULT.OccurAlarm)
+                    bool? written = WriteParamToDriver(no, item.EditData);
+                    if (written == false)
                     {
                         failure = true;
+                        continue;
+                    }
+                    if (written == null)
+                    {
                         continue;
                     }
 
@@ -525,6 +528,62 @@ namespace CompareAllControl
             {
                 // 書込実施一覧に設定
                 copyList = emptyList;
+            }
+        }
+
+        /// <summary>
+        /// パラメータ1件をドライバへ書込む（83はサーボオフ・アラーム中は書込まない）
+        /// </summary>
+        /// <param name="no">パラメータNo.</param>
+        /// <param name="value">書込む値</param>
+        /// <returns>書込んだ:true 書込みエラー:false 書込まなかった:null</returns>
+        public bool? WriteParamToDriver(int no, string value)
+        {
+            if (no == 83)
+            {
+                ValrivelCommResult modeResult = _valrivelComm.L21_ModeOut();
+                if(modeResult.Result != CONNECT_RESULT.Success
+                    && modeResult.Result != CONNECT_RESULT.OccurAlarm)
+                {
+                    return null;
+                }
+
+                if(modeResult.Value == Mode5
+                    || modeResult.Result == CONNECT_RESULT.OccurAlarm)
+                {
+                    _prm83Result = storePrm83Result.NotStore;
+                    return null;
+                }
+
+                _prm83Result = storePrm83Result.Store;
+            }
+
+            // ドライバへ書込
+            ValrivelCommResult result = _valrivelComm.L7_ParamDataIn(no, value, false);
+            if (result.Result != CONNECT_RESULT.Success
+                && result.Result != CONNECT_RESULT.OccurAlarm)
+            {
+                return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// パラメータ1件をドライバから読出す（20・27・87はRAMの値）
+        /// </summary>
+        /// <param name="no">パラメータNo.</param>
+        /// <returns>読出し結果</returns>
+        public ValrivelCommResult ReadParamFromDriver(int no)
+        {
+            switch (no)
+            {
+                case 20:
+                case 27:
+                case 87:
+                    return _valrivelComm.L9_ParamDataOut(no, true);
+                default:
+                    return _valrivelComm.L9_ParamDataOut(no, false);
             }
         }
 
@@ -576,24 +635,7 @@ namespace CompareAllControl
                         continue;
                     }
 
-                    if (resisteredList != null)
-                    {
-                        if (resisteredList.Contains(item.No))
-                        {
-                            // 削除２重コール対応
-                            ValrivelCommResult r = _valrivelComm.L17_NcProgDel(no);
-                            if (r.Result != CONNECT_RESULT.Success
-                                && r.Result != CONNECT_RESULT.OccurAlarm)
-                            {
-                                failure = true;
-                                continue;
-                            }
-                        }
-                    }
-
-                    // ドライバへ書込
-                    var result = _valrivelComm.L11_NcProgIn(item.EditCode);
-                    if (result.Result != CONNECT_RESULT.Success && result.Result != CONNECT_RESULT.OccurAlarm || result.Value != "0")
+                    if (!WriteProgramToDriver(no, item.EditCode, resisteredList))
                     {
                         failure = true;
                         continue;
@@ -625,6 +667,39 @@ namespace CompareAllControl
         }
 
         /// <summary>
+        /// プログラム1件をドライバへ書込む（登録済みの番号は削除してから書込む）
+        /// </summary>
+        /// <param name="no">プログラムNo.</param>
+        /// <param name="ncCode">NCプログラム（"O番号;"から）</param>
+        /// <param name="resisteredList">ドライバに登録済みのプログラムNo.</param>
+        /// <returns>書込めたか</returns>
+        public bool WriteProgramToDriver(int no, string ncCode, string[]? resisteredList)
+        {
+            if (resisteredList != null)
+            {
+                if (resisteredList.Contains(no.ToString()))
+                {
+                    // 削除２重コール対応
+                    ValrivelCommResult r = _valrivelComm.L17_NcProgDel(no);
+                    if (r.Result != CONNECT_RESULT.Success
+                        && r.Result != CONNECT_RESULT.OccurAlarm)
+                    {
+                        return false;
+                    }
+                }
+            }
+
+            // ドライバへ書込
+            var result = _valrivelComm.L11_NcProgIn(ncCode);
+            if (result.Result != CONNECT_RESULT.Success && result.Result != CONNECT_RESULT.OccurAlarm || result.Value != "0")
+            {
+                return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
         /// 指定点テーブルをドライバへコピー
         /// </summary>
         /// <param name="copyList">書き込み対象リスト</param>
@@ -640,9 +715,6 @@ namespace CompareAllControl
             bool failure = false;
             copyStatus status = copyStatus.Success;
 
-            // 共通設定のパラメータNo.を設定
-            int nextPrm = startParamNo;
-
             try
             {
                 foreach (GridRowItem.PointTableItem item in copyList)
@@ -650,33 +722,9 @@ namespace CompareAllControl
                     int.TryParse(item.No, out int no);
                     PointTableItem pointTableItem = item.PointValue;
 
-                    ValrivelCommResult result;
                     if (item.IsCommon)
                     {
-                        // 起動開始・（ブレーキ出力などでも使ってる）
-                        result = _valrivelComm.L7_ParamDataIn(nextPrm, pointTableItem.CommandValue, false);
-                        if (result.Result != CONNECT_RESULT.Success
-                            && result.Result != CONNECT_RESULT.OccurAlarm)
-                        {
-                            failure = true;
-                            break;
-                        }
-
-                        // 短信・（ブレーキ出力などでも使ってる）
-                        nextPrm++;
-                        result = _valrivelComm.L7_ParamDataIn(nextPrm, pointTableItem.Unit1Value, false);
-                        if (result.Result != CONNECT_RESULT.Success
-                            && result.Result != CONNECT_RESULT.OccurAlarm)
-                        {
-                            failure = true;
-                            break;
-                        }
-
-                        // ストローク量
-                        nextPrm++;
-                        result = _valrivelComm.L7_ParamDataIn(nextPrm, pointTableItem.Unit2Value, false);
-                        if (result.Result != CONNECT_RESULT.Success
-                            && result.Result != CONNECT_RESULT.OccurAlarm)
+                        if (!WriteCommonPointToDriver(pointTableItem))
                         {
                             failure = true;
                             break;
@@ -685,105 +733,9 @@ namespace CompareAllControl
                         continue;
                     }
 
-                    //　パラメータNO
-                    nextPrm = startParamNo + 3;
-                    int pointPrm = nextPrm + (no * 5);
-                    result = _valrivelComm.L7_ParamDataIn(pointPrm, pointTableItem.CommandValue, false);
-                    if (result.Result != CONNECT_RESULT.Success
-                        && result.Result != CONNECT_RESULT.OccurAlarm)
+                    if (!WritePointToDriver(no, pointTableItem, common?.PointValue?.Unit1Value))
                     {
                         failure = true;
-                        break;
-                    }
-
-                    switch (pointTableItem.CommandValue)
-                    {
-                        // 割出し以外は全て書込
-                        case "0": // OFF 
-                        case "1": // 正転POS
-                        case "2": // 正転位置
-                        case "3": // 正転速度
-                        case "4": // 逆転POS
-                        case "5": // 逆転位置
-                        case "6": // 逆転速度
-                            // Unit1
-                            pointPrm++;
-                            result = _valrivelComm.L7_ParamDataIn(pointPrm, pointTableItem.Unit1Value, false);
-                            if (result.Result != CONNECT_RESULT.Success
-                                && result.Result != CONNECT_RESULT.OccurAlarm)
-                            {
-                                failure = true;
-                                break;
-                            }
-
-                            // Unit2
-                            pointPrm++;
-                            result = _valrivelComm.L7_ParamDataIn(pointPrm, pointTableItem.Unit2Value, false);
-                            if (result.Result != CONNECT_RESULT.Success
-                                && result.Result != CONNECT_RESULT.OccurAlarm)
-                            {
-                                failure = true;
-                                break;
-                            }
-
-                            pointPrm++;
-                            // mm→μmの変換
-                            if (pointTableItem.Unit1Value == "1"
-                                || pointTableItem.Unit1Value == "0" && common?.PointValue?.Unit1Value == "1")
-                            {
-                                if (double.TryParse(pointTableItem.Value1Value, out double value1))
-                                {
-                                    pointTableItem.Value1Value = (value1 * 1000).ToString("F0");
-                                }
-                            }
-
-                            // Value1
-                            result = _valrivelComm.L7_ParamDataIn(pointPrm, pointTableItem.Value1Value, false);
-                            if (result.Result != CONNECT_RESULT.Success
-                                && result.Result != CONNECT_RESULT.OccurAlarm)
-                            {
-                                failure = true;
-                                break;
-                            }
-
-                            // mm→μmの変換
-                            pointPrm++;
-                            if (double.TryParse(pointTableItem.Value2Value, out double value2))
-                            {
-                                pointTableItem.Value2Value = (value2 * 1000).ToString("F0");
-                            }
-
-                            // Value2
-                            result = _valrivelComm.L7_ParamDataIn(pointPrm, pointTableItem.Value2Value, false);
-                            if (result.Result != CONNECT_RESULT.Success
-                                && result.Result != CONNECT_RESULT.OccurAlarm)
-                            {
-                                failure = true;
-                                break;
-                            }
-                            break;
-
-                        // 割出し
-                        case "8":
-                        // 回転送り
-                        case "9":
-                            // 次のパラメータNo.へ飛ばす
-                            pointPrm += 3;
-                            // Value1
-                            result = _valrivelComm.L7_ParamDataIn(pointPrm, pointTableItem.Value1Value, false);
-                            if (result.Result != CONNECT_RESULT.Success
-                                && result.Result != CONNECT_RESULT.OccurAlarm)
-                            {
-                                failure = true;
-                                break;
-                            }
-                            break;
-                        default:
-                            break;
-                    }
-
-                    if (failure)
-                    {
                         break;
                     }
 
@@ -811,6 +763,147 @@ namespace CompareAllControl
                 // 書込済一覧に設定
                 copyList = targetList;
             }
+        }
+
+        /// <summary>
+        /// 指定点テーブルの共通設定をドライバへ書込む（パラメータ197～199）
+        /// </summary>
+        /// <param name="pointTableItem">共通設定</param>
+        /// <returns>書込めたか</returns>
+        public bool WriteCommonPointToDriver(PointTableItem pointTableItem)
+        {
+            int nextPrm = startParamNo;
+            ValrivelCommResult result;
+            // 起動開始・（ブレーキ出力などでも使ってる）
+            result = _valrivelComm.L7_ParamDataIn(nextPrm, pointTableItem.CommandValue, false);
+            if (result.Result != CONNECT_RESULT.Success
+                && result.Result != CONNECT_RESULT.OccurAlarm)
+            {
+                return false;
+            }
+
+            // 短信・（ブレーキ出力などでも使ってる）
+            nextPrm++;
+            result = _valrivelComm.L7_ParamDataIn(nextPrm, pointTableItem.Unit1Value, false);
+            if (result.Result != CONNECT_RESULT.Success
+                && result.Result != CONNECT_RESULT.OccurAlarm)
+            {
+                return false;
+            }
+
+            // ストローク量
+            nextPrm++;
+            result = _valrivelComm.L7_ParamDataIn(nextPrm, pointTableItem.Unit2Value, false);
+            if (result.Result != CONNECT_RESULT.Success
+                && result.Result != CONNECT_RESULT.OccurAlarm)
+            {
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// 指定点1件をドライバへ書込む（パラメータ200+5n～204+5n、mm・degは1000倍して書込む）
+        /// </summary>
+        /// <param name="no">点No.</param>
+        /// <param name="pointTableItem">指定点</param>
+        /// <param name="commonUnit1">共通設定の単位1</param>
+        /// <returns>書込めたか</returns>
+        public bool WritePointToDriver(int no, PointTableItem pointTableItem, string? commonUnit1)
+        {
+            ValrivelCommResult result;
+            //　パラメータNO
+            int nextPrm = startParamNo + 3;
+            int pointPrm = nextPrm + (no * 5);
+            result = _valrivelComm.L7_ParamDataIn(pointPrm, pointTableItem.CommandValue, false);
+            if (result.Result != CONNECT_RESULT.Success
+                && result.Result != CONNECT_RESULT.OccurAlarm)
+            {
+                return false;
+            }
+
+            switch (pointTableItem.CommandValue)
+            {
+                // 割出し以外は全て書込
+                case "0": // OFF 
+                case "1": // 正転POS
+                case "2": // 正転位置
+                case "3": // 正転速度
+                case "4": // 逆転POS
+                case "5": // 逆転位置
+                case "6": // 逆転速度
+                    // Unit1
+                    pointPrm++;
+                    result = _valrivelComm.L7_ParamDataIn(pointPrm, pointTableItem.Unit1Value, false);
+                    if (result.Result != CONNECT_RESULT.Success
+                        && result.Result != CONNECT_RESULT.OccurAlarm)
+                    {
+                        return false;
+                    }
+
+                    // Unit2
+                    pointPrm++;
+                    result = _valrivelComm.L7_ParamDataIn(pointPrm, pointTableItem.Unit2Value, false);
+                    if (result.Result != CONNECT_RESULT.Success
+                        && result.Result != CONNECT_RESULT.OccurAlarm)
+                    {
+                        return false;
+                    }
+
+                    pointPrm++;
+                    // mm→μmの変換
+                    if (pointTableItem.Unit1Value == "1"
+                        || pointTableItem.Unit1Value == "0" && commonUnit1 == "1")
+                    {
+                        if (double.TryParse(pointTableItem.Value1Value, out double value1))
+                        {
+                            pointTableItem.Value1Value = (value1 * 1000).ToString("F0");
+                        }
+                    }
+
+                    // Value1
+                    result = _valrivelComm.L7_ParamDataIn(pointPrm, pointTableItem.Value1Value, false);
+                    if (result.Result != CONNECT_RESULT.Success
+                        && result.Result != CONNECT_RESULT.OccurAlarm)
+                    {
+                        return false;
+                    }
+
+                    // mm→μmの変換
+                    pointPrm++;
+                    if (double.TryParse(pointTableItem.Value2Value, out double value2))
+                    {
+                        pointTableItem.Value2Value = (value2 * 1000).ToString("F0");
+                    }
+
+                    // Value2
+                    result = _valrivelComm.L7_ParamDataIn(pointPrm, pointTableItem.Value2Value, false);
+                    if (result.Result != CONNECT_RESULT.Success
+                        && result.Result != CONNECT_RESULT.OccurAlarm)
+                    {
+                        return false;
+                    }
+                    break;
+
+                // 割出し
+                case "8":
+                // 回転送り
+                case "9":
+                    // 次のパラメータNo.へ飛ばす
+                    pointPrm += 3;
+                    // Value1
+                    result = _valrivelComm.L7_ParamDataIn(pointPrm, pointTableItem.Value1Value, false);
+                    if (result.Result != CONNECT_RESULT.Success
+                        && result.Result != CONNECT_RESULT.OccurAlarm)
+                    {
+                        return false;
+                    }
+                    break;
+                default:
+                    break;
+            }
+
+            return true;
         }
 
         /// <summary>
@@ -843,18 +936,7 @@ namespace CompareAllControl
                         continue;
                     }
                     // ドライバは設定の再取得を行う
-                    ValrivelCommResult reseltData;
-                    switch (no)
-                    {
-                        case 20:
-                        case 27:
-                        case 87:
-                            reseltData = _valrivelComm.L9_ParamDataOut(no, true);
-                            break;
-                        default:
-                            reseltData = _valrivelComm.L9_ParamDataOut(no, false);
-                            break;
-                    }
+                    ValrivelCommResult reseltData = ReadParamFromDriver(no);
 
                     if (reseltData.Result != CONNECT_RESULT.Success)
                     {
@@ -1028,7 +1110,7 @@ namespace CompareAllControl
         /// </summary>
         /// <param name="pointData">読出し結果格納用</param>
         /// <returns>共通設定内容</returns>
-        private PointTableItem? ReadCommonPointTable(PointTableItem pointData)
+        public PointTableItem? ReadCommonPointTable(PointTableItem pointData)
         {
             // 起動開始
             int prm = startParamNo;
@@ -1071,7 +1153,7 @@ namespace CompareAllControl
         /// <param name="pointNo">点No.</param>
         /// <param name="commonUnit1">共通設定Unit1</param>
         /// <returns>指定点テーブル内容</returns>
-        private PointTableItem? ReadPointTable(PointTableItem pointData, int pointNo, string? commonUnit1)
+        public PointTableItem? ReadPointTable(PointTableItem pointData, int pointNo, string? commonUnit1)
         {
             // パラメータNO
             int prm = startParamNo + 3 + (5 * pointNo);
