@@ -10,7 +10,7 @@ namespace AX_Tools.Tests
     /// <summary>
     /// ドライバのスタンドイン（stubs/DriverStandIn）を、socat の擬似端末ペアの片側（axB）で起動し、
     /// もう片側（axA = Port）に接続済みの ValrivelComm を用意する。Dispose で両方を終わらせる。
-    /// 使い方: using var driver = DriverStandInFixture.Start("Ver4.20GS3", "--param", "1019=8");
+    /// 使い方: using var driver = DriverStandInFixture.Start("Ver4.20.GS3", "--param", "1019=8");
     /// options はスタンドインの起動オプション（--param n=v, --alarm code, --ram addr=hex, --in hex, --out hex,
     /// --serial S, --io-interval ms）。
     /// 注意: Linux の擬似端末は一度閉じると SerialPort で開き直せない（奇数パリティの設定が半端に残り

@@ -23,7 +23,7 @@ namespace AX_Tools.Tests
 
         [Theory]
         // TS 等は標準単位値（L80 66/67、1 点あたりのパルス）、旧機種は内部値（L20/L15、1/16 パルス）
-        [InlineData("Ver4.20GS3", "TS type", 1)]
+        [InlineData("Ver4.20.GS3", "TS type", 1)]
         [InlineData("Ver3.60A", "S type", 16)]
         public void Measure_Standard_CommandAndSpeedOfTheMove(string rom, string driverType, int scale)
         {
@@ -72,7 +72,7 @@ namespace AX_Tools.Tests
         [Fact]
         public void Measure_NoTriggerTimesOut_UnansweredWaveFailsTheRead()
         {
-            using var driver = DriverStandInFixture.Start("Ver4.20GS3");
+            using var driver = DriverStandInFixture.Start("Ver4.20.GS3");
             var measure = new SpeedWaveMeasure(driver.Comm, new DriverInfo("TS type"));
             driver.MuteNext();
             Assert.Equal(CONNECT_RESULT.TIMEOUT_ERR, measure.WaitTrigger(200));
