@@ -135,7 +135,7 @@ namespace AX_Tools.Tests
         [Fact]
         public void RestoreParam_CancelRestoresAllAndReflectKeepsTheGains()
         {
-            using var driver = DriverStandInFixture.Start("Ver4.20GS3", "--param", "1=3", "--param", "19=500", "--param", "81=2.5");
+            using var driver = DriverStandInFixture.Start("Ver4.20.GS3", "--param", "1=3", "--param", "19=500", "--param", "81=2.5");
             var resource = (RM)RuntimeHelpers.GetUninitializedObject(typeof(RM));
             typeof(RM).GetField("_valrivelComm", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(resource, driver.Comm);
             var restore = new RestoreParamManager(resource);

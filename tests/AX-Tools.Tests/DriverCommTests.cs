@@ -11,7 +11,7 @@ namespace AX_Tools.Tests
     // ドライバとの通信の各ジョブを、擬似端末の先のスタンドインに対して ValrivelComm 経由で確かめる
     public class DriverCommTests
     {
-        private const string TS = "Ver4.20GS3";
+        private const string TS = "Ver4.20.GS3";
 
         public DriverCommTests()
         {
@@ -198,7 +198,7 @@ namespace AX_Tools.Tests
         [InlineData("Ver3.65GS.A", "1", nameof(ResourceManager.ResourceManager.GS_TYPE))]
         [InlineData(TS, "5", nameof(ResourceManager.ResourceManager.TS_TYPE))]
         [InlineData(TS, "8", nameof(ResourceManager.ResourceManager.TH_TYPE))]
-        [InlineData("Ver7.10X", "1", nameof(ResourceManager.ResourceManager.XS_TYPE))]
+        [InlineData("Ver7.10.X", "1", nameof(ResourceManager.ResourceManager.XS_TYPE))]
         [InlineData("Ver1.00MU", "1", nameof(ResourceManager.ResourceManager.MU_TYPE))]
         [InlineData("Ver1.00AXD", "5", nameof(ResourceManager.ResourceManager.AXDM_TYPE_540672))]
         public void DriverTypeManager_ClassifiesTheRomVersionsTheDriverPosesAs(string rom, string driverVersion, string expectedField)

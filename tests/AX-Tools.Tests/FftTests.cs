@@ -46,7 +46,7 @@ namespace AX_Tools.Tests
         [Fact]
         public void Measurement_ReadsSpeedWaveAfterTrigger_TestModeEndsInServoOff_FilterRoundTrip()
         {
-            const string ts = "Ver4.20GS3";
+            const string ts = "Ver4.20.GS3";
             using var driver = DriverStandInFixture.Start(ts, "--serial", "7654321");
             var comm = driver.Comm;
             var measurement = new FftMeasurement(comm);

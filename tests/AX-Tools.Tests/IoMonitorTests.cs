@@ -18,7 +18,7 @@ namespace AX_Tools.Tests
 
         [Theory]
         // 標準: 入力 bit0,2,13 と出力 bit1,3,16,17 → ReadData = 入力(14bit) | 出力 << 14
-        [InlineData("Ver4.20GS3", "TS type", "2005", "3000A", new[] { 0, 2, 13, 15, 17, 30, 31 }, new[] { 1, 14, 16 })]
+        [InlineData("Ver4.20.GS3", "TS type", "2005", "3000A", new[] { 0, 2, 13, 15, 17, 30, 31 }, new[] { 1, 14, 16 })]
         // AXD（L80 40 で取りに行く）: 入力 bit0,14-16 と出力 bit1,18 → ReadAxdData = 出力 << 17 | 入力(17bit)
         [InlineData("Ver1.00AXD", "AXD-M type", "1C001", "40002", new[] { 0, 14, 15, 16, 18, 35 }, new[] { 1, 13, 17 })]
         public void Monitor_StartReceiveStop_SamplesArriveDecoded(string rom, string driverType, string inHex, string outHex, int[] onBits, int[] offBits)

@@ -12,7 +12,7 @@ namespace AX_Tools.Tests
     // 運転・調整パネル（017）のロジック: 試運転設定（スタンドインに対して）、エラーメッセージ、オートチューニングの表
     public class OperationTests
     {
-        private const string TS = "Ver4.20GS3";
+        private const string TS = "Ver4.20.GS3";
 
         public OperationTests()
         {

@@ -16,7 +16,7 @@ namespace AX_Tools.Tests
     // R-check (006)・信号 I/O (021)・ネットワークステータス (014) の画面が使うエンジンを、スタンドインに対して確かめる
     public class ScreenEngineTests
     {
-        private const string TS = "Ver4.20GS3";
+        private const string TS = "Ver4.20.GS3";
         private const string AXD = "Ver1.00AXD";
 
         public ScreenEngineTests()
