@@ -165,8 +165,18 @@ namespace AX_Tools.Views
                 return;
             }
             tab.ChangeControl(this.ribbon.SelectedIndex);
-            this._operationPanel.SetAdjustmentDriverType(tab.GetDriverInfo().DriverType);
-            this._operationPanel.SetEnabled(tab == this._onlineTab && App.ValrivelComm.IsOpen());
+            string driverType = tab.GetDriverInfo().DriverType;
+            if (tab == this._onlineTab && App.ValrivelComm.IsOpen() && _resource.DriverStatusClass != null)
+            {
+                // オンラインのタブ：ドライバの状態を表示して操作可能にする
+                this._operationPanel.SetAdjustmentDriverType(driverType);
+                this._operationPanel.UpdateInfo(_resource.DriverStatusClass);
+                this._operationPanel.SetEnabled(true);
+            }
+            else
+            {
+                this._operationPanel.SetOffLineImage(driverType);
+            }
             UpdateStatus();
         }
         #endregion
