@@ -110,7 +110,7 @@ namespace AX_Tools.Views
         }
 
         /// <summary>選択中のタブ</summary>
-        public DockTabItem ActiveTab => this.dockTabs.SelectedItem as DockTabItem;
+        public DockTabItem ActiveTab => this.dockTabs?.SelectedItem as DockTabItem;
 
         /// <summary>サイドパネル</summary>
         public OpertionTabControl OperationPanel => this._operationPanel;
