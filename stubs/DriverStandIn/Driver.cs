@@ -182,11 +182,7 @@ namespace DriverStandIn
                 case "S7": _alarms.Clear(); return One("0");
                 case "S8": case "S10": return One("0");
                 // スタンドイン専用（実機には無い）: アラーム発生、次の n コマンドに応答しない、パラメータ設定、入出力信号
-                case "#ALARM": RaiseAlarm(arg); return One("0");
                 case "#MUTE": _mute = Int(arg, out int m) ? m : 1; return One("0");
-                case "#PARAM": return One(arg.Split(' ') is { Length: 2 } p && Int(p[0], out int no) ? Set(() => SetParam(no, p[1])) : "*");
-                case "#IN": return One(Hex(arg, out uint i) ? Set(() => _in = i) : "*");
-                case "#OUT": return One(Hex(arg, out uint o) ? Set(() => _out = o) : "*");
                 default: return One("*");
             }
         }
@@ -223,7 +219,7 @@ namespace DriverStandIn
 
         string Status(int no)
         {
-            if (_status.TryGetValue(no, out var preset)) return preset;                // --param / #PARAM で与えた値はそのまま答える
+            if (_status.TryGetValue(no, out var preset)) return preset;                // --param で与えた値はそのまま答える
             switch (no)
             {
                 case 1014: return _resolution.ToString(Inv);                           // 分解能

@@ -10,8 +10,7 @@
 //   --in hex / --out hex  入力・出力信号
 //   --io-interval ms    I/O モニタの周期（既定 100）
 // 起動してポートを開くと標準出力に READY と書く。
-// スタンドイン専用コマンド（実機には無い）: "#ALARM code", "#MUTE n"（次の n コマンドに応答しない）,
-//   "#PARAM n v", "#IN hex", "#OUT hex"。いずれも "0" と答える。
+// スタンドイン専用コマンド（実機には無い）: "#MUTE n"（次の n コマンドに応答しない）。"0" と答える。
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -77,17 +77,8 @@ namespace AX_Tools.Tests
             }
         }
 
-        /// <summary>スタンドイン専用コマンド（"#ALARM 71", "#MUTE 1", "#PARAM 1020 2", "#IN 1234", "#OUT 8000"）</summary>
-        public ValrivelCommResult Send(string standInCommand) => Comm.commandSendForSingle(standInCommand);
-
-        /// <summary>アラームを発生させる（S7 で解除される）</summary>
-        public void RaiseAlarm(string code) => Send("#ALARM " + code);
-
         /// <summary>次の count 個のコマンドに応答させない（TIMEOUT_ERR を起こす）</summary>
-        public void MuteNext(int count = 1) => Send("#MUTE " + count);
-
-        /// <summary>パラメータ（1000 番台のステータスも）を直接設定する</summary>
-        public void SetParam(int no, string value) => Send($"#PARAM {no} {value}");
+        public void MuteNext(int count = 1) => Comm.commandSendForSingle("#MUTE " + count);
 
         private static Process Launch(string file, bool readOutput, params string[] args)
         {

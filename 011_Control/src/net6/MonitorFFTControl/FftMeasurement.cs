@@ -14,8 +14,6 @@ namespace MonitorFFTControl
     /// </summary>
     public class FftMeasurement
     {
-        /** 速度波形の点数 */
-        public const int WaveNum = 1000;
         /** FFT点数 2^FftBit（1000点の後ろは0で埋める） */
         public const int FftBit = 10;
         /** FFT計測のサンプリング周期[ms]（1024点 × 0.25ms = 0.256s → 周波数分解能 1/0.256 Hz） */
