@@ -44,10 +44,14 @@ namespace AX_Tools.Tests
         public void ParamFiles_LookUpEveryNumberByPosition_CombosAndRangesHold()
         {
             var zip = Open();
-            var ja = zip.GetFileData_XML("Settings/Strings_ja-JP.xml");
-            var en = zip.GetFileData_XML("Settings/Strings_en-US.xml");
+            // 五言語の文字列ファイルはどれも ja-JP と同じキーを持つ
+            var langs = new[] { "ja-JP", "en-US", "ko-KR", "zh-TW", "zh-CN" }.Select(l => zip.GetFileData_XML("Settings/Strings_" + l + ".xml")).ToList();
+            var en = langs[1];
             string Text(System.Xml.XmlDocument doc, string key) =>
                 doc.SelectSingleNode("strings/string[@name='" + key + "']")?.Attributes["value"].Value;
+            IEnumerable<string> Keys(System.Xml.XmlDocument doc) =>
+                doc.SelectNodes("strings/string").Cast<System.Xml.XmlNode>().Select(n => n.Attributes["name"].Value);
+            foreach (var doc in langs) Assert.Equal(Keys(langs[0]), Keys(doc));
 
             var files = Entries("Settings/Param/");
             Assert.NotEmpty(files);
@@ -59,14 +63,12 @@ namespace AX_Tools.Tests
                 {
                     XmlParam param = info.GetParamInfo(no);
                     Assert.Equal(no.ToString(), param.ParameterNo);
-                    Assert.NotNull(Text(ja, param.Name));
-                    Assert.NotNull(Text(en, param.Name));
+                    Assert.NotNull(Text(langs[0], param.Name));
                     if (param.Unit != string.Empty) Assert.NotNull(Text(en, param.Unit));
                     if (param.CmbSelectValue != "-1")
                     {
                         int values = param.CmbSelectValue.Split('|').Length;
-                        Assert.Equal(values, Text(ja, param.CmbSelectLabelId).Split('|').Length);
-                        Assert.Equal(values, Text(en, param.CmbSelectLabelId).Split('|').Length);
+                        foreach (var doc in langs) Assert.Equal(values, Text(doc, param.CmbSelectLabelId).Split('|').Length);
                         Assert.Contains(param.InitValueIntStr, param.CmbSelectValue.Split('|'));
                     }
                     else if (param.ValueType == info.ValueTypeInt)
