@@ -6,8 +6,10 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 
 namespace DriverStandIn
 {
@@ -20,6 +22,7 @@ namespace DriverStandIn
         const int MaxAxdSamples = 200;
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
         static readonly string[] AlarmMarked = { "L7", "L7M", "L70", "L70M", "L11", "L17", "L18", "L21" };
+        static readonly Dictionary<string, Dictionary<int, string>> Factory = new Dictionary<string, Dictionary<int, string>>();
 
         readonly object _lock = new object();
         readonly Dictionary<int, string> _memoryPrm = new Dictionary<int, string>();   // L7 で書く不揮発側
@@ -214,7 +217,22 @@ namespace DriverStandIn
             if (!Int(arg, out int no) || no < 1) return "*";
             if (no >= 1000) return Status(no) ?? "*";
             if (no > 999) return "*";
-            return (ram ? _ramPrm : _memoryPrm).TryGetValue(no, out var v) ? v : "0";
+            return (ram ? _ramPrm : _memoryPrm).TryGetValue(no, out var v) ? v : FactoryValue(no);
+        }
+
+        // 工場出荷値: プログラムのパラメータ定義（020 Settings/Param/*.xml、ビルドが出力の Param/ に写す）の初期値。
+        // ファイルは TypeFile.xml の種別ごとの割当て（TS/TH/MU: T、XS、AXD は分解能で AXD/AXD_E、ほかは S）
+        string FactoryValue(int no)
+        {
+            string file = IsAxd ? (_resolution == 2097152 ? "Param_AXD_E" : "Param_AXD")
+                : RomVersion.Contains("MU") || RomVersion.Contains("GS3") ? "Param_T"
+                : RomVersion.Contains("X") ? "Param_XS" : "Param_S";
+            if (!Factory.TryGetValue(file, out var values))
+            {
+                values = Factory[file] = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Param", file + ".xml")).Root.Elements("parameter")
+                    .ToDictionary(p => (int)p.Attribute("parameter_no"), p => (string)(p.Attribute("init_value_int") ?? p.Attribute("init_value_double")));
+            }
+            return values.TryGetValue(no, out var v) ? v : "0";
         }
 
         string Status(int no)
@@ -329,7 +347,7 @@ namespace DriverStandIn
         long Pos => _jogDir == 0 ? _pos
             : _jogFrom + _jogDir * (long)(JogSpeed * _resolution / 60.0 * (DateTime.UtcNow - _jogStart).TotalSeconds);
 
-        // JOG 速度 [min-1] はパラメータ 14（速度）。未設定なら 10
+        // JOG 速度 [min-1] はパラメータ 14（速度）。0 なら 10
         double JogSpeed => double.TryParse(ReadParam("14", true), NumberStyles.Float, Inv, out double v) && v > 0 ? v : 10;
 
         string StartJog(int dir)

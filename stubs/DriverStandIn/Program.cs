@@ -5,6 +5,7 @@
 // 使い方: DriverStandIn <port> <ROM version> [options]
 //   --serial S          L89 のシリアル番号
 //   --param n=v         パラメータ（1000 番台のステータスも）の初期値。例 --param 1019=8
+//                       （与えないパラメータはプログラムのパラメータ定義 Settings/Param/*.xml の初期値）
 //   --alarm code        起動時から発生中のアラーム（S7 で解除）
 //   --ram addr=hex      RAM の内容（L99 / L2）。例 --ram FFFF83B0=1E04
 //   --in hex / --out hex  入力・出力信号

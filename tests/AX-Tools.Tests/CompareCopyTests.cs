@@ -1,5 +1,9 @@
+using System;
 using System.Globalization;
+using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
+using AX_Tools.Models;
 using CompareAllControl;
 using CompareAllControl.GridRowItem;
 using ResourceManager;
@@ -53,6 +57,27 @@ namespace AX_Tools.Tests
             Assert.False(ParamMatch("10", "1"));
             Assert.False(ParamMatch("1.5", "1.55"));
             Assert.False(ParamMatch("3", null));
+        }
+
+        [Fact]
+        public void CompareParams_FreshDriver_EveryRowShowsTheDriverValue()
+        {
+            var zip = new ZipFileOperation();
+            Assert.True(zip.ZipFileOpen(Path.Combine(AppContext.BaseDirectory, "Settings.dat"), "unused"));
+            LanguageXmlSettings.Initialize(zip, "Settings/Strings_ja-JP.xml");
+            var info = zip.DeserializeZipFile_FileName<XmlParamInfo>("Settings/Param/Param_T.xml");
+            using var driver = DriverStandInFixture.Start(TS);
+            Assert.True(new DriverTransfer(Resource(), driver.Comm, new DriverInfo(RM.TS_TYPE), null, default).ReadParam(info));
+
+            // 比較画面の CompareParam と同じ行（表示・書込みできるパラメータ、編集側は未変更で空）: 選択型もドライバの値を選択肢で表示する
+            foreach (XmlParam param in info.Parameters.Where(x => x.Show && x.Write))
+            {
+                var item = new ParamItem(Resource(), param);
+                item.SetDriverData(param.TempValue);
+                item.SetEditData(null);
+                item.CompareParam();
+                Assert.False(string.IsNullOrEmpty(item.DispDriverData), param.ParameterNo);
+            }
         }
 
         [Fact]

@@ -26,7 +26,7 @@ namespace AX_Tools.Tests
             using var driver = DriverStandInFixture.Start(rom, "--in", inHex, "--out", outHex, "--io-interval", "50",
                 "--serial", "1234567", "--param", "36=4", "--param", "52=1", "--param", "58=11");
             var control = new Control(driver.Comm, new DriverInfo(driverType));
-            Assert.Equal(new short[] { 4, 1, 0, 0, 0, 0, 11 }, control.ReadIoParam());
+            Assert.Equal(new short[] { 4, 1, 1, 0, 0, 0, 11 }, control.ReadIoParam());
 
             Assert.Equal(CONNECT_RESULT.SUCCESS, control.Start().Result);
             Assert.True(driver.Comm.IsIoMonitorWork());

@@ -22,12 +22,12 @@ namespace AX_Tools.Tests
         [Fact]
         public void TempTestRun_DisablesEmergencyStopAndServoOnInputInRamOnly_ServoOffThenM1()
         {
-            using var driver = DriverStandInFixture.Start(TS);
+            using var driver = DriverStandInFixture.Start(TS, "--param", "52=0");   // 入力 14 はサーボオン入力
             var comm = driver.Comm;
 
             Assert.Equal(OPERATION_RESULT.SUCCESS, new SettingTestRun(comm).SetTempInvalidEmergencyStop(Operation1Control.MODE_M5, false));
             Assert.Equal("M5", comm.L21_ModeOut().Value);
-            Assert.Equal(("2", "0"), (comm.L9_ParamDataOut(23, true).Value, comm.L9_ParamDataOut(23).Value));
+            Assert.Equal(("2", "1"), (comm.L9_ParamDataOut(23, true).Value, comm.L9_ParamDataOut(23).Value));
             Assert.Equal(("999", "0"), (comm.L9_ParamDataOut(52, true).Value, comm.L9_ParamDataOut(52).Value));
 
             Assert.Equal(OPERATION_RESULT.OK, new SettingTestRun(comm).SetTempInvalidEmergencyStop(Operation1Control.MODE_M5, true));
