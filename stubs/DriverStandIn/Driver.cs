@@ -20,6 +20,7 @@ namespace DriverStandIn
         const double LagSec = 0.005;       // 実速度の追従遅れ（一次遅れ時定数）[s]
         const int InternalScale = 16;      // 内部値（L15/L20）は 1/16 パルス単位
         const int MaxAxdSamples = 200;
+        const int MonitorTimePrm = 1011;   // モニタ時間: 1000 番台で唯一プログラムが書く（AI ゲインが L7M で）
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
         static readonly string[] AlarmMarked = { "L7", "L7M", "L70", "L70M", "L11", "L17", "L18", "L21" };
         static readonly Dictionary<string, Dictionary<int, string>> Factory = new Dictionary<string, Dictionary<int, string>>();
@@ -202,10 +203,15 @@ namespace DriverStandIn
         string WriteParam(string arg, bool toMemory)
         {
             var a = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            if (a.Length != 2 || !Int(a[0], out int no) || no < 1 || no > 999
+            if (a.Length != 2 || !Int(a[0], out int no) || no < 1 || (no > 999 && no != MonitorTimePrm)
                 || !double.TryParse(a[1], NumberStyles.Float, Inv, out _))
             {
                 return "*";
+            }
+            if (no == MonitorTimePrm)
+            {
+                _status[no] = a[1];
+                return "0";
             }
             _ramPrm[no] = a[1];
             if (toMemory) _memoryPrm[no] = a[1];
@@ -241,6 +247,7 @@ namespace DriverStandIn
             switch (no)
             {
                 case 1014: return _resolution.ToString(Inv);                           // 分解能
+                case 1015: return "00";                                                 // ゲイン切換スイッチ G1・G2（各 1 桁、どちらも 0）
                 case 1022: return (Servo ? 1 : 0).ToString("X4");                       // サーボ状態
                 case 1024: return "00" + ((_brake ? 1 : 0) | (Servo ? 2 : 0)).ToString("X2") + new string('0', 14); // AXD ポート
                 case 1025: return $"{_in:X8} 00000000";                                 // AXD 入力
