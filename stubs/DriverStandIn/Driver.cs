@@ -22,7 +22,8 @@ namespace DriverStandIn
         const int MaxAxdSamples = 200;
         const int MonitorTimePrm = 1011;   // モニタ時間: 1000 番台で唯一プログラムが書く（AI ゲインが L7M で）
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
-        static readonly string[] AlarmMarked = { "L7", "L7M", "L70", "L70M", "L11", "L17", "L18", "L21" };
+        // アラーム発生中に "!" を付ける応答: プログラムがそれを受け付ける書込み（CopyProcessing）だけ
+        static readonly string[] AlarmMarked = { "L7", "L11", "L17" };
         static readonly Dictionary<string, Dictionary<int, string>> Factory = new Dictionary<string, Dictionary<int, string>>();
 
         readonly object _lock = new object();
@@ -115,8 +116,8 @@ namespace DriverStandIn
                 string arg = sp < 0 ? "" : command.Substring(sp + 1).Trim();
                 var lines = Dispatch(head, arg);
 
-                // アラーム発生中は、ドライバを変えるコマンドと L21 の応答の頭に "!" が付く
-                if (_alarms.Count > 0 && (AlarmMarked.Contains(head) || head.StartsWith("M") || head.StartsWith("S")))
+                // アラーム発生中は、書込み（L7, L11, L17）の応答の頭に "!" が付く
+                if (_alarms.Count > 0 && AlarmMarked.Contains(head))
                 {
                     lines = lines.Select(l => "!" + l).ToArray();
                 }

@@ -89,19 +89,20 @@ namespace AX_Tools.Tests
         }
 
         [Fact]
-        public void Alarm_MarksRepliesAsOccurAlarmUntilReset()
+        public void Alarm_MarksWritesAsOccurAlarmUntilReset_ModeReadsPlain()
         {
             using var driver = DriverStandInFixture.Start(TS, "--alarm", "71");
             var comm = driver.Comm;
             var written = comm.L7_ParamDataIn(14, "5");
             Assert.Equal((CONNECT_RESULT.OccurAlarm, "0"), (written.Result, written.Value));
-            Assert.Equal((CONNECT_RESULT.OccurAlarm, "M1"), (comm.L21_ModeOut().Result, comm.L21_ModeOut().Value));
+            // L21 に印は無い: 運転パネルはモードを読んでから AlarmCheck（L1）でアラームを知らせる
+            Assert.Equal((CONNECT_RESULT.SUCCESS, "M1"), (comm.L21_ModeOut().Result, comm.L21_ModeOut().Value));
             var alarm = comm.L1_AlarmNumOut();
             Assert.Equal(CONNECT_RESULT.SUCCESS, alarm.Result);
             Assert.NotEqual(DriverStatusClass.NO_ALARM, alarm.Value);
 
             Assert.Equal(CONNECT_RESULT.SUCCESS, comm.S7_AlarmReset().Result);
-            Assert.Equal(CONNECT_RESULT.SUCCESS, comm.L21_ModeOut().Result);
+            Assert.Equal(CONNECT_RESULT.SUCCESS, comm.L7_ParamDataIn(14, "5").Result);
             Assert.Equal(DriverStatusClass.NO_ALARM, comm.L1_AlarmNumOut().Value);
         }
 
