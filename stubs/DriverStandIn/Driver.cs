@@ -20,6 +20,7 @@ namespace DriverStandIn
         const double LagSec = 0.005;       // 実速度の追従遅れ（一次遅れ時定数）[s]
         const int InternalScale = 16;      // 内部値（L15/L20）は 1/16 パルス単位
         const int MaxAxdSamples = 200;
+        const int MaxWaveLine = 960;       // 1 行の波形（L80 41～47）の長さ: 9600bps（1 文字 10bit）で 1 秒、プログラムの待ち 3 秒の内
         const int MonitorTimePrm = 1011;   // モニタ時間: 1000 番台で唯一プログラムが書く（AI ゲインが L7M で）
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
         // アラーム発生中に "!" を付ける応答: プログラムがそれを受け付ける書込み（CopyProcessing）だけ
@@ -412,9 +413,19 @@ namespace DriverStandIn
             return wave;
         }
 
-        // 物理単位 [min-1]（分解能から計算）を「個数 値 値 …」の 1 行で
-        string Physical(bool command) =>
-            Samples + string.Concat(Wave(command).Select(v => " " + Math.Round(v * 60.0 / (_resolution * SampleSec)).ToString(Inv)));
+        // 物理単位 [min-1]（分解能から計算）を「個数 値 値 …」の 1 行で。1 行は MaxWaveLine 文字までなので、収まる点まで
+        string Physical(bool command)
+        {
+            var values = new List<string>();
+            int length = 6;     // 個数（4 桁まで）と CR LF
+            foreach (int v in Wave(command))
+            {
+                string value = " " + Math.Round(v * 60.0 / (_resolution * SampleSec)).ToString(Inv);
+                if ((length += value.Length) > MaxWaveLine) break;
+                values.Add(value);
+            }
+            return values.Count + string.Concat(values);
+        }
 
         // ---- I/O モニタ ----
         string[] Monitor(string arg)

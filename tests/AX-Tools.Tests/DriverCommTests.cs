@@ -135,10 +135,10 @@ namespace AX_Tools.Tests
             Assert.DoesNotContain(wave.ArrayValue, v => v == null);
             Assert.Contains(wave.ArrayValueInt, v => v > 0);
 
-            // 物理単位値は「個数 値 値 …」の 1 行で届き、配列に展開される
+            // 物理単位値は「個数 値 値 …」の 1 行で届き、個数だけの配列に展開される
             var physical = comm.L80_41_SpeedWaveformMeasuredValue();
             Assert.Equal(CONNECT_RESULT.SUCCESS, physical.Result);
-            Assert.NotNull(physical.ArrayValue[999]);
+            Assert.Equal(physical.Value.Split(' ').Length - 1, physical.ArrayValueInt.Length);
             Assert.Contains(physical.ArrayValueInt, v => v > 0);
         }
 

@@ -53,15 +53,16 @@ namespace AX_Tools.Tests
             const string type = "AXD-S type / 2097152";
             using var driver = DriverStandInFixture.Start("Ver1.00AXD", "--serial", "7654321", "--param", "1014=2097152",
                 "--param", "49=2", "--param", "1011=2", "--param", "1004=D0042", "--param", "1005=M0099");
-            Assert.Equal(CONNECT_RESULT.SUCCESS, driver.Comm.S3_MDIdataInputAndExec(Move90In05s).Result);
+            // AXD の波形は 1 行で届き、9600bps で待ち時間に収まる点まで（個数が先頭）: 移動はその中で終わる
+            Assert.Equal(CONNECT_RESULT.SUCCESS, driver.Comm.S3_MDIdataInputAndExec("G91A90F0.25").Result);
             var measure = new SpeedWaveMeasure(driver.Comm, new DriverInfo(type)) { ModelName = "AX Series" };
             Assert.Equal(CONNECT_RESULT.SUCCESS, measure.WaitTrigger(3000));
             var scope = new ScopeData();
             Assert.Equal(CONNECT_RESULT.SUCCESS, measure.Read(scope));
 
-            // Ch5 は指令（L80 47）、Ch1 は速度フィードバック（L80 41）: 三角形の速度で頂点 60 min-1
-            Assert.Equal(60, scope.Ch5ValueInt.Max());
-            Assert.InRange(LastNonZero(scope.Ch5ValueInt), 400, 499);
+            // Ch5 は指令（L80 47）、Ch1 は速度フィードバック（L80 41）: 三角形の速度で頂点 120 min-1
+            Assert.Equal(120, scope.Ch5ValueInt.Max());
+            Assert.InRange(LastNonZero(scope.Ch5ValueInt), 200, 249);
             Assert.True(LastNonZero(scope.Ch1ValueInt) > LastNonZero(scope.Ch5ValueInt));
             Assert.All(new[] { scope.Ch2ValueInt, scope.Ch3ValueInt, scope.Ch4ValueInt }, ch => Assert.Equal(1000, ch.Length));
             Assert.Equal(("7654321", 2, 2, 2097152), (scope.SerialNo, scope.SamplingTime, scope.Prm49, scope.Ppr));
