@@ -187,7 +187,7 @@ namespace DriverStandIn
                 case "S5": case "S6": return One(StartJog(head == "S5" ? 1 : -1));
                 case "S7": _alarms.Clear(); return One("0");
                 case "S8": case "S10": return One("0");
-                // スタンドイン専用（実機には無い）: アラーム発生、次の n コマンドに応答しない、パラメータ設定、入出力信号
+                // スタンドイン専用（実機には無い）: 次の n コマンドに応答しない
                 case "#MUTE": _mute = Int(arg, out int m) ? m : 1; return One("0");
                 default: return One("*");
             }
