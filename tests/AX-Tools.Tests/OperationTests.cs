@@ -46,6 +46,15 @@ namespace AX_Tools.Tests
         }
 
         [Fact]
+        public void GainChange_FreshTsDriver_GainSwitchesAtZero()
+        {
+            using var driver = DriverStandInFixture.Start(TS);
+            // 運転パネルが ResourceManager から受け取る接続（コンストラクタは WPF の Adjustment を取る）
+            typeof(OpertionTabModel).GetProperty(nameof(OpertionTabModel.ValrivelComm)).SetValue(null, driver.Comm);
+            Assert.True(OpertionTabModel.IsTsXsG1G2Zero());
+        }
+
+        [Fact]
         public void TestRun_UnconnectedPort_FailsAtFirstStep()
         {
             var setting = new SettingTestRun(new ValrivelComm());

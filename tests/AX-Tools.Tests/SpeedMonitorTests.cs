@@ -52,7 +52,9 @@ namespace AX_Tools.Tests
         {
             const string type = "AXD-S type / 2097152";
             using var driver = DriverStandInFixture.Start("Ver1.00AXD", "--serial", "7654321", "--param", "1014=2097152",
-                "--param", "49=2", "--param", "1011=2", "--param", "1004=D0042", "--param", "1005=M0099");
+                "--param", "49=2", "--param", "1004=D0042", "--param", "1005=M0099");
+            // モニタ時間は AI ゲインと同じく L7M で書く
+            Assert.Equal(CONNECT_RESULT.SUCCESS, driver.Comm.L7_ParamDataIn(1011, "2", true).Result);
             // AXD の波形は 1 行で届き、9600bps で待ち時間に収まる点まで（個数が先頭）: 移動はその中で終わる
             Assert.Equal(CONNECT_RESULT.SUCCESS, driver.Comm.S3_MDIdataInputAndExec("G91A90F0.25").Result);
             var measure = new SpeedWaveMeasure(driver.Comm, new DriverInfo(type)) { ModelName = "AX Series" };
