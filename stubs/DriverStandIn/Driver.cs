@@ -6,8 +6,10 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 
 namespace DriverStandIn
 {
@@ -18,8 +20,12 @@ namespace DriverStandIn
         const double LagSec = 0.005;       // 実速度の追従遅れ（一次遅れ時定数）[s]
         const int InternalScale = 16;      // 内部値（L15/L20）は 1/16 パルス単位
         const int MaxAxdSamples = 200;
+        const int MaxWaveLine = 960;       // 1 行の波形（L80 41～47）の長さ: 9600bps（1 文字 10bit）で 1 秒、プログラムの待ち 3 秒の内
+        const int MonitorTimePrm = 1011;   // モニタ時間: 1000 番台で唯一プログラムが書く（AI ゲインが L7M で）
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
-        static readonly string[] AlarmMarked = { "L7", "L7M", "L70", "L70M", "L11", "L17", "L18", "L21" };
+        // アラーム発生中に "!" を付ける応答: プログラムがそれを受け付ける書込み（CopyProcessing）だけ
+        static readonly string[] AlarmMarked = { "L7", "L11", "L17" };
+        static readonly Dictionary<string, Dictionary<int, string>> Factory = new Dictionary<string, Dictionary<int, string>>();
 
         readonly object _lock = new object();
         readonly Dictionary<int, string> _memoryPrm = new Dictionary<int, string>();   // L7 で書く不揮発側
@@ -111,8 +117,8 @@ namespace DriverStandIn
                 string arg = sp < 0 ? "" : command.Substring(sp + 1).Trim();
                 var lines = Dispatch(head, arg);
 
-                // アラーム発生中は、ドライバを変えるコマンドと L21 の応答の頭に "!" が付く
-                if (_alarms.Count > 0 && (AlarmMarked.Contains(head) || head.StartsWith("M") || head.StartsWith("S")))
+                // アラーム発生中は、書込み（L7, L11, L17）の応答の頭に "!" が付く
+                if (_alarms.Count > 0 && AlarmMarked.Contains(head))
                 {
                     lines = lines.Select(l => "!" + l).ToArray();
                 }
@@ -181,7 +187,7 @@ namespace DriverStandIn
                 case "S5": case "S6": return One(StartJog(head == "S5" ? 1 : -1));
                 case "S7": _alarms.Clear(); return One("0");
                 case "S8": case "S10": return One("0");
-                // スタンドイン専用（実機には無い）: アラーム発生、次の n コマンドに応答しない、パラメータ設定、入出力信号
+                // スタンドイン専用（実機には無い）: 次の n コマンドに応答しない
                 case "#MUTE": _mute = Int(arg, out int m) ? m : 1; return One("0");
                 default: return One("*");
             }
@@ -199,10 +205,15 @@ namespace DriverStandIn
         string WriteParam(string arg, bool toMemory)
         {
             var a = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            if (a.Length != 2 || !Int(a[0], out int no) || no < 1 || no > 999
+            if (a.Length != 2 || !Int(a[0], out int no) || no < 1 || (no > 999 && no != MonitorTimePrm)
                 || !double.TryParse(a[1], NumberStyles.Float, Inv, out _))
             {
                 return "*";
+            }
+            if (no == MonitorTimePrm)
+            {
+                _status[no] = a[1];
+                return "0";
             }
             _ramPrm[no] = a[1];
             if (toMemory) _memoryPrm[no] = a[1];
@@ -214,7 +225,22 @@ namespace DriverStandIn
             if (!Int(arg, out int no) || no < 1) return "*";
             if (no >= 1000) return Status(no) ?? "*";
             if (no > 999) return "*";
-            return (ram ? _ramPrm : _memoryPrm).TryGetValue(no, out var v) ? v : "0";
+            return (ram ? _ramPrm : _memoryPrm).TryGetValue(no, out var v) ? v : FactoryValue(no);
+        }
+
+        // 工場出荷値: プログラムのパラメータ定義（020 Settings/Param/*.xml、ビルドが出力の Param/ に写す）の初期値。
+        // ファイルは TypeFile.xml の種別ごとの割当て（TS/TH/MU: T、XS、AXD は分解能で AXD/AXD_E、ほかは S）
+        string FactoryValue(int no)
+        {
+            string file = IsAxd ? (_resolution == 2097152 ? "Param_AXD_E" : "Param_AXD")
+                : RomVersion.Contains("MU") || RomVersion.Contains("GS3") ? "Param_T"
+                : RomVersion.Contains("X") ? "Param_XS" : "Param_S";
+            if (!Factory.TryGetValue(file, out var values))
+            {
+                values = Factory[file] = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Param", file + ".xml")).Root.Elements("parameter")
+                    .ToDictionary(p => (int)p.Attribute("parameter_no"), p => (string)(p.Attribute("init_value_int") ?? p.Attribute("init_value_double")));
+            }
+            return values.TryGetValue(no, out var v) ? v : "0";
         }
 
         string Status(int no)
@@ -223,6 +249,7 @@ namespace DriverStandIn
             switch (no)
             {
                 case 1014: return _resolution.ToString(Inv);                           // 分解能
+                case 1015: return "00";                                                 // ゲイン切換スイッチ G1・G2（各 1 桁、どちらも 0）
                 case 1022: return (Servo ? 1 : 0).ToString("X4");                       // サーボ状態
                 case 1024: return "00" + ((_brake ? 1 : 0) | (Servo ? 2 : 0)).ToString("X2") + new string('0', 14); // AXD ポート
                 case 1025: return $"{_in:X8} 00000000";                                 // AXD 入力
@@ -329,7 +356,7 @@ namespace DriverStandIn
         long Pos => _jogDir == 0 ? _pos
             : _jogFrom + _jogDir * (long)(JogSpeed * _resolution / 60.0 * (DateTime.UtcNow - _jogStart).TotalSeconds);
 
-        // JOG 速度 [min-1] はパラメータ 14（速度）。未設定なら 10
+        // JOG 速度 [min-1] はパラメータ 14（速度）。0 なら 10
         double JogSpeed => double.TryParse(ReadParam("14", true), NumberStyles.Float, Inv, out double v) && v > 0 ? v : 10;
 
         string StartJog(int dir)
@@ -386,9 +413,19 @@ namespace DriverStandIn
             return wave;
         }
 
-        // 物理単位 [min-1]（分解能から計算）を「個数 値 値 …」の 1 行で
-        string Physical(bool command) =>
-            Samples + string.Concat(Wave(command).Select(v => " " + Math.Round(v * 60.0 / (_resolution * SampleSec)).ToString(Inv)));
+        // 物理単位 [min-1]（分解能から計算）を「個数 値 値 …」の 1 行で。1 行は MaxWaveLine 文字までなので、収まる点まで
+        string Physical(bool command)
+        {
+            var values = new List<string>();
+            int length = 6;     // 個数（4 桁まで）と CR LF
+            foreach (int v in Wave(command))
+            {
+                string value = " " + Math.Round(v * 60.0 / (_resolution * SampleSec)).ToString(Inv);
+                if ((length += value.Length) > MaxWaveLine) break;
+                values.Add(value);
+            }
+            return values.Count + string.Concat(values);
+        }
 
         // ---- I/O モニタ ----
         string[] Monitor(string arg)

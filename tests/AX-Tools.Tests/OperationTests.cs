@@ -22,12 +22,12 @@ namespace AX_Tools.Tests
         [Fact]
         public void TempTestRun_DisablesEmergencyStopAndServoOnInputInRamOnly_ServoOffThenM1()
         {
-            using var driver = DriverStandInFixture.Start(TS);
+            using var driver = DriverStandInFixture.Start(TS, "--param", "52=0");   // 入力 14 はサーボオン入力
             var comm = driver.Comm;
 
             Assert.Equal(OPERATION_RESULT.SUCCESS, new SettingTestRun(comm).SetTempInvalidEmergencyStop(Operation1Control.MODE_M5, false));
             Assert.Equal("M5", comm.L21_ModeOut().Value);
-            Assert.Equal(("2", "0"), (comm.L9_ParamDataOut(23, true).Value, comm.L9_ParamDataOut(23).Value));
+            Assert.Equal(("2", "1"), (comm.L9_ParamDataOut(23, true).Value, comm.L9_ParamDataOut(23).Value));
             Assert.Equal(("999", "0"), (comm.L9_ParamDataOut(52, true).Value, comm.L9_ParamDataOut(52).Value));
 
             Assert.Equal(OPERATION_RESULT.OK, new SettingTestRun(comm).SetTempInvalidEmergencyStop(Operation1Control.MODE_M5, true));
@@ -43,6 +43,15 @@ namespace AX_Tools.Tests
             Assert.Equal(OPERATION_RESULT.SUCCESS, new SettingTestRun(comm).SetInvalidEmergencyStop());
             Assert.Equal(("2", "1"), (comm.L9_ParamDataOut(23).Value, comm.L9_ParamDataOut(52).Value));
             Assert.Equal("M1", comm.L21_ModeOut().Value);
+        }
+
+        [Fact]
+        public void GainChange_FreshTsDriver_GainSwitchesAtZero()
+        {
+            using var driver = DriverStandInFixture.Start(TS);
+            // 運転パネルが ResourceManager から受け取る接続（コンストラクタは WPF の Adjustment を取る）
+            typeof(OpertionTabModel).GetProperty(nameof(OpertionTabModel.ValrivelComm)).SetValue(null, driver.Comm);
+            Assert.True(OpertionTabModel.IsTsXsG1G2Zero());
         }
 
         [Fact]
