@@ -16,6 +16,15 @@ namespace AX_Tools
         {
             InitializeComponent();
             this._model = new Models.HomeModel();
+
+            // ボタン名はリボンの同じ画面の文字列
+            ResourceManager.ResourceManager resource = App.Resource;
+            this.btnPortSet.Content = resource.getLanguage("RES_ID_RIBBON_COM_SETTING");
+            this.btnEdit.Content = resource.getLanguage("RES_ID_RIBBON_PROGRAM");
+            this.btnGain.Content = resource.getLanguage("RES_ID_RIBBON_AI_GAIN");
+            this.btnFFT.Content = resource.getLanguage("RES_ID_RIBBON_FFT");
+            this.btnIo.Content = resource.getLanguage("RES_ID_RIBBON_IO");
+            this.btnMonitor.Content = resource.getLanguage("RES_ID_RIBBON_SPEED");
         }
 
         private void btnPortSet_Click(object sender, RoutedEventArgs e)

@@ -79,6 +79,7 @@ namespace MonitorSpeedControl
             }
             ScaleSetting.SetInitMaxCmb(_waveTypeData);
             ScaleSetting.SetStyle(_resource.AppLang);
+            ScaleSetting.SetWaveName(_resource);
             foreach (WaveScaleSettingItem scale in ScaleSetting.GetScaleDataList())
             {
                 scale.ScaleCmb.ItemsSource = ScaleValues;

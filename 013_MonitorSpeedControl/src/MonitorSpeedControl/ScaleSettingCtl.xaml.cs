@@ -62,6 +62,19 @@ namespace MonitorSpeedChControl
         #endregion
 
         /// <summary>
+        /// 各行の波形名を設定する（速度・電流の指令は FB の行で表示する）
+        /// </summary>
+        /// <param name="resource">文字列リソース</param>
+        public void SetWaveName(ResourceManager.ResourceManager resource)
+        {
+            Wave0Type.Text = resource.getLanguage("RES_ID_SPEED_MONITOR_WAVE_ORDER");
+            Wave1Type.Text = resource.getLanguage("RES_ID_SPEED_MONITOR_WAVE_SPEED_FB");
+            Wave2Type.Text = resource.getLanguage("RES_ID_SPEED_MONITOR_WAVE_I_FB");
+            Wave3Type.Text = resource.getLanguage("RES_ID_SPEED_MONITOR_WAVE_POSITION_DEVIATION");
+            Wave4Type.Text = resource.getLanguage("RES_ID_SPEED_MONITOR_WAVE_OTHER");
+        }
+
+        /// <summary>
         /// 初期最大値を設定する ComboBox に初期値を設定する
         /// </summary>
         /// <param name="waveTypeData">選択値リスト</param>

@@ -41,6 +41,16 @@ namespace AxTuningShowControl
             //通信用オブジェクト
             _valrivelComm = _resource.ValrivelComm;
 
+            //表示文字列
+            UpdateBtn.Content = _resource.getLanguage("RES_ID_THUNVIE_UPDATE_BTN");
+            gain1Tbk.Text = _resource.getLanguage("RES_ID_THUNVIE_GAIN");
+            prm121Tbk.Text = _resource.getLanguage("RES_ID_THUNVIE_GAIN_AXD");
+            gainStatusTbk.Text = _resource.getLanguage("RES_ID_THUNVIE_GAIN_STATUS");
+            prm87Tbk.Text = _resource.getLanguage("RES_ID_THUNVIE_PRM87");
+            filterTbk.Text = _resource.getLanguage("RES_ID_THUNVIE_FILTER");
+            fftStatusTbk.Text = _resource.getLanguage("RES_ID_THUNVIE_FILTER_STATUS");
+            prm62Tbk.Text = _resource.getLanguage("RES_ID_THUNVIE_FILTER_PRM");
+
             //ステータス非表示
             gainStatusTbk.Visibility = Visibility.Collapsed;
             gainStatusValTbk.Visibility = Visibility.Collapsed;
@@ -122,11 +132,15 @@ namespace AxTuningShowControl
             {
                 gain1Tbk.Visibility = Visibility.Collapsed;
                 prm121Tbk.Visibility = Visibility.Visible;
+                prm80Tbk.Text = _resource.getLanguage("RES_ID_THUNVIE_PRM80_AXD");
+                prm87Tbk.Visibility = Visibility.Collapsed;     // PRM(87～89) は AXD では表示しない
                 return;
             }
 
             prm121Tbk.Visibility = Visibility.Collapsed;
             gain1Tbk.Visibility = Visibility.Visible;
+            prm80Tbk.Text = _resource.getLanguage("RES_ID_THUNVIE_PRM80");
+            prm87Tbk.Visibility = Visibility.Visible;
         }
 
         public void SetHeaderPanelCollapsed()
