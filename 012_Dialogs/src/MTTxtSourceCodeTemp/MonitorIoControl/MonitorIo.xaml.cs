@@ -42,6 +42,10 @@ namespace MonitorIoControl
         private short[] _ioParam;
         // 表示する信号の選択（未選択なら IoNameSelect の初期選択）
         private IoNameSelectInfo _selectInfo;
+        // 未選択時の表示信号（IoNameSelect の初期選択と信号名）と、それを作ったドライバ種別・信号名切替パラメータ
+        private IoNameSelectInfo _defaultInfo;
+        private string _defaultType;
+        private short[] _defaultParam;
 
         private MonitorIo()
         {
@@ -233,24 +237,24 @@ namespace MonitorIoControl
             return string.IsNullOrEmpty(dType) ? _driverInfo.DriverType : dType;
         }
 
-        // 表示する信号: 選択済みならその信号、未選択なら IoNameSelect の初期選択を既定の信号名で
+        // 表示する信号: 選択済みならその信号、未選択なら IoNameSelect の初期選択
+        // （信号名はダイアログと同じく、パラメータ 36,52～58 で切り替わる）
         private List<Signal> GetViewSignals(bool isAxd)
         {
             if (_selectInfo != null && _selectInfo.IsAxd == isAxd)
             {
                 return new List<Signal>(_selectInfo.SelectSignal);
             }
-            string[,] nameArray = isAxd ? IoName.IoAxdNameArray : IoName.IoNameArray;
-            ulong initBit = isAxd ? IoNameSelect.InitAxdSelectBit : IoNameSelect.InitSelectBit;
-            var signals = new List<Signal>();
-            for (int i = 0; i < nameArray.GetLength(0); i++)
+            string dType = ChartDriverType();
+            if (_defaultInfo == null || _defaultType != dType || _defaultParam != _ioParam)
             {
-                if (((initBit >> i) & 1) != 0)
-                {
-                    signals.Add(new Signal { Id = i, Name = _resource.getLanguage(nameArray[i, 0]) });
-                }
+                var dlg = new IoNameSelect(dType, _resource, _ioParam != null ? Control.ToLabelParam(_ioParam) : null);
+                _defaultInfo = dlg.GetIoNameSelectInfo();
+                _defaultType = dType;
+                _defaultParam = _ioParam;
+                dlg.Close();
             }
-            return signals;
+            return new List<Signal>(_defaultInfo.SelectSignal);
         }
 
         // 信号ごとに 1 行、ON を上・OFF を下にした階段波形で描く
