@@ -186,6 +186,24 @@ namespace Operation1Library
             MessageBox.Show(Application.Current.MainWindow, OpertionTabModel.ResourceMng.getLanguage("RES_ID_TUNING_SERVO_GAIN_WRITE_ERR"), OpertionTabModel.APP_NAME, MessageBoxButton.OK, MessageBoxImage.Warning);
         }
 
+        private void InertiaSet_Click(object sender, RoutedEventArgs e)
+        {
+            if (!OpertionTabModel.PreCheck())
+            {
+                return;
+            }
+
+            // イナーシャ(PRM120)を書き込み、PRM83を0、G2(PRM122)を-1にする
+            if (!OpertionTabModel.InertiaValCmd(InertiaVal.Text))
+            {
+                MessageBox.Show(Application.Current.MainWindow, OpertionTabModel.ResourceMng.getLanguage("RES_ID_SAVE_ERR_MESSAGE"), OpertionTabModel.APP_NAME, MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
+
+            OpertionTabModel.AdjustmentUpdateGainValue();
+            MessageBox.Show(Application.Current.MainWindow, OpertionTabModel.ResourceMng.getLanguage("RES_ID_SAVE_CMP_MESSAGE"), OpertionTabModel.APP_NAME, MessageBoxButton.OK, MessageBoxImage.None);
+        }
+
         private async void LoadEstimation_Click(object sender, RoutedEventArgs e)
         {
             if (!OpertionTabModel.PreCheck())
