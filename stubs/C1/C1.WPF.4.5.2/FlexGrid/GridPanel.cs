@@ -1,6 +1,7 @@
 // Stand-in for ComponentOne C1.WPF.FlexGrid.GridPanel (C1.WPF.4.5.2): one of the grid's four panels
 // (Cells, ColumnHeaders, RowHeaders, TopLeftCells). It gives its cells' values by [row, column] and lays its
-// cells out as a WPF Grid: one Border per (merged) cell with Grid.Row/Grid.Column (and spans) set.
+// cells out as a WPF Grid: one Border per (merged) cell with Grid.Row/Grid.Column (and spans) set; the cells of
+// the frozen rows are moved down by the scroll offset so that they stay at the top.
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -14,6 +15,7 @@ namespace C1.WPF.FlexGrid
         private readonly C1FlexGrid _grid;
         private Border[,] _cover = new Border[0, 0];
         private readonly Dictionary<Border, CellRange> _ranges = new Dictionary<Border, CellRange>();
+        private double _frozenShift;
 
         internal GridPanel(C1FlexGrid grid, CellType cellType, RowCollection rows, ColumnCollection columns)
         {
@@ -114,9 +116,26 @@ namespace C1.WPF.FlexGrid
         /// <summary>Row and column under a point of this panel, or (-1, -1).</summary>
         internal (int row, int column) CellAt(Point point)
         {
+            // 固定行はスクロール量だけ下にずらして描いている
+            double frozenHeight = Offset(Math.Min(Rows.Frozen, Rows.Count), true);
+            if (point.Y >= _frozenShift && point.Y < _frozenShift + frozenHeight)
+            {
+                point.Y -= _frozenShift;
+            }
             int row = IndexAt(point.Y, RowDefinitions.Count, i => RowDefinitions[i].ActualHeight);
             int column = IndexAt(point.X, ColumnDefinitions.Count, i => ColumnDefinitions[i].ActualWidth);
             return row < 0 || column < 0 ? (-1, -1) : (row, column);
+        }
+
+        /// <summary>Vertical scroll offset of the panel: the frozen rows (Rows.Frozen) are drawn moved down by it,
+        /// above the rows that scroll under them.</summary>
+        internal void ShiftFrozenRows(double offset)
+        {
+            _frozenShift = offset;
+            foreach (KeyValuePair<Border, CellRange> cell in _ranges)
+            {
+                PlaceFrozen(cell.Key, cell.Value);
+            }
         }
 
         /// <summary>Top (or left) edge of a row (or column), from the sizes the grid gives them.</summary>
@@ -164,12 +183,22 @@ namespace C1.WPF.FlexGrid
             SetColumnSpan(bdr, rng.ColumnCount);
             Children.Add(bdr);
             _ranges[bdr] = rng;
+            PlaceFrozen(bdr, rng);
             for (int r = rng.TopRow; r <= rng.BottomRow; r++)
             {
                 for (int c = rng.LeftColumn; c <= rng.RightColumn; c++)
                 {
                     _cover[r, c] = bdr;
                 }
+            }
+        }
+
+        private void PlaceFrozen(Border bdr, CellRange rng)
+        {
+            if (rng.TopRow < Rows.Frozen)
+            {
+                bdr.RenderTransform = new TranslateTransform(0, _frozenShift);
+                SetZIndex(bdr, 1);
             }
         }
 

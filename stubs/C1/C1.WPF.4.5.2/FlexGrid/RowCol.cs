@@ -34,7 +34,7 @@ namespace C1.WPF.FlexGrid
         public bool IsReadOnly
         {
             get { return _isReadOnly; }
-            set { _isReadOnly = value; }
+            set { _isReadOnly = value; Changed(); }
         }
 
         public bool AllowMerging
@@ -211,11 +211,11 @@ namespace C1.WPF.FlexGrid
         {
         }
 
-        /// <summary>Number of rows at the top meant to stay in view (kept; this stand-in scrolls them with the rest).</summary>
+        /// <summary>Number of rows at the top that stay in view while the others scroll under them.</summary>
         public int Frozen
         {
             get { return _frozen; }
-            set { _frozen = Math.Max(0, value); }
+            set { _frozen = Math.Max(0, value); Grid.Invalidate(); }
         }
 
         /// <summary>The selected rows, top to bottom.</summary>
