@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -32,6 +33,17 @@ namespace AX_Tools.Tests
             Assert.Equal(CONNECT_RESULT.CONNECT_ERR, driver.Comm.L88_ModelInformation().Result);
 
             Assert.Equal(CONNECT_RESULT.FAILURE, new ValrivelComm().Connection(Path.Combine(driver.Dir, "none")));
+        }
+
+        [Fact]
+        public void NewSession_DialogGetsTheConnectedPortsIndex_ElseTheFirst()
+        {
+            // 二つ目のオンラインのタブ：接続中はポート一覧が固定され、"-" のままではオンラインの OK が押せない
+            using var driver = DriverStandInFixture.Start(TS);
+            var ports = new List<string> { "-", "COM1", driver.Port };
+            Assert.Equal(2, Models.OnlinePort.GetPortIndex(ports, driver.Comm));
+            Assert.Equal(0, Models.OnlinePort.GetPortIndex(new List<string> { "-", "COM1" }, driver.Comm));
+            Assert.Equal(0, Models.OnlinePort.GetPortIndex(ports, new ValrivelComm()));
         }
 
         [Fact]

@@ -188,7 +188,7 @@ namespace AX_Tools.Views
         private void NewSession()
         {
             bool isOnline = App.ValrivelComm.IsOpen();
-            var dlg = new NewlyCreatedDialog.NewlyCreatedDialog(_resource, this._portList.Items, 0, isOnline, App.ValrivelComm)
+            var dlg = new NewlyCreatedDialog.NewlyCreatedDialog(_resource, this._portList.Items, Models.OnlinePort.GetPortIndex(this._portList.Items, App.ValrivelComm), isOnline, App.ValrivelComm)
             {
                 Owner = this,
                 OpenFileMethod = () => OpenFile(),
@@ -427,7 +427,7 @@ namespace AX_Tools.Views
         }
 
         /// <summary>
-        /// タブを閉じる(動作中のモニタは止める)
+        /// タブを閉じる(動作中のモニタは止める。オンラインのタブなら切断する)
         /// </summary>
         private void CloseTab(DockTabItem tab)
         {
@@ -441,7 +441,9 @@ namespace AX_Tools.Views
             {
                 this._onlineTab = null;
                 this._timer.Stop();
+                App.ValrivelComm.Discconnect();
                 this._operationPanel.SetOffLineImage(null);
+                UpdateStatus();
             }
         }
 
