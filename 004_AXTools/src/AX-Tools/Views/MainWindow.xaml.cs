@@ -136,11 +136,15 @@ namespace AX_Tools.Views
 
         #region リボン・画面切替
         /// <summary>
-        /// リボンを選び、アクティブなタブの画面を切り替える
+        /// リボンを選び、アクティブなタブの画面を切り替える(タブがなければ先に新規作成ダイアログを開く)
         /// </summary>
         public void ChangeView(int ribIndex, string name)
         {
             this.ribbon.SelectedIndex = ribIndex;
+            if (ActiveTab == null)
+            {
+                NewSession();
+            }
             ActiveTab?.ChangeControl(ribIndex, name);
         }
 
