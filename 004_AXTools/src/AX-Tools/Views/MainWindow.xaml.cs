@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -435,7 +436,7 @@ namespace AX_Tools.Views
         /// </summary>
         private void CloseTab(DockTabItem tab)
         {
-            if (tab == null || IsMeasuring(tab))
+            if (tab == null || IsMeasuring(tab) || !ConfirmEditDataLost(tab))
             {
                 return;
             }
@@ -449,6 +450,18 @@ namespace AX_Tools.Views
                 this._operationPanel.SetOffLineImage(null);
                 UpdateStatus();
             }
+        }
+
+        /// <summary>
+        /// 保存していない編集(パラメータ・ポイントテーブル・プログラム)があれば、失われてよいか確かめる
+        /// </summary>
+        private bool ConfirmEditDataLost(params DockTabItem[] tabs)
+        {
+            if (!tabs.Any(tab => tab.GetIsSaveFlgPara() || tab.GetIsSaveFlgPointTable() || tab.GetIsSaveFlgProgram()))
+            {
+                return true;
+            }
+            return MessageBox.Show(this, _resource.getLanguage("RES_ID_EDIT_DATA_LOST_MESSAGE"), AppName, MessageBoxButton.OKCancel, MessageBoxImage.Warning) == MessageBoxResult.OK;
         }
 
         /// <summary>
@@ -482,6 +495,11 @@ namespace AX_Tools.Views
                     e.Cancel = true;
                     return;
                 }
+            }
+            if (!ConfirmEditDataLost(this.dockTabs.Items.OfType<DockTabItem>().ToArray()))
+            {
+                e.Cancel = true;
+                return;
             }
             this._timer.Stop();
             foreach (object item in this.dockTabs.Items)
