@@ -898,7 +898,7 @@ namespace AX_Tools.Models
         // プログラム書込み
         public async void WriteProgram()
         {
-            Dictionary<int, (string, Control, string)> programDictionary = ((VisualProgramControl.Program)this.visualProgramView).ProgramDictionary;
+            Dictionary<int, (string, Control, string)> programDictionary = GetProgramView().ProgramDictionary;
             if (programDictionary.Count == 0)
             {
                 return;
@@ -940,7 +940,7 @@ namespace AX_Tools.Models
         // ポイントテーブル書込み
         public async void WritePointTable()
         {
-            if (!await checkWrite())
+            if (this.pointTableView == null || !await checkWrite())
             {
                 return;
             }
