@@ -82,8 +82,8 @@ namespace AX_Tools.Views
             AddButton(ribbonEdit, "RES_ID_RIBBON_READ_PARAM", async () => { if (ActiveTab != null) await ActiveTab.ReadParam(); });
             AddButton(ribbonEdit, "RES_ID_RIBBON_READ_PROGRAM", () => ActiveTab?.ReadProgram());
             AddButton(ribbonEdit, "RES_ID_RIBBON_READ_POINT", () => ActiveTab?.ReadPointTable());
-            AddButton(ribbonEdit, "RES_ID_RIBBON_WRITE_ALL", () => ActiveTab?.WriteAllData());
-            AddButton(ribbonEdit, "RES_ID_RIBBON_WRITE_PARAM", () => ActiveTab?.WriteParam());
+            AddButton(ribbonEdit, "RES_ID_RIBBON_WRITE_ALL", () => { ActiveTab?.WriteAllData(); UpdateAdjustment(); });
+            AddButton(ribbonEdit, "RES_ID_RIBBON_WRITE_PARAM", () => { ActiveTab?.WriteParam(); UpdateAdjustment(); });
             AddButton(ribbonEdit, "RES_ID_RIBBON_WRITE_PROGRAM", () => ActiveTab?.WriteProgram());
             AddButton(ribbonEdit, "RES_ID_RIBBON_WRITE_POINT", () => ActiveTab?.WritePointTable());
             AddButton(ribbonEdit, "RES_ID_RIBBON_COMPARE_ALL", () => Compare("compareAll", tab => tab.CompareAllData()));
@@ -171,7 +171,7 @@ namespace AX_Tools.Views
             }
             tab.ChangeControl(this.ribbon.SelectedIndex);
             string driverType = tab.GetDriverInfo().DriverType;
-            if (tab == this._onlineTab && App.ValrivelComm.IsOpen() && _resource.DriverStatusClass != null)
+            if (tab == this._onlineTab && App.ValrivelComm.IsOpen() && _resource.DriverStatusClass != null && !IsMonitorWorking(tab))
             {
                 // オンラインのタブ：ドライバの状態を表示して操作可能にする
                 this._operationPanel.SetAdjustmentDriverType(driverType);
@@ -381,12 +381,20 @@ namespace AX_Tools.Views
 
         #region 状態更新・終了
         /// <summary>
-        /// モニタ・計測が通信を使っている間は定周期の状態取得を止める
+        /// モニタ・計測が通信を使っている間(サイドパネルを操作させず、フィールドバス登録のチェックも断る)
         /// </summary>
         private static bool IsMonitorWorking(DockTabItem tab)
         {
+            return IsPollStopMonitor(tab) || (tab != null && tab.IsRchkMonitorStart());
+        }
+
+        /// <summary>
+        /// 定周期の状態取得を止めるモニタ・計測。R-check は止めない(移動と待ちの位置を DriverStatusClass から読む。SerialCom はコマンド毎にロックする)
+        /// </summary>
+        private static bool IsPollStopMonitor(DockTabItem tab)
+        {
             return App.ValrivelComm.IsIoMonitorWork() || (tab != null && (tab.IsMonitorStart() || tab.IsSpeedIoStartAxd()
-                || tab.IsRchkMonitorStart() || tab.IsSignalIoStart() || tab.NetworkStatusStart() || tab.IsAIGainStart()));
+                || tab.IsSignalIoStart() || tab.NetworkStatusStart() || tab.IsAIGainStart()));
         }
 
         private async void Timer_Tick(object sender, EventArgs e)
@@ -397,12 +405,18 @@ namespace AX_Tools.Views
                 return;
             }
             bool isConnect = App.ValrivelComm.IsOpen();
-            if (isConnect && IsMonitorWorking(tab))
+            string driverType = tab.GetDriverInfo().DriverType;
+            bool isMonitor = isConnect && IsMonitorWorking(tab);
+            if (isMonitor && ActiveTab == tab)
+            {
+                this._operationPanel.SetMoniteringImage(driverType);
+            }
+            // モニタ・計測や読込み・書込み(ProgressBarWindow)が通信を使っている間は止める
+            if (isConnect && (IsPollStopMonitor(tab) || this.OwnedWindows.OfType<ProgressBarWindow>().Any()))
             {
                 return;
             }
             this._isUpdating = true;
-            string driverType = tab.GetDriverInfo().DriverType;
             DriverStatusClass status = _resource.DriverStatusClass;
             bool isAxd = DriverTypeManager.IsAXDDriver(driverType);
             bool isOldBrake = driverType == ResourceManager.ResourceManager.C_TYPE || driverType == ResourceManager.ResourceManager.H_TYPE
@@ -412,7 +426,7 @@ namespace AX_Tools.Views
             await Task.Run(() => status.UpdateDriverInfo(isConnect, isOldBrake, isServoNew, driverType.Contains("EX"), isAxd));
             this._isUpdating = false;
 
-            if (ActiveTab == tab)
+            if (ActiveTab == tab && !isMonitor)
             {
                 this._operationPanel.UpdateTickInfo(status, driverType);
             }
@@ -422,6 +436,17 @@ namespace AX_Tools.Views
                 this._operationPanel.SetOffLineImage(driverType);
             }
             UpdateStatus();
+        }
+
+        /// <summary>
+        /// パラメータの書込み後(書込みは進捗ダイアログを閉じるまで戻らない)：オンラインのタブならサイドパネルの調整のゲイン値を読み直す
+        /// </summary>
+        private void UpdateAdjustment()
+        {
+            if (ActiveTab != null && ActiveTab == this._onlineTab && !IsMonitorWorking(ActiveTab))
+            {
+                this._operationPanel.UpdateAdjustment();
+            }
         }
 
         /// <summary>ステータスバー：接続状態</summary>
