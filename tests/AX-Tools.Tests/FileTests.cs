@@ -199,37 +199,6 @@ namespace AX_Tools.Tests
             AssertAxi(Open(Path.Combine(_dir, "b.axi")).FileAxi);
         }
 
-        [Fact]
-        public void Axr_RigidityCheck_OpenedAlone_ReadBackAfterSave()
-        {
-            var path = Write("a.axr", bw =>
-            {
-                bw.Write(Ver(".axr"));
-                bw.Write("開始"); bw.Write("終了"); bw.Write(""); bw.Write("S type"); bw.Write("S-3"); bw.Write("AX Series"); bw.Write("Ver3.60A");
-                bw.Write(2);
-                Repeat(2, i => { bw.Write(i * 1.5); bw.Write(i * 2.5); bw.Write(i); bw.Write(-i); bw.Write($"A{i}"); bw.Write($"{i}.0"); });
-                bw.Write("12"); bw.Write(0.25f); bw.Write("OK");
-                bw.Write(3);
-                Repeat(2, i => { bw.Write($"avg{i}"); bw.Write($"sig{i}"); });
-                bw.Write("50"); bw.Write(1);
-            });
-            void AssertAxr(FileAXR axr)
-            {
-                var d = axr.RchkData;
-                Assert.Equal(("開始", "終了", "S type", "S-3", "AX Series", "Ver3.60A"), (d.StartTime, d.StopTime, axr.DriverType, axr.Serial, axr.ModelName, axr.RomVer));
-                Assert.Equal(2, d.DataCnt);
-                Assert.Equal(new[] { (0.0, 0.0, 0, 0, "A0", "0.0"), (1.5, 2.5, 1, -1, "A1", "1.0") },
-                    Enumerable.Range(0, 2).Select(i => (d.Ang0[i], d.AngNow[i], d.X1Data[i], d.X132Data[i], d.Alm[i], d.Cog[i])));
-                Assert.Equal(("12", 0.25f, "OK", AxRchkControl.RchckData.RES_TYPE.Res3Way, 50, 1), (d.Dosu, d.CogMax, d.Judge, d.ResType, d.GearInt, d.AlarmCnt));
-                Assert.Equal(new[] { "avg0", "avg1", "sig0", "sig1" }, d.Avg.Concat(d.Sigma));
-            }
-            var file = Open(path);
-            AssertAxr(file.FileAxr);
-
-            Assert.True(file.FileAxr.SaveFile(Sjis, Path.Combine(_dir, "b.axr")));
-            AssertAxr(Open(Path.Combine(_dir, "b.axr")).FileAxr);
-        }
-
         private static ScopeData MeasuredScope()
         {
             var scope = new ScopeData
@@ -329,7 +298,6 @@ namespace AX_Tools.Tests
         [InlineData(".axs")]
         [InlineData(".axf")]
         [InlineData(".axi")]
-        [InlineData(".axr")]
         [InlineData(".axa")]
         public void NewerMajorVersionThanDefined_Refused_NewerMinorIsNot(string ext)
         {

@@ -274,10 +274,6 @@ namespace AX_Tools
                         ret = OpenFileBinary(br, FunctionIndex.AXI, false);
                         break;
 
-                    case ".axr":
-                        ret = OpenFileBinary(br, FunctionIndex.AXR, false);
-                        break;
-
                     default:
                         break;
                 }
@@ -569,7 +565,7 @@ namespace AX_Tools
                             Memo = string.Empty
                         };
                         FileAxr.SetData(activeTab);
-                        FileAxr.SaveFile(encoding, fullPath);
+                        FileAxr.SaveFileTxt(encoding, fullPath);
                         break;
 
                     case ".txt":
