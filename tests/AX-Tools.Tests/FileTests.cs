@@ -278,7 +278,7 @@ namespace AX_Tools.Tests
         }
 
         [Fact]
-        public void Axa_TruncatedHeader_GivesNoParts()
+        public void Axa_TruncatedHeader_Refused()
         {
             var path = Write("a.axa", bw =>
             {
@@ -289,8 +289,8 @@ namespace AX_Tools.Tests
                 bw.Write(3u);
                 bw.Write((uint)FunctionIndex.AXW); bw.Write(0u);   // 1 件目の途中で終わる
             });
-            var file = Open(path);
-            Assert.All(new object[] { file.FileAxw, file.FileAxs, file.FileAxf, file.FileAxi, file.FileAxr, file.FileABS }, Assert.Null);
+            // 部品もドライバタイプも無いファイルはタブを開かない
+            Open(path, OpenFileResult.FAIL_FILE_FORMAT);
         }
 
         [Theory]

@@ -278,7 +278,8 @@ namespace AX_Tools
                         break;
                 }
 
-                return ret;
+                // ドライバタイプの無いファイル(ヘッダの途中で終わる等)は開かない
+                return ret == OpenFileResult.SUCCESS && DriverType == null ? OpenFileResult.FAIL_FILE_FORMAT : ret;
             }
         }
 
