@@ -24,7 +24,9 @@ namespace AX_Tools.Views
         public const int RIB_OPERATION = 4;
 
         private const string DEFAULT_PORT = "-";
-        private const string FILE_FILTER = "AX-Tools (*.axa;*.axar;*.axw;*.axs;*.axf;*.axi;*.axr)|*.axa;*.axar;*.axw;*.axs;*.axf;*.axi;*.axr|NC (*.txt)|*.txt|CSV (*.csv)|*.csv";
+        private const string OPEN_FILTER = "AX-Tools (*.axa;*.axar;*.axw;*.axs;*.axf;*.axi)|*.axa;*.axar;*.axw;*.axs;*.axf;*.axi|NC (*.txt)|*.txt";
+        private const string SAVE_FILTER = "AX-Tools (*.axa;*.axw;*.axs;*.axf;*.axi;*.axr)|*.axa;*.axw;*.axs;*.axf;*.axi;*.axr|NC (*.txt)|*.txt|CSV (*.csv)|*.csv";
+        private const string SAVE_FILTER_AXD = "AX-Tools (*.axar;*.axf;*.axr)|*.axar;*.axf;*.axr|NC (*.txt)|*.txt|CSV (*.csv)|*.csv";
 
         private readonly string _commandLineArg;
         private readonly ResourceManager.ResourceManager _resource = App.Resource;
@@ -272,7 +274,7 @@ namespace AX_Tools.Views
         #region ファイル
         private bool OpenFile()
         {
-            var dlg = new OpenFileDialog { Filter = FILE_FILTER };
+            var dlg = new OpenFileDialog { Filter = OPEN_FILTER };
             return dlg.ShowDialog(this) == true && OpenFile(dlg.FileName);
         }
 
@@ -319,14 +321,21 @@ namespace AX_Tools.Views
             {
                 return;
             }
-            var dlg = new SaveFileDialog { Filter = FILE_FILTER, FileName = Path.GetFileName(tab.FilePath ?? string.Empty) };
+            string filter = DriverTypeManager.IsAXDDriver(tab.GetDriverInfo().DriverType) ? SAVE_FILTER_AXD : SAVE_FILTER;
+            var dlg = new SaveFileDialog { Filter = filter, FileName = Path.GetFileName(tab.FilePath ?? string.Empty) };
             if (dlg.ShowDialog(this) != true)
             {
                 return;
             }
-            if (new FileAccess().Save(tab, dlg.FileName, tab.selectRibbonIndex))
+            // モニタ(速度・FFT)のテキスト保存は FileAccess が運転リボン(4)の画面として扱う
+            int index = tab.GetTabControl() is MonitorSpeedControl.MonitorSpeedControl or MonitorFFTControl.MonitorFFT ? RIB_OPERATION : tab.selectRibbonIndex;
+            if (new FileAccess().Save(tab, dlg.FileName, index))
             {
                 tab.FilePath = dlg.FileName;
+            }
+            else
+            {
+                MessageBox.Show(this, _resource.getLanguage("RES_ID_FILE_SAVE_INFO_ERR"), AppName, MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }
         #endregion
