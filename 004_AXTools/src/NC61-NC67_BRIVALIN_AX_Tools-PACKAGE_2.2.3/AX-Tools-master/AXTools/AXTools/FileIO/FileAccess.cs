@@ -274,15 +274,12 @@ namespace AX_Tools
                         ret = OpenFileBinary(br, FunctionIndex.AXI, false);
                         break;
 
-                    case ".axr":
-                        ret = OpenFileBinary(br, FunctionIndex.AXR, false);
-                        break;
-
                     default:
                         break;
                 }
 
-                return ret;
+                // ドライバタイプの無いファイル(ヘッダの途中で終わる等)は開かない
+                return ret == OpenFileResult.SUCCESS && DriverType == null ? OpenFileResult.FAIL_FILE_FORMAT : ret;
             }
         }
 
@@ -569,7 +566,7 @@ namespace AX_Tools
                             Memo = string.Empty
                         };
                         FileAxr.SetData(activeTab);
-                        FileAxr.SaveFile(encoding, fullPath);
+                        FileAxr.SaveFileTxt(encoding, fullPath);
                         break;
 
                     case ".txt":
