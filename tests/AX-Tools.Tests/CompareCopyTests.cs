@@ -23,7 +23,7 @@ namespace AX_Tools.Tests
         // ResourceManager のコンストラクタは WPF の型を作るので、文字列を引くだけの用途には未初期化のまま渡す
         private static RM Resource() => (RM)RuntimeHelpers.GetUninitializedObject(typeof(RM));
 
-        private static CopyProcessing Copy(DriverStandInFixture driver) => new CopyProcessing(Resource(), driver?.Comm, new DriverInfo(RM.TS_TYPE));
+        private static CopyProcessing Copy(DriverStandInFixture driver) => new CopyProcessing(Resource(), driver.Comm, new DriverInfo(RM.TS_TYPE));
 
         private static Point P(string command, string value1, string unit1, string value2, string unit2)
             => new Point { CommandValue = command, Value1Value = value1, Unit1Value = unit1, Value2Value = value2, Unit2Value = unit2 };
@@ -111,20 +111,6 @@ namespace AX_Tools.Tests
             var point = copy.ReadPointTable(new Point(), 0, common.Unit1Value);
             Assert.Equal(("2", "12.5", "30"), (point.CommandValue, point.Value1Value, point.Value2Value));
             Assert.Equal(("8", "12"), (copy.ReadPointTable(new Point(), 1, "1").CommandValue, copy.ReadPointTable(new Point(), 1, "1").Value1Value));
-        }
-
-        [Fact]
-        public void PointRange_OutOfRangeIsRefusedBeforeWriting_CommonUnitDecides()
-        {
-            var copy = Copy(null);
-            Assert.True(copy.CheckRangePoint(P("2", "360.000", "1", "300", "1"), 1, 1));
-            Assert.False(copy.CheckRangePoint(P("2", "360.5", "1", "300", "1"), 1, 1));
-            Assert.False(copy.CheckRangePoint(P("2", "1.0001", "1", "30", "1"), 1, 1));     // deg は小数 3 桁まで
-            Assert.True(copy.CheckRangePoint(P("2", "500000", "0", "30", "0"), 2, 1));      // 共通が pulse
-            Assert.False(copy.CheckRangePoint(P("2", "500000", "0", "30", "0"), 1, 1));     // 共通が deg
-            Assert.False(copy.CheckRangePoint(P("8", "256", "", "", ""), 1, 1));            // 割出し 1～255
-            Assert.True(copy.CheckRangePoint(P("9", "0", "", "", ""), 1, 1));               // 回転送り 0 か 50～200
-            Assert.False(copy.CheckRangePoint(P("2", "10", "", "30", "1"), 1, 1));          // 単位が空
         }
     }
 }

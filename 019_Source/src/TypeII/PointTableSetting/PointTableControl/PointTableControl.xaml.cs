@@ -17,7 +17,6 @@ namespace PointTableControl
     {
         private global::ResourceManager.ResourceManager _resource = null;
         private DriverInfo _driverInfo = null;
-        private PointTableRange _range = null;
         private readonly int _commonRow = 0;
         private List<PointTableItemDef> _pointTableItemDefs = null;
         private int _hisRow = 0;
@@ -62,15 +61,23 @@ namespace PointTableControl
         private readonly SolidColorBrush _color = new SolidColorBrush(Colors.LightGoldenrodYellow);
         private PointTableItem _beforeRowValue = new PointTableItem();
         private PointTableItem _lastRowValue = new PointTableItem();
-        private readonly char SplitValue = PointTableRange.SplitValue;
+        private readonly char SplitValue = '|';
         private readonly char SplitReplaceValue = ',';
-        private readonly string RangeSplitValue = PointTableRange.RangeSplitValue;
+        private readonly string RangeSplitValue = "=";
         private readonly string RangeString = "to";
         private readonly string TopLeftCell = "No.";
-        private readonly string _degRange = PointTableRange.DegRange;
-        private readonly string _segmentRange = PointTableRange.SegmentRange;
-        private readonly string _gainRange = PointTableRange.GainRange;
-        private readonly string _secRange = PointTableRange.SecRange;
+        private readonly string _pulseRangeAXD_AX4R = "-540672=540672";
+        private readonly string _rpmRangeAXD_AX4R = "0.01=300.00";
+        private readonly string _pulseRangeAXD_AX4R_E = "-2097152=2097152";
+        private readonly string _rpmRangeAXD_AX4R_E = "0.01=140.00";
+        private readonly string _pulseRangeXS = "-4194304=4194304";
+        private readonly string _rpmRangeXS = "0.11=240.00";
+        private readonly string _pulseRangeNotXS = "-540672=540672";
+        private readonly string _rpmRangeNotXS = "0.11=300.00";
+        private readonly string _degRange = "-360.000=360.000";
+        private readonly string _segmentRange = "1=255";
+        private readonly string _gainRange = "0|50=200";
+        private readonly string _secRange = "0.01=100.00";
         private readonly int _unitDivisionNumber = 1;
         public enum commandValue
         {
@@ -105,7 +112,7 @@ namespace PointTableControl
             Segment = 3
         }
 
-        internal enum unit2Value
+        private enum unit2Value
         {
             Common = 0,
             Rpm = 1,
@@ -125,7 +132,6 @@ namespace PointTableControl
         {
             this._resource = resource;
             _driverInfo = driverInfo;
-            _range = new PointTableRange(driverInfo);
 
             AppName = _resource.getLanguage("RES_ID_APPNAME");
             RangeString = _resource.getLanguage("RES_ID_RANGE_STRING");
@@ -144,12 +150,47 @@ namespace PointTableControl
 
         private string GetRpmRange()
         {
-            return _range.GetRpmRange();
+
+            string value = "";
+            if (_driverInfo.DriverType == global::ResourceManager.ResourceManager.XS_TYPE)
+            {
+                value= _rpmRangeXS;
+            }
+            else if (DriverTypeManager.IsAXD_NOT_EXP_Driver(_driverInfo.DriverType))
+            {
+                value = _rpmRangeAXD_AX4R;
+            }
+            else if (DriverTypeManager.IsAXD_EXP_Driver(_driverInfo.DriverType))
+            {
+                value = _rpmRangeAXD_AX4R_E;
+            }
+            else
+            {
+                value = _rpmRangeNotXS;
+            }
+            return value;
         }
 
         private string GetPulseRange()
         {
-            return _range.GetPulseRange();
+            string value = "";
+            if (_driverInfo.DriverType == global::ResourceManager.ResourceManager.XS_TYPE)
+            {
+                value = _pulseRangeXS;
+            }
+            else if (DriverTypeManager.IsAXD_NOT_EXP_Driver(_driverInfo.DriverType))
+            {
+                value = _pulseRangeAXD_AX4R;
+            }
+            else if (DriverTypeManager.IsAXD_EXP_Driver(_driverInfo.DriverType))
+            {
+                value = _pulseRangeAXD_AX4R_E;
+            }
+            else
+            {
+                value = _pulseRangeNotXS;
+            }
+            return value;
         }
 
         private void DefaultButtonSetting()
@@ -585,7 +626,85 @@ namespace PointTableControl
 
         private bool InputCheck(string input, string range)
         {
-            return PointTableRange.InputCheck(input, range);
+            if (range == null)
+            {
+                return true;
+            }
+            string[] ranges = range.Split(SplitValue);
+            foreach (string str in ranges)
+            {
+                int index = str.IndexOf(RangeSplitValue);
+                if (index < 0)
+                {
+                    if (str == input)
+                    {
+                        return true;
+                    }
+                    continue;
+                }
+                String minString = str.Substring(0, index);
+                String maxString = str.Substring(index + 1);
+
+                int minDecimalPlaces = GetDecimalPlaces(minString);
+                int maxDecimalPlaces = GetDecimalPlaces(maxString);
+                int decimalPlaces = minDecimalPlaces;
+                if (minDecimalPlaces < maxDecimalPlaces) decimalPlaces = maxDecimalPlaces;
+                int inputDecimalPlaces = GetDecimalPlaces(input);
+
+                double min, max;
+                if (double.TryParse(minString, out min) && double.TryParse(maxString, out max))
+                {
+                    double value;
+                    if (double.TryParse(input, out value))
+                    {
+                        //small number
+                        if (min <= value && value <= max && inputDecimalPlaces <= decimalPlaces)
+                        {
+                            return true;
+                        }
+                    }
+                    else
+                    {
+                        //huge number
+                        int intValue;
+                        if (int.TryParse(input, out intValue)
+                            && (min <= intValue) && (intValue <= max) && (inputDecimalPlaces <= decimalPlaces))
+                        {
+                            return true;
+                        }
+                    }
+                }
+                else
+                {
+                    int intValue, minIntValue, maxIntValue;
+                    if (int.TryParse(input, out intValue) && int.TryParse(minString, out minIntValue) && int.TryParse(maxString, out maxIntValue))
+                    {
+                        if ((minIntValue <= intValue) && (intValue <= maxIntValue) && (inputDecimalPlaces <= decimalPlaces))
+                        {
+                            return true;
+                        }
+                    }
+                }
+            }
+            return false;
+        }
+        /// <summary>
+        /// 少数部分最大桁数を返却する
+        /// </summary>
+        /// <param name="target">対象</param>
+        /// <returns>少数部分最大桁数</returns>
+        public static int GetDecimalPlaces(String target)
+        {
+            if (target == null)
+            {
+                return 0;
+            }
+            int sPoint = target.IndexOf('.');
+            if (sPoint < 0)
+            {
+                return 0;
+            }
+            return target.Substring(sPoint + 1).Length;
         }
 
         private string GetRange(int row, int col)
@@ -1383,6 +1502,51 @@ namespace PointTableControl
             }
 
             return dic[index];
+        }
+
+        public bool CheckValue1Range(int unitValue, string value, int commonUnit )
+        {
+            if (unitValue == (int)unit1Value.Deg ||
+                unitValue == (int)unit1Value.Common && commonUnit == (int)unit1Value.Deg)
+            {
+                return InputCheck(value, _degRange);
+            }
+            else if (unitValue == (int)unit1Value.Pulse ||
+                     unitValue == (int)unit1Value.Common && commonUnit == (int)unit1Value.Pulse)
+            {
+                return InputCheck(value, GetPulseRange() );
+            }
+            else if (unitValue == (int)unit1Value.Segment ||
+                     unitValue == (int)unit1Value.Common && commonUnit == (int)unit1Value.Segment)
+            {
+                return InputCheck(value, _segmentRange);
+            }
+            return false;
+        }
+
+        public bool CheckValue2Range(int unitValue, string value, int commonUnit)
+        {
+            if (unitValue == (int)unit2Value.Rpm ||
+                unitValue == (int)unit2Value.Common && commonUnit == (int)unit2Value.Rpm)
+            {
+                return InputCheck(value, GetRpmRange() );
+            }
+            else if (unitValue == (int)unit2Value.Sec ||
+                unitValue == (int)unit2Value.Common && commonUnit == (int)unit2Value.Sec)
+            {
+                return InputCheck(value, _secRange);
+            }
+            return false;
+        }
+
+        public bool CheckSegmentsRange(string value)
+        {
+            return InputCheck(value, _segmentRange);
+        }
+
+        public bool CheckGainRange(string value)
+        {
+            return InputCheck(value, _gainRange);
         }
 
         public void GridFinishEditing()

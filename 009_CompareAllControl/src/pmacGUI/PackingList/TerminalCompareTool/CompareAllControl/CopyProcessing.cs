@@ -48,8 +48,6 @@ namespace CompareAllControl
         private ValrivelComm _valrivelComm;
         /// <summary>ドライバー情報</summary>
         private ResourceManager.DriverInfo _driverInfo;
-        /// <summary>指定点テーブルの入力範囲</summary>
-        private PointTableRange _pointRange;
         /// <summary>パラメータ編集データがあるか</summary>
         private bool _hasEditParam = false;
         /// <summary>プログラム編集データがあるか</summary>
@@ -74,7 +72,6 @@ namespace CompareAllControl
             _resource = resource;
             _valrivelComm = valrivelComm;
             _driverInfo = driverInfo;
-            _pointRange = new PointTableRange(driverInfo);
 
             AppName = _resource.getLanguage("RES_ID_APPNAME");
         }
@@ -274,7 +271,7 @@ namespace CompareAllControl
                     // 範囲チェックをしながら編集へコピー
                     GridRowItem.PointTableItem? common = copyList.FirstOrDefault(x => x.IsDriver && x.IsCommon)
                                                          ?? commonList.FirstOrDefault(x=>!x.IsDriver);
-                    if (!CheckRangePoint(ref copyList, common))
+                    if (!CheckRangePoint(ref copyList, common, pointView))
                     {
                         ShowMessage("RES_ID_COPY_SKIP_MESSAGE");
                     }
@@ -296,7 +293,7 @@ namespace CompareAllControl
                     // 範囲チェックをしながらドライバへコピー
                     GridRowItem.PointTableItem? remote = copyList.FirstOrDefault(x => !x.IsDriver && x.IsCommon)
                                                          ?? commonList.FirstOrDefault(x => x.IsDriver);
-                    if (!CheckRangePoint(ref copyList, remote))
+                    if (!CheckRangePoint(ref copyList, remote, pointView))
                     {
                         ShowMessage("RES_ID_COPY_SKIP_MESSAGE");
                     }
@@ -321,8 +318,9 @@ namespace CompareAllControl
         /// </summary>
         /// <param name="copyList">コピー予定一覧</param>
         /// <param name="common">共通設定</param>
+        /// <param name="pointView">指定点編集コントローラー</param>
         private bool CheckRangePoint(ref List<GridRowItem.PointTableItem> copyList
-            , GridRowItem.PointTableItem common)
+            , GridRowItem.PointTableItem common, PointTableControl.PointTableControl pointView)
         {
             if (copyList.Count >= 65)
             {
@@ -342,11 +340,58 @@ namespace CompareAllControl
                     continue;
                 }
 
-                if (!CheckRangePoint(item.PointValue, unit1, unit2))
+                if (int.TryParse(item.PointValue.CommandValue, out int command))
                 {
-                    continue;
+                    string value1 = item.PointValue.Value1Value;
+                    string value2 = item.PointValue.Value2Value;
+                    switch (command)
+                    {
+                        case 0:     // OFF
+                        case 1:     // 正転POS
+                        case 2:     // 正転位置
+                        case 3:     // 正転速度
+                        case 4:     // 逆転POS
+                        case 5:     // 逆転位置
+                        case 6:     // 逆転速度
+                            // 位置決め動作
+                            if (!int.TryParse(item.PointValue.Unit1Value, out int unit1Value)
+                                || !int.TryParse(item.PointValue.Unit2Value, out int unit2Value))
+                            {
+                                continue;
+                            }
+
+                            if (!pointView.CheckValue1Range(unit1Value, value1, unit1))
+                            {
+                                continue;
+                            }
+                            if (!pointView.CheckValue2Range(unit2Value, value2, unit2))
+                            {
+                                continue;
+                            }
+                            break;
+                        case 7: // 停止
+                            break;
+                        case 8: // 割出し
+                            if (!pointView.CheckSegmentsRange(value1))
+                            {
+                                continue;
+                            }
+                            break;
+                        case 9: // 回転送り
+                            if (!pointView.CheckGainRange(value1))
+                            {
+                                continue;
+                            }
+                            break;
+                        case 10: // 原点復帰
+                            break;
+                        case 11: // 外部入力点
+                            break;
+                        default:
+                            continue;
+                    }
+                    resultList.Add(item);
                 }
-                resultList.Add(item);
             }
 
             // リストが変わっていたらスキップ発生
@@ -354,71 +399,6 @@ namespace CompareAllControl
             copyList = resultList;
 
             return result;
-        }
-
-        /// <summary>
-        /// 指定点1件の範囲チェック
-        /// </summary>
-        /// <param name="point">指定点</param>
-        /// <param name="unit1">共通設定の単位1</param>
-        /// <param name="unit2">共通設定の単位2</param>
-        /// <returns>範囲内か</returns>
-        public bool CheckRangePoint(PointTableItem point, int unit1, int unit2)
-        {
-            if (int.TryParse(point.CommandValue, out int command))
-            {
-                string value1 = point.Value1Value;
-                string value2 = point.Value2Value;
-                switch (command)
-                {
-                    case 0:     // OFF
-                    case 1:     // 正転POS
-                    case 2:     // 正転位置
-                    case 3:     // 正転速度
-                    case 4:     // 逆転POS
-                    case 5:     // 逆転位置
-                    case 6:     // 逆転速度
-                        // 位置決め動作
-                        if (!int.TryParse(point.Unit1Value, out int unit1Value)
-                            || !int.TryParse(point.Unit2Value, out int unit2Value))
-                        {
-                            return false;
-                        }
-
-                        if (!_pointRange.CheckValue1Range(unit1Value, value1, unit1))
-                        {
-                            return false;
-                        }
-                        if (!_pointRange.CheckValue2Range(unit2Value, value2, unit2))
-                        {
-                            return false;
-                        }
-                        break;
-                    case 7: // 停止
-                        break;
-                    case 8: // 割出し
-                        if (!_pointRange.CheckSegmentsRange(value1))
-                        {
-                            return false;
-                        }
-                        break;
-                    case 9: // 回転送り
-                        if (!_pointRange.CheckGainRange(value1))
-                        {
-                            return false;
-                        }
-                        break;
-                    case 10: // 原点復帰
-                        break;
-                    case 11: // 外部入力点
-                        break;
-                    default:
-                        return false;
-                }
-                return true;
-            }
-
-            return false;
         }
 
         /// <summary>
