@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using AiFilterControl;
 using AiFilterControl.Dialogs;
 using MonitorFFTControl;
@@ -84,23 +86,30 @@ namespace AX_Tools.Tests
             gain[76] = 100.0;
             gain[75] = gain[77] = 10.0;
             gain[179] = 1000.0;
-            var detail = new AiFilterDetailSetting { QSelect = AiFilter.NOTCH_Q_SELECT.Q_AUTO };
+            // コンストラクタは FFT モニタ画面（WPF）を持つので使わず、設定画面が決める AI フィルタ設定だけを持たせる
+            var filter = (AiFilter)RuntimeHelpers.GetUninitializedObject(typeof(AiFilter));
+            var setting = new AiFilterSetting();
+            typeof(AiFilter).GetField("_filterSetting", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(filter, setting);
+            var detail = setting.DetailSetting;
+            detail.QSelect = AiFilter.NOTCH_Q_SELECT.Q_AUTO;
+            object Call(string name, params object[] args) => typeof(AiFilter).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(filter, args);
+
             var vib = new List<AiFilterVibData>();
-            AiFilter.CreateVibData(gain, vib, detail);
+            Call("CreateVibData", gain, vib);
             Assert.Equal(40.0, vib[76].ddB, 9);
             Assert.Equal(77 / 0.256, vib[76].dFreq, 9);
 
             var peek = new StPeekFreq();
-            Assert.True(AiFilter.SerchVib(vib, peek, detail));
+            Assert.True((bool)Call("SerchVib", vib, peek));
             Assert.Equal((76, 77 / 0.256), (peek.iPeekIndex, peek.dPeekFreq));
             // ピークから下って回帰直線を下回る点 bin 75 → Q = 77 / ((77 - 75) * 2 * 5) を 0.1 で切捨て
-            Assert.Equal(3.8, AiFilter.CalcQ(vib, peek, detail), 9);
+            Assert.Equal(3.8, (double)Call("CalcQ", vib, peek), 9);
             detail.QSelect = AiFilter.NOTCH_Q_SELECT.Q_FIX;
-            Assert.Equal(detail.QVal, AiFilter.CalcQ(vib, peek, detail));
+            Assert.Equal(detail.QVal, (double)Call("CalcQ", vib, peek));
 
             var flat = new List<AiFilterVibData>();
-            AiFilter.CreateVibData(Enumerable.Repeat(1.0, 256).ToArray(), flat, detail);
-            Assert.False(AiFilter.SerchVib(flat, new StPeekFreq(), detail));
+            Call("CreateVibData", Enumerable.Repeat(1.0, 256).ToArray(), flat);
+            Assert.False((bool)Call("SerchVib", flat, new StPeekFreq()));
         }
     }
 }

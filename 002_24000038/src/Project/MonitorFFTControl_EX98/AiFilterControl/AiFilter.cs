@@ -705,10 +705,10 @@ namespace AiFilterControl
                 = new List<AiFilterVibData>(MaxNumGain);
             StPeekFreq stPeekFreq = new StPeekFreq();
             //	ゲイン、変換、回帰直線とか付ける処理
-            CreateVibData(pGainAry, stVibDataAry, _filterSetting.DetailSetting);
+            CreateVibData(pGainAry, stVibDataAry);
 
             //	上記を視行して解決
-            if (SerchVib(stVibDataAry, stPeekFreq, _filterSetting.DetailSetting))
+            if (SerchVib(stVibDataAry, stPeekFreq))
             {
                 //	ピークデータからフィルタに入力する値を決定し
                 //	ROMに入力して、RAMに入力
@@ -907,7 +907,7 @@ namespace AiFilterControl
             if (!(StoreFilterPrm(iPrmFreq, RoundDecimalInt(stPeekFreq.dPeekFreq)))) return AI_FILTER_RESULT.ABNORMAL;
 
             //	ノッチフィルタnN(n=1,2)幅指定←ピーク判定点、回帰直線値からQ値求める
-            if (!(StoreFilterPrm(iPrmQuality, CalcQ(stVibDataAry, stPeekFreq, _filterSetting.DetailSetting)))) return AI_FILTER_RESULT.ABNORMAL;
+            if (!(StoreFilterPrm(iPrmQuality, CalcQ(stVibDataAry, stPeekFreq)))) return AI_FILTER_RESULT.ABNORMAL;
 
             return AI_FILTER_RESULT.VIB_EXIST;
         }
@@ -918,11 +918,11 @@ namespace AiFilterControl
         /// <param name="stVibDataAry">振動データ</param>     
         /// <param name="stPeekFreq">ピーク値</param>     
         /// <returns>Q値</returns>
-        internal static double CalcQ(List<AiFilterVibData> stVibDataAry, StPeekFreq stPeekFreq, AiFilterDetailSetting detail)
+        private double CalcQ(List<AiFilterVibData> stVibDataAry, StPeekFreq stPeekFreq)
         {
-            if (NOTCH_Q_SELECT.Q_FIX == GetQValSel(detail))
+            if (NOTCH_Q_SELECT.Q_FIX == GetQValSel())
             {
-                return GetQVal(detail);
+                return GetQVal();
             }
             else
             {
@@ -985,11 +985,11 @@ namespace AiFilterControl
         /// <param name="stVibDataAry">振動データ</param>     
         /// <param name="stPeekFreq">ピークデータ</param>     
         /// <returns>成功失敗</returns>
-        internal static bool SerchVib(List<AiFilterVibData> stVibDataAry, StPeekFreq stPeekFreq, AiFilterDetailSetting detail)
+        private bool SerchVib(List<AiFilterVibData> stVibDataAry, StPeekFreq stPeekFreq)
         {
             //	判定範囲取得
-            int iUpper = GetUpperFreq(detail);    /** 上限値取得 **/
-            int iLower = GetLowerFreq(detail);    /** 下限値取得 **/
+            int iUpper = GetUpperFreq();    /** 上限値取得 **/
+            int iLower = GetLowerFreq();    /** 下限値取得 **/
             int iVibCnt = 0;        //  判定点比較点(回帰直線よりプラス側)
             int iMaxGainPointCnt = 0;	/**  単にゲインがプラスであるカウン **/
             double drTmpDiffDb = 0.0;
@@ -1056,7 +1056,7 @@ namespace AiFilterControl
             {
 
                 stPeekFreq.iVibCnt = iVibCnt;
-                NOTCH_CALC notchCalc = GetNotchFreqSel(detail);
+                NOTCH_CALC notchCalc = GetNotchFreqSel();
                 if (NOTCH_CALC.CALC_MAX == notchCalc ||
                     (NOTCH_CALC.CALC_MAX_DIFF == notchCalc && 0 < iMaxGainPointCnt))
                 {
@@ -1102,32 +1102,32 @@ namespace AiFilterControl
         /// ノッチの周検出数設定取得
         /// </summary>
         /// <returns>ノッチの周検出数設定</returns>
-        private static NOTCH_CALC GetNotchFreqSel(AiFilterDetailSetting detail) { return detail.NotchFreq; }
+        private NOTCH_CALC GetNotchFreqSel() { return _filterSetting.DetailSetting.NotchFreq; }
         /// <summary>
         /// ノッチ周波数判定範囲の下限値
         /// </summary>
         /// <returns>判定範囲の下限値</returns>
-        private static int GetLowerFreq(AiFilterDetailSetting detail) { return detail.LowerFreq; }
+        private int GetLowerFreq() { return _filterSetting.DetailSetting.LowerFreq; }
         /// <summary>
         /// ノッチ周波数判定範囲の上限値
         /// </summary>
         /// <returns>判定範囲の上限値</returns>
-        private static int GetUpperFreq(AiFilterDetailSetting detail) { return detail.UpperFreq; }
+        private int GetUpperFreq() { return _filterSetting.DetailSetting.UpperFreq; }
         /// <summary>
         /// フィルタ検出数設定取得
         /// </summary>
         /// <returns>フィルタ検出数設定</returns>
-        private static FILTER_APPLY_NUM GetSigma(AiFilterDetailSetting detail) { return detail.Sigma; }
+        private FILTER_APPLY_NUM GetSigma() { return _filterSetting.DetailSetting.Sigma; }
         /// <summary>
         /// 単発AIフィルタ画面画面のノッチのQ値選択取得
         /// </summary>
         /// <returns>ノッチのQ値選択</returns>
-        private static NOTCH_Q_SELECT GetQValSel(AiFilterDetailSetting detail) { return detail.QSelect; }
+        private NOTCH_Q_SELECT GetQValSel() { return _filterSetting.DetailSetting.QSelect; }
         /// <summary>
         /// 単発AIフィルタ画面画面のノッチのQ値取得
         /// </summary>
         /// <returns>ノッチのQ値</returns>
-        private static double GetQVal(AiFilterDetailSetting detail) { return detail.QVal; }
+        private double GetQVal() { return _filterSetting.DetailSetting.QVal; }
         /// <summary>
         /// LPFの設定値
         /// </summary>
@@ -1143,8 +1143,8 @@ namespace AiFilterControl
         /// </summary>
         /// <param name="pGainAry">Gain配列</param>        
         /// <param name="stVibDataAry">Gain配列</param>        
-        internal static void CreateVibData(double[] pGainAry,
-            List<AiFilterVibData> stVibDataAry, AiFilterDetailSetting detail)
+        private void CreateVibData(double[] pGainAry,
+            List<AiFilterVibData> stVibDataAry)
         {
             ReglineCorreCoeff stReglineCorreCoeff = new ReglineCorreCoeff();
             for (int i = 0; i < MaxNumGain; i++)
@@ -1171,11 +1171,11 @@ namespace AiFilterControl
             stReglineCorreCoeff.ddBStdDev = Math.Sqrt(stReglineCorreCoeff.dSumdBPow2 / 256 - stReglineCorreCoeff.dAvgdB * stReglineCorreCoeff.dAvgdB);		//	標準偏差
 
             //		較差から回帰直線との較差が何発生しているか検索
-            if (FILTER_APPLY_NUM.NUM_NORMAL == GetSigma(detail))
+            if (FILTER_APPLY_NUM.NUM_NORMAL == GetSigma())
             {
                 stReglineCorreCoeff.ddBStdDev *= 2;
             }
-            else if (FILTER_APPLY_NUM.NUM_LITTLE == GetSigma(detail))
+            else if (FILTER_APPLY_NUM.NUM_LITTLE == GetSigma())
             {
                 stReglineCorreCoeff.ddBStdDev *= 3;
             }
