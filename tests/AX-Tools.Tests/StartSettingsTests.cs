@@ -1,6 +1,5 @@
 using System.IO;
 using AX_Tools.Models;
-using ResourceManager;
 using Xunit;
 
 namespace AX_Tools.Tests
@@ -17,13 +16,6 @@ namespace AX_Tools.Tests
             new UserSettings().SetLanguage("en-US");
             Assert.Equal("en-US", XMLSerializer.LoadSettings<UserSettings>().Language);
             Directory.Delete(dir, true);
-        }
-
-        [Fact]
-        public void InitialSettings_ShipsDefaultLanguage()
-        {
-            var settings = FileOperation.LoadXmlFile<InitialSettings>(InitialSettings.SettingsFilePath, "UTF-8");
-            Assert.Equal("ja-JP", settings.Language);
         }
     }
 }

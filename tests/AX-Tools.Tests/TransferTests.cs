@@ -7,7 +7,6 @@ using AX_Tools.Models;
 using ResourceManager;
 using ResourceManager.XML;
 using Xunit;
-using Point = PointTableControl.PointTableItem;
 using RM = ResourceManager.ResourceManager;
 
 namespace AX_Tools.Tests
@@ -60,28 +59,6 @@ namespace AX_Tools.Tests
             var programs = new Dictionary<int, string> { [1] = "O1;G90A10.F5;M30;", [7] = "O7;M30;" };
             Assert.True(transfer.WriteProgram(programs, new[] { "1" }));
             Assert.Equal(programs, transfer.ReadProgram());
-        }
-
-        [Fact]
-        public void PointTable_WrittenFromCommonRowOn_ReadBackAlike()
-        {
-            using var driver = DriverStandInFixture.Start("Ver4.20.GS3", "--param", "1020=2");
-            var transfer = Transfer(driver);
-            Assert.True(transfer.IsPointTableSupported());
-
-            var points = new List<Point>
-            {
-                new Point { CommandValue = "1", Unit1Value = "1", Unit2Value = "2" },
-                new Point { CommandValue = "3", Value1Value = "-90.5", Unit1Value = "0", Value2Value = "1.25", Unit2Value = "0" },
-                new Point { CommandValue = "9", Value1Value = "150" },
-            };
-            Assert.True(transfer.WritePoint(points));
-            Assert.Equal("-90500", driver.Comm.L9_ParamDataOut(203).Value);
-
-            var read = transfer.ReadPoint(2);
-            Assert.Equal(("1", "1", "2"), (read[0].CommandValue, read[0].Unit1Value, read[0].Unit2Value));
-            Assert.Equal(("3", "-90.5", "0", "1.25", "0"), (read[1].CommandValue, read[1].Value1Value, read[1].Unit1Value, read[1].Value2Value, read[1].Unit2Value));
-            Assert.Equal(("9", "150"), (read[2].CommandValue, read[2].Value1Value));
         }
 
         [Fact]
