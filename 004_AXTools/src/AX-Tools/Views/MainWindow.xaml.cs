@@ -337,6 +337,12 @@ namespace AX_Tools.Views
             if (new FileAccess().Save(tab, dlg.FileName, index))
             {
                 tab.FilePath = dlg.FileName;
+                // パラメータ・ポイントテーブルを持つ形式なら、それらは保存済み(プログラムは保存時に FileAccess が記録する)
+                if (new[] { ".axa", ".axar", ".axw" }.Contains(Path.GetExtension(dlg.FileName)))
+                {
+                    tab.ResetChangePara();
+                    tab.ResetChangePointTable();
+                }
             }
             else
             {
