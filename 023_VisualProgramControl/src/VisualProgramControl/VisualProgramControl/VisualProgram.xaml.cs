@@ -185,12 +185,16 @@ namespace VisualProgramControl
         /// <summary>
         /// NCコードからブロックを並べる
         /// </summary>
-        public void ConvertToBlock(string ncCode)
+        /// <returns>ブロックに変換できない行があれば false（並べない）</returns>
+        public bool ConvertToBlock(string ncCode)
         {
             Manager.Clear();
 
+            var items = VisualNcConverter.FromNcCode(ncCode, _xmlBlockInfo, _xmlCombinationBlock);
+            if (items == null) return false;
+
             var loops = new List<(VisualBlockItem item, MainViewModel vm)>();
-            foreach (var item in VisualNcConverter.FromNcCode(ncCode, _xmlBlockInfo, _xmlCombinationBlock))
+            foreach (var item in items)
             {
                 var vm = CreateViewModel(item.BlockNo, item.Values);
                 if (vm == null) continue;
@@ -210,6 +214,7 @@ namespace VisualProgramControl
 
             Manager.UpdateBlockNum();
             ClearHis();
+            return true;
         }
 
         /// <summary>

@@ -74,8 +74,9 @@ namespace VisualProgramControl.Models
                 if (prgLine.IndexOf(VISUAL_END) != -1)
                 {
                     var vProg = new VisualProgram(resource, driverInfo);
-                    vProg.ConvertToBlock(prgLine);
-                    viewData = (prgName, vProg, "visualProgram");
+                    // ブロックに変換できない行があれば、行を失わないようNCプログラムのまま開く
+                    viewData = vProg.ConvertToBlock(prgLine) ? (prgName, vProg, "visualProgram")
+                        : (prgName, new NCProgramControl(resource, prgLine.Replace(";", ";" + CRLF)), "ncProgram");
                 }
                 // テーブルプログラム
                 else if (prgLine.IndexOf(TABLE_END) != -1)

@@ -92,8 +92,8 @@ namespace VisualProgramControl.Models
 
         /// <summary>
         /// NCコードをブロックに変換する（ブロック配置エリアの並び：ループはループ内の先頭ブロックの前）
-        /// どのブロック定義にも合わない行は読み飛ばす
         /// </summary>
+        /// <returns>どのブロック定義にも合わない行があれば null（行を失わないよう、NCプログラムのまま扱う）</returns>
         public static List<VisualBlockItem> FromNcCode(string ncCode, XMLVisualProgramInfo blockInfo, XMLVisualCombinationBlock combinationInfo)
         {
             var items = new List<VisualBlockItem>();
@@ -102,7 +102,7 @@ namespace VisualProgramControl.Models
                 if (m.Value == VISUAL_END) break;
 
                 var item = ParseBlock(m.Groups[2].Value, blockInfo, combinationInfo);
-                if (item == null) continue;
+                if (item == null) return null;
 
                 item.BlkNum = int.Parse(m.Groups[1].Value);
                 items.Add(item);
