@@ -126,15 +126,13 @@ namespace AX_Tools.Tests
         }
 
         [Fact]
-        public void VisualProgram_StatementsNoBlockDefines_AreLeftOut()
+        public void VisualProgram_AProgramWithALineNoBlockTakes_IsNotConverted()
         {
+            // ProgramData.GetPrgData は変換できない（null の）プログラムをNCエディタでそのまま開く
             var blocks = LoadOrigin<XMLVisualProgramInfo>("VisualProgram.xml");
             var combinations = LoadOrigin<XMLVisualCombinationBlock>("VisualCombinationBlock.xml");
 
-            var items = VisualNcConverter.FromNcCode("N1G10A5;N2G10;N3M70M68;N4G4P0.2;N987M30;N988G10;", blocks, combinations);
-
-            Assert.Equal(new[] { "8", "22" }, items.Select(x => x.BlockNo));
-            Assert.Equal(new[] { 2, 4 }, items.Select(x => x.BlkNum));
+            Assert.Null(VisualNcConverter.FromNcCode("N1G10;N2G90A90F10;N3X5;N4M23;N987M30;", blocks, combinations));
         }
     }
 }
