@@ -109,6 +109,29 @@ namespace AX_Tools.Tests
         }
 
         [Fact]
+        public void SpeedRanges_FollowTheFirstCommitsPointTableRangesPerType()
+        {
+            // 最初のコミットの PointTableControl の速度範囲: TS 0.11～300、AXD 0.01～300、AXD-E 0.01～140、XS 0.11～240
+            var zip = new ZipFileOperation();
+            Assert.True(zip.ZipFileOpen(Path.Combine(System.AppContext.BaseDirectory, "Settings.dat"), "unused"));
+            foreach (var (suffix, paramFile, range) in new[] { ("", "Param_T", (0.11, 300.0)), ("_AXD_AX4R", "Param_AXD", (0.01, 300.0)),
+                                                               ("_AXD_AX4R_E", "Param_AXD_E", (0.01, 140.0)), ("_XS", "Param_XS", (0.11, 240.0)) })
+            {
+                var speed = LoadOrigin<XmlProgram>($"Program{suffix}.xml").Values.Single(x => x.No == "3");
+                Assert.Equal(range, (speed.MinValueDouble, speed.MaxValueDouble));
+
+                var blocks = LoadOrigin<XMLVisualProgramValue>($"VisualProgramValue{suffix}.xml").BlockValues;
+                Assert.All(blocks.Where(x => new[] { "1", "2", "3", "4", "5" }.Contains(x.BlockNo)),
+                           x => Assert.Equal(range, (double.Parse(x.MinValue2), double.Parse(x.MaxValue2))));
+                var rotation = blocks.Single(x => x.BlockNo == "7");
+                Assert.Equal(range, (double.Parse(rotation.MinValue1), double.Parse(rotation.MaxValue1)));
+
+                var p14 = zip.DeserializeZipFile_FileName<ResourceManager.XML.XmlParamInfo>($"Settings/Param/{paramFile}.xml").GetParamInfo(14);
+                Assert.Equal(range, (p14.MinValueDouble, p14.MaxValueDouble));
+            }
+        }
+
+        [Fact]
         public void VisualProgram_NcCodeToBlocksAndBack_GivesTheSameProgram()
         {
             var blocks = LoadOrigin<XMLVisualProgramInfo>("VisualProgram.xml");
