@@ -50,6 +50,8 @@ namespace TypeChangeControl
             grid.TopLeftCells[0, 0] = TopLeftCell;
             headerName.Header = _resource.getLanguage("RES_ID_ITEM_NAME");
             headerChange.Header = _resource.getLanguage("RES_ID_TYPE_CHANGE_CONVERSION");
+            conversion.Content = _resource.getLanguage("RES_ID_TYPE_CHANGE_CONVERSION");
+            description.Text = _resource.getLanguage("RES_ID_TYPE_CHANGE_DESCRIPTION");
             SetDispDriverType();
         }
         private void SetDispDriverType()
@@ -115,6 +117,7 @@ namespace TypeChangeControl
 
             // 未接続状態を考慮して、無条件にデータを批元上書きをかける
             _paramControl.UpdateType(xmlParamInfoNew);
+            _paramControl.SetDriverType(value);
             _driverInfo.UpdateDriverType(value);
 
             int viewNum = PARAM_NUM;

@@ -87,6 +87,7 @@ namespace ParamControl
 
                 paramGrid.CellFactory = new ParamCellFactory();
             }
+            _selectDriverType = selectDriverType;   // 機種変更後の種別もAXDの判定に使う
         }
 
         //--------------------------------------------------------------
