@@ -17,7 +17,7 @@ public partial class SegmentProgramControl : UserControl
     private ResourceManager.ResourceManager _resource;
     private readonly DriverInfo _driverInfo;
 
-    private Dictionary<VisualProgram.DriverType, XML.XmlProgram> _xmlProgramDic = new();
+    private Dictionary<global::VisualProgram.DriverType, XML.XmlProgram> _xmlProgramDic = new();
 
     public SegmentProgramControl(ResourceManager.ResourceManager resource, DriverInfo driverInfo)
     {
@@ -44,20 +44,20 @@ public partial class SegmentProgramControl : UserControl
             var readDriver = _driverInfo.DriverType;
 
             var fileName = "VisualProgramControl.XMLOrigin.Program.xml";
-            var driverManagerType = VisualProgram.DriverType.Other;
+            var driverManagerType = global::VisualProgram.DriverType.Other;
             if (DriverTypeManager.IsAXD_NOT_EXP_Driver(readDriver))
             {
-                driverManagerType = VisualProgram.DriverType.AXD_AX4R_TYPE;
+                driverManagerType = global::VisualProgram.DriverType.AXD_AX4R_TYPE;
                 fileName = "VisualProgramControl.XMLOrigin.Program_AXD_AX4R.xml";
             }
             else if (DriverTypeManager.IsAXD_EXP_Driver(readDriver))
             {
-                driverManagerType = VisualProgram.DriverType.AXD_AX4R_E_TYPE;
+                driverManagerType = global::VisualProgram.DriverType.AXD_AX4R_E_TYPE;
                 fileName = "VisualProgramControl.XMLOrigin.Program_AXD_AX4R_E.xml";
             }
             else if (readDriver == ResourceManager.ResourceManager.XS_TYPE)
             {
-                driverManagerType = VisualProgram.DriverType.XS_TYPE;
+                driverManagerType = global::VisualProgram.DriverType.XS_TYPE;
                 fileName = "VisualProgramControl.XMLOrigin.Program_XS.xml";
             }
 

@@ -253,27 +253,27 @@ namespace VisualProgramControl
         /// </summary>
         private ObservableCollection<TableItem> _tableList = new ObservableCollection<TableItem>();
 
-        private Dictionary<VisualProgram.DriverType, XmlProgram> _xmlProgramDic = new Dictionary<VisualProgram.DriverType, XmlProgram>();
+        private Dictionary<global::VisualProgram.DriverType, XmlProgram> _xmlProgramDic = new Dictionary<global::VisualProgram.DriverType, XmlProgram>();
         private XmlProgram XmlNcProgram
         {
             get
             {
                 var driver = _driverInfo.DriverType;
                 var resName = @"VisualProgramControl.XMLOrigin.Program.xml";
-                VisualProgram.DriverType driverType = VisualProgram.DriverType.Other;
+                global::VisualProgram.DriverType driverType = global::VisualProgram.DriverType.Other;
                 if (ResourceManager.DriverTypeManager.IsAXD_NOT_EXP_Driver(driver))
                 {
-                    driverType = VisualProgram.DriverType.AXD_AX4R_TYPE;
+                    driverType = global::VisualProgram.DriverType.AXD_AX4R_TYPE;
                     resName = @"VisualProgramControl.XMLOrigin.Program_AXD_AX4R.xml";
                 }
                 else if (ResourceManager.DriverTypeManager.IsAXD_EXP_Driver(driver))
                 {
-                    driverType = VisualProgram.DriverType.AXD_AX4R_E_TYPE;
+                    driverType = global::VisualProgram.DriverType.AXD_AX4R_E_TYPE;
                     resName = @"VisualProgramControl.XMLOrigin.Program_AXD_AX4R_E.xml";
                 }
                 else if (driver == ResourceManager.ResourceManager.XS_TYPE)
                 {
-                    driverType = VisualProgram.DriverType.XS_TYPE;
+                    driverType = global::VisualProgram.DriverType.XS_TYPE;
                     resName = @"VisualProgramControl.XMLOrigin.Program_XS.xml";
                 }
 

@@ -27,17 +27,6 @@ namespace VisualProgramControl
     /// </remarks>
     public partial class VisualProgram : UserControl
     {
-        /// <summary>
-        /// プログラム定義ファイル（XMLOrigin）を切り替えるドライバの種類
-        /// </summary>
-        public enum DriverType
-        {
-            Other,
-            AXD_AX4R_TYPE,
-            AXD_AX4R_E_TYPE,
-            XS_TYPE
-        }
-
         private const string XmlResourceName = "VisualProgramControl.XMLOrigin.";
         private const double ObjTop = 10;
         private const double ObjLeft = 10;
