@@ -27,17 +27,6 @@ namespace VisualProgramControl
     /// </remarks>
     public partial class VisualProgram : UserControl
     {
-        /// <summary>
-        /// プログラム定義ファイル（XMLOrigin）を切り替えるドライバの種類
-        /// </summary>
-        public enum DriverType
-        {
-            Other,
-            AXD_AX4R_TYPE,
-            AXD_AX4R_E_TYPE,
-            XS_TYPE
-        }
-
         private const string XmlResourceName = "VisualProgramControl.XMLOrigin.";
         private const double ObjTop = 10;
         private const double ObjLeft = 10;
@@ -185,12 +174,16 @@ namespace VisualProgramControl
         /// <summary>
         /// NCコードからブロックを並べる
         /// </summary>
-        public void ConvertToBlock(string ncCode)
+        /// <returns>ブロックに変換できない行があれば false（並べない）</returns>
+        public bool ConvertToBlock(string ncCode)
         {
             Manager.Clear();
 
+            var items = VisualNcConverter.FromNcCode(ncCode, _xmlBlockInfo, _xmlCombinationBlock);
+            if (items == null) return false;
+
             var loops = new List<(VisualBlockItem item, MainViewModel vm)>();
-            foreach (var item in VisualNcConverter.FromNcCode(ncCode, _xmlBlockInfo, _xmlCombinationBlock))
+            foreach (var item in items)
             {
                 var vm = CreateViewModel(item.BlockNo, item.Values);
                 if (vm == null) continue;
@@ -210,6 +203,7 @@ namespace VisualProgramControl
 
             Manager.UpdateBlockNum();
             ClearHis();
+            return true;
         }
 
         /// <summary>
