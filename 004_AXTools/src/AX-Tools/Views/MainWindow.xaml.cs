@@ -354,12 +354,12 @@ namespace AX_Tools.Views
         #region 調整・比較
         private async void StartAIGain()
         {
+            ChangeView(RIB_ADJUST, "aiGain");
             DockTabItem tab = ActiveTab;
             if (tab == null)
             {
                 return;
             }
-            ChangeView(RIB_ADJUST, "aiGain");
             if (await tab.CheckAIGain())
             {
                 string settingFile = Path.Combine(Path.GetDirectoryName(Models.XMLSerializer.SettingsFilePath), "AIGainSettings.xml");
@@ -375,12 +375,12 @@ namespace AX_Tools.Views
 
         private async void StartAIFilter()
         {
+            ChangeView(RIB_ADJUST, "aiFilter");
             DockTabItem tab = ActiveTab;
             if (tab == null)
             {
                 return;
             }
-            ChangeView(RIB_ADJUST, "aiFilter");
             await tab.CheckAIFilter();
         }
 
