@@ -84,8 +84,8 @@ namespace AX_Tools.Views
             AddButton(ribbonEdit, "RES_ID_RIBBON_READ_PARAM", async () => { if (ActiveTab != null) await ActiveTab.ReadParam(); });
             AddButton(ribbonEdit, "RES_ID_RIBBON_READ_PROGRAM", () => ActiveTab?.ReadProgram());
             AddButton(ribbonEdit, "RES_ID_RIBBON_READ_POINT", () => ActiveTab?.ReadPointTable());
-            AddButton(ribbonEdit, "RES_ID_RIBBON_WRITE_ALL", () => { ActiveTab?.WriteAllData(); UpdateAdjustment(); });
-            AddButton(ribbonEdit, "RES_ID_RIBBON_WRITE_PARAM", () => { ActiveTab?.WriteParam(); UpdateAdjustment(); });
+            AddButton(ribbonEdit, "RES_ID_RIBBON_WRITE_ALL", () => ActiveTab?.WriteAllData());
+            AddButton(ribbonEdit, "RES_ID_RIBBON_WRITE_PARAM", () => ActiveTab?.WriteParam());
             AddButton(ribbonEdit, "RES_ID_RIBBON_WRITE_PROGRAM", () => ActiveTab?.WriteProgram());
             AddButton(ribbonEdit, "RES_ID_RIBBON_WRITE_POINT", () => ActiveTab?.WritePointTable());
             AddButton(ribbonEdit, "RES_ID_RIBBON_COMPARE_ALL", () => Compare("compareAll", tab => tab.CompareAllData()));
@@ -454,9 +454,9 @@ namespace AX_Tools.Views
         }
 
         /// <summary>
-        /// パラメータの書込み後(書込みは進捗ダイアログを閉じるまで戻らない)：オンラインのタブならサイドパネルの調整のゲイン値を読み直す
+        /// パラメータを書き込めた後(ChangeTabControl から)：オンラインのタブならサイドパネルの調整のゲイン値を読み直す
         /// </summary>
-        private void UpdateAdjustment()
+        public void UpdateAdjustment()
         {
             if (ActiveTab != null && ActiveTab == this._onlineTab && !IsMonitorWorking(ActiveTab))
             {

@@ -853,6 +853,7 @@ namespace AX_Tools.Models
                     MessageBox.Show(Application.Current.MainWindow, App.Resource.getLanguage("RES_ID_SERVO_OFF_PRM83_WRITE_MESS"), AppName, MessageBoxButton.OK, MessageBoxImage.None);
                 }
                 MessageBox.Show(Application.Current.MainWindow, App.Resource.getLanguage("RES_ID_SAVE_CMP_MESSAGE"), AppName, MessageBoxButton.OK, MessageBoxImage.None);
+                (Application.Current.MainWindow as Views.MainWindow)?.UpdateAdjustment();
             }
             else
             {
@@ -888,6 +889,7 @@ namespace AX_Tools.Models
             if (result)
             {
                 MessageBox.Show(Application.Current.MainWindow, App.Resource.getLanguage("RES_ID_SAVE_CMP_MESSAGE"), AppName, MessageBoxButton.OK, MessageBoxImage.None);
+                (Application.Current.MainWindow as Views.MainWindow)?.UpdateAdjustment();
             }
             else
             {
