@@ -121,7 +121,7 @@ namespace ValrivelCommLibrary
 
             // 最初にarr[0]に個数を格納しているが、後は1からの値
             // なのでインデックスを1からスタートする。
-            for(var index1=1; index1<=count; index1++)
+            for(var index1=1; index1<=count && index1<arrValue.Length; index1++)
             {
                 ArrayValue[index1-1] = arrValue[index1];
                 int value;
