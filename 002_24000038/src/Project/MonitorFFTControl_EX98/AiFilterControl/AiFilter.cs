@@ -420,8 +420,10 @@ namespace AiFilterControl
         private void ResultError(ValrivelCommResult commResult, string cmd)
         {
             string errMess = GetErrorMess(commResult, cmd);		/** エラーメッセージ取得 **/
-            MessageBox.Show(Application.Current.MainWindow, errMess, AppName,
-                MessageBoxButton.OK, MessageBoxImage.Warning);
+            Application.Current.Dispatcher.Invoke((Action)(() => {
+                MessageBox.Show(Application.Current.MainWindow, errMess, AppName,
+                    MessageBoxButton.OK, MessageBoxImage.Warning);
+            }));
         }
         /// <summary>
         /// エラーメッセージ取得
