@@ -20,7 +20,7 @@ namespace AiGainControl.Models
         {
             int decimalMin = GetDecimalNum(target.Minimum.ToString());
             int decimalMax = GetDecimalNum(target.Maximum.ToString());
-            int decimalValue = GetAbs(decimalMax, decimalMin);
+            int decimalValue = GetMaxValue(decimalMax, decimalMin);
 
             return "F" + decimalValue;
         }
