@@ -113,6 +113,11 @@ namespace AiGainControl.Models
         /// <returns>正常に終了すればtrue</returns>
         public bool RestoreParamNormalEnd()
         {
+            if (this._valrivelComm == null || !this._valrivelComm.IsOpen() || this.ParamDic.Count == 0)
+            {
+                return true;
+            }
+
             foreach (var paramNo in this.ParamNoNormal)
             {
                 // ここで通信
