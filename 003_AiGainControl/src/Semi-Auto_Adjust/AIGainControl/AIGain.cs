@@ -694,11 +694,14 @@ namespace AiGainControl
                 return g2;
 
             //自動調整の慣性モーメントの値と振動検出テーブルの慣性比の差が最も小さいG2の値を取得
-            var minSa = _gainTable.DGains[g2, g1] - jrat;
+            var minSa = MathClass.GetAbs(_gainTable.DGains[g2, g1], jrat);
             for (var iGain = 1; iGain <= 15; iGain++)
             {
                 if (MathClass.GetAbs(_gainTable.DGains[iGain, g1], jrat) < minSa)
+                {
+                    minSa = MathClass.GetAbs(_gainTable.DGains[iGain, g1], jrat);
                     g2 = iGain;
+                }
             }
 
             return g2;
@@ -974,7 +977,7 @@ namespace AiGainControl
             var isEnd = true;
 
             // フローに記載入り部に加え、[アラーム検出用プログラム]の作成
-            if (!PreMotorOnlyOnceToVALRIVELExec()) return isEnd;
+            if (!PreMotorOnlyOnceToVALRIVELExec()) return false;
 
             int thisScore;
             int precedeScore = 0;
@@ -1248,7 +1251,7 @@ namespace AiGainControl
             var maxG2 = 0;
 
             //(G1,G2)の近隣4水準の振動検出スコアが最も良いものの評価値
-            GetAroundAreaMaxScore(ref maxScore, ref maxG1, ref maxG2);
+            if (!GetAroundAreaMaxScore(ref maxScore, ref maxG1, ref maxG2)) return false;
 
             if (maxScore == -1 && maxG1 == -1 && maxG2 == -1)
             {
@@ -1274,7 +1277,8 @@ namespace AiGainControl
                     var isPIDRangeOver = false;
                     if (!AIGainModeGetScore(maxG1, maxG2, ref maxScore, ref isPIDRangeOver))
                     {
-                        if (isPIDRangeOver) AdjPriortyPIDRangeOverRutineProc();
+                        if (!isPIDRangeOver) return false;
+                        AdjPriortyPIDRangeOverRutineProc();
                     }
                 }
                 else
