@@ -27,6 +27,8 @@ namespace AX_Tools
 
         private string _commandLineArg = string.Empty;
 
+        private bool _startupCancelled = false;
+
         public App()
         {
             this.DispatcherUnhandledException += App_DispatcherUnhandledException;
@@ -50,6 +52,8 @@ namespace AX_Tools
             new Action(
             () =>
             {
+                try
+                {
                 System.Threading.Thread.Sleep(1000);
                 //ユーザー設定を先に読み込む
                 _userSettings = Models.XMLSerializer.LoadSettings<Models.UserSettings>();
@@ -63,6 +67,10 @@ namespace AX_Tools
                 App.SetApplicationFont();
 
                 this.Application_Startup(e);
+                if (_startupCancelled)
+                {
+                    return;
+                }
 
                 this.Dispatcher.Invoke
                 (
@@ -78,6 +86,11 @@ namespace AX_Tools
                         }
                     )
                 );
+                }
+                catch (Exception ex)
+                {
+                    this.Dispatcher.BeginInvoke(new Action(() => { throw new InvalidOperationException(ex.Message, ex); }));
+                }
             }
             )
             );
@@ -134,6 +147,7 @@ namespace AX_Tools
                             }
                         )
                     );
+                _startupCancelled = true;
                 return;
             }
 
