@@ -192,7 +192,7 @@ namespace AX_Tools.FileInfos
                             SmpTime = new double[1] { br.ReadDouble() };
                         }
                         ReadWaveDataAxd(br, 0, fileVer < 1.7);
-                        Ppr[0] = br.ReadInt16();
+                        Ppr[0] = br.ReadInt32();
                     }
                 }
                 else
@@ -1000,13 +1000,26 @@ namespace AX_Tools.FileInfos
                     bw.Write(DriverType);
                     bw.Write(Serial);
                     bw.Write(SmpTime[scopeNo - 1]);
-                    for (int i = 0; i < OrderWave[scopeNo - 1].Length; i++)
+                    if (isAxd)
                     {
-                        bw.Write(OrderWave[scopeNo - 1][i]);
+                        foreach (var wave in new[] { Ch5Wave, Ch1Wave, Ch2Wave, Ch3Wave, Ch4Wave })
+                        {
+                            for (int i = 0; i < wave[scopeNo - 1].Length; i++)
+                            {
+                                bw.Write(wave[scopeNo - 1][i]);
+                            }
+                        }
                     }
-                    for (int i = 0; i < ActualWave[scopeNo - 1].Length; i++)
+                    else
                     {
-                        bw.Write(ActualWave[scopeNo - 1][i]);
+                        for (int i = 0; i < OrderWave[scopeNo - 1].Length; i++)
+                        {
+                            bw.Write(OrderWave[scopeNo - 1][i]);
+                        }
+                        for (int i = 0; i < ActualWave[scopeNo - 1].Length; i++)
+                        {
+                            bw.Write(ActualWave[scopeNo - 1][i]);
+                        }
                     }
                     if (isAxd)
                     {
@@ -1019,6 +1032,10 @@ namespace AX_Tools.FileInfos
                         WriteAxdGainParam(bw, gainParam);
                         var filterParam = FilterSettingValue[scopeNo - 1];
                         WriteFilterParam(bw, filterParam);
+                        bw.Write(DriverTypeOnlys[scopeNo - 1]);
+                        bw.Write(DriverSerials[scopeNo - 1]);
+                        bw.Write(ModelNames[scopeNo - 1]);
+                        bw.Write(MotorSerials[scopeNo - 1]);
                     }
                     bw.Write(encoding.CodePage);
                 }
@@ -1100,6 +1117,7 @@ namespace AX_Tools.FileInfos
             }
             catch (Exception)
             {
+                throw;
             }
 
         }
