@@ -194,7 +194,7 @@ namespace AX_Tools
             }
 
             // バイナリファイルを開いて、目的のデータを取得する
-            using (FileStream fs = new FileStream(fullPath, FileMode.Open))
+            using (FileStream fs = new FileStream(fullPath, FileMode.Open, System.IO.FileAccess.Read))
             using (BinaryReader br = new AxBinaryReader(fs, encoding))
             {
                 OpenFileResult ret = OpenFileResult.SUCCESS;
