@@ -199,7 +199,7 @@ namespace AX_Tools.FileInfos
 					// ドライバータイプ取得
 					if (verNum > 1.0)
 					{
-						DriverType = br.ReadString();
+						DriverType = FileDriverType.GetOpenString(br.ReadString());
 					}
 
 					// シリアル番号取得
