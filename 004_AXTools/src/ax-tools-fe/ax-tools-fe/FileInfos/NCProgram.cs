@@ -191,7 +191,7 @@ namespace AX_Tools.FileInfos
 						int cmtIndex = prg.Value.LastIndexOf(":");
 						if (cmtIndex < 0)
 						{
-							cmtIndex = 0;
+							cmtIndex = -1;
 						}
 						string colom = prg.Value.Substring(0, cmtIndex + 1);
 						string subString = prg.Value.Substring(cmtIndex + 1);
@@ -204,6 +204,7 @@ namespace AX_Tools.FileInfos
 			}
 			catch (Exception ex)
 			{
+				throw;
 			}
 		}
 	}
