@@ -149,6 +149,12 @@ namespace AxRchkControl
             if (_rchkData.MoveStartAngResult == RchckData.STATUS_TYPE.Err
                 || _rchkData.MoveStartAngResult == RchckData.STATUS_TYPE.Cancel)
             {
+                if (_rchkData.MoveStartAngResult == RchckData.STATUS_TYPE.Cancel)
+                {
+                    _StartFlg = false;
+                    MonitorStatus.Text = _resource.getLanguage("RES_ID_IO_MONITOR_STOP");
+                    SetStopUpdateAria();
+                }
                 return;
             }
 
