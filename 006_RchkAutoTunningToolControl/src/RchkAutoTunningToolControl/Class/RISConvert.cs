@@ -129,6 +129,7 @@ namespace AxRchkControl
             {
                 _rchckData.MoveStartAngResult = RchckData.STATUS_TYPE.Err;
             }
+            _StartMoveRunFlg = false;
         }
 
         public void StopMoveStartAng()
@@ -203,6 +204,10 @@ namespace AxRchkControl
                     {
                         int.TryParse(result.Value.Substring(14), out rType);
                     }
+                }
+                else
+                {
+                    return GetErrorMess(result);
                 }
 
                 _rchckData.GetResType = rType;
@@ -376,7 +381,7 @@ namespace AxRchkControl
                 }
                 else
                 {
-                    x18_1 = Math.Abs(x1 - x132);
+                    x18_1 = x1 - x132;
 
                     if (0x04 < x18_1)
                     {
@@ -709,7 +714,7 @@ namespace AxRchkControl
             // 移動完了待ち
             do
             {
-                if (_StartMoveRunFlg != true) { return false; } // バックグラウンド実行時、強制停止にて停止する場合ここでオート停止する。
+                if ((_runFlg != true) && (_StartMoveRunFlg != true)) { return false; } // バックグラウンド実行時、強制停止にて停止する場合ここでオート停止する。
 
                 // 接続機器がない場合
                 ValrivelCommLibrary.DriverStatusClass ds = _resource.DriverStatusClass;
