@@ -2021,9 +2021,9 @@ namespace C1.Chart
             else
             {
                 if (_axis.Reversed)
-                    return _axrect.Bottom - (_customConvert(val, _axrect.Top, _axrect.Height) - _axrect.Top);
+                    return _axrect.Bottom - (_customConvert(val, _axrect.Top, _axrect.Bottom) - _axrect.Top);
                 else
-                    return _customConvert(val, _axrect.Top, _axrect.Height);
+                    return _customConvert(val, _axrect.Top, _axrect.Bottom);
             }
         }
 
@@ -2454,6 +2454,8 @@ namespace C1.Chart
                     if (double.IsNaN(_axis.MinorUnit) || _axis.MinorUnit <= 0)
                     {
                         // to fix incorrect date value we start from the lowest one
+                        if (start + 1 >= vals.Count)
+                            return;
                         var tmp = (vals[start + 1] - vals[start]) / 2;
                         if (((vals[start] - tmp) > _actualMin))
                             ticks.Add(vals[start] - tmp);
@@ -2849,7 +2851,7 @@ namespace C1.Chart
                                 {
                                     string s = DataUtils.GetValue(o, bindLbls) as string;
                                     if (s != null)
-                                        _labels.Add(System.Convert.ToDouble(v), s);
+                                        _labels[System.Convert.ToDouble(v)] = s;
                                 }
                             }
                         }
