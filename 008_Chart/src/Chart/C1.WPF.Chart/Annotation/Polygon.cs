@@ -159,7 +159,7 @@ namespace C1.WPF.Chart.Annotation
                         var x = series.GetValues(1);
                         var y = series.GetValues(0);
                         if ((x == null || pointIndex <= x.Length - 1) &&
-                            (y == null || pointIndex <= y.Length - 1))
+                            (y != null && pointIndex <= y.Length - 1))
                         {
                             var p = new C1.Chart._Point(x == null ? axisX.Convert(pointIndex) : axisX.Convert(x[pointIndex]), axisY.Convert(y[pointIndex]));
 
