@@ -118,8 +118,9 @@ namespace C1.WPF.Chart.Interaction
             if (ParentAxis != null && ParentChart.IsLoaded)
             {
                 Orientation = ParentAxis.AxisType == C1.Chart.AxisType.X ? Orientation.Horizontal : Orientation.Vertical;
+                var min = GetMinimumValue();
                 Maximum = Minimum = UpperValue = LowerValue = GetMaximumValue();
-                Minimum = GetMinimumValue();
+                Minimum = min;
                 LowerValue = Minimum;
                 ValueChange = UpperValue - LowerValue;
                 SetAxisScrollbarSize();
