@@ -85,9 +85,9 @@ namespace C1.Chart
 				if (IsTitle)
 				{
 					if (Type == TreeMapType.Horizontal)
-						return new _Rect(rect.Left + rect.Width + 1, rect.Top, rt.Width - rect.Width - gap * 2, rect.Height + 1);
+						return new _Rect(rect.Left + rect.Width + 1, rect.Top, System.Math.Max(0, rt.Width - rect.Width - gap * 2), rect.Height + 1);
 					else
-						return new _Rect(rect.Left, rect.Top + rect.Height + 1, rect.Width + 1, rt.Height - rect.Height - gap * 2);
+						return new _Rect(rect.Left, rect.Top + rect.Height + 1, rect.Width + 1, System.Math.Max(0, rt.Height - rect.Height - gap * 2));
 				}
 				else
 					return new _Rect(0, 0, 0, 0);
