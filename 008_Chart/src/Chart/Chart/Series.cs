@@ -657,13 +657,15 @@ namespace C1.WPF.Chart
                 if (b != null)
                 {
                     // Get series DataContext by element path
-                    var dcontext = ActualChart.DataContext;
+                    var dcontext = ActualChart != null ? ActualChart.DataContext : null;
                     DataBindingProxy dummy = new DataBindingProxy();
                     dummy.DataContext = dcontext;
                     return dummy.GetValue(b.ParentBinding);
                 }
                 else
                 {
+                    if (this.ActualChart == null)
+                        return null;
                     return this.ActualChart.ItemsSource != null ? this.ActualChart.ItemsSource : this.ActualChart.DataContext;
                 }
             }
