@@ -223,6 +223,13 @@ namespace C1.Chart
             return binWidth;
         }
 
+        private static int[] ValidIndices(double[] xvals, double[] yvals)
+        {
+            return Enumerable.Range(0, Math.Max(xvals.Length, yvals.Length))
+                .Where(i => (i >= xvals.Length || !double.IsNaN(xvals[i])) && (i >= yvals.Length || !double.IsNaN(yvals[i])))
+                .ToArray();
+        }
+
         //remove isNaN items;
         public void Calculate(Double[] xvals, Double[] yvals, ChartType? type, List<string> names = null)
         {
@@ -235,8 +242,16 @@ namespace C1.Chart
             }
             if (xvals != null && yvals != null)
             {
-                xvals = xvals.Where(v => !double.IsNaN(v)).ToArray(); ;
-                yvals = yvals.Where(v => !double.IsNaN(v)).ToArray(); ;
+                var xs = xvals;
+                var ys = yvals;
+                var keep = ValidIndices(xs, ys);
+                xvals = keep.Where(i => i < xs.Length).Select(i => xs[i]).ToArray(); ;
+                yvals = keep.Where(i => i < ys.Length).Select(i => ys[i]).ToArray(); ;
+                if (names != null && keep.Length < Math.Max(xs.Length, ys.Length))
+                {
+                    var ns = names;
+                    names = keep.Where(i => i < ns.Count).Select(i => ns[i]).ToList();
+                }
                 if (type == null || RenderUtils.IsHistogram(type))
                 {
                     CalculateClassicHistogram(xvals, yvals);
