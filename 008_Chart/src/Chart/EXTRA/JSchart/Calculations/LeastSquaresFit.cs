@@ -211,7 +211,7 @@ namespace C1.Chart
                 solution[i] = 0.0;
 
 
-            if (fit == FitType.Linear) nt = 2;
+            if (fit == FitType.Linear && !zero) nt = 2;
 
             switch (fit)
             {
@@ -533,7 +533,7 @@ namespace C1.Chart
             }
             else if (fit == FitType.Linear) nt = 2;
 
-            if (zero && fit == FitType.Polynom)
+            if (zero && (fit == FitType.Polynom || fit == FitType.Linear))
             {
                 factor = solution[0];
                 nt--;
@@ -562,6 +562,7 @@ namespace C1.Chart
                 case FitType.Logarithmic:
                     solution[1] = factor * Math.Exp(solution[1] / solution[0]);
                     break;
+                case FitType.Linear:
                 case FitType.Polynom:
                     if (zero)
                     {
