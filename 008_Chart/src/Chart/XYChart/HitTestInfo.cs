@@ -251,14 +251,14 @@ namespace C1.Chart
                 {
                     object v = null;
                     var pieValuesGrp = multiPie.GetValues(GroupIndex);
-                    if (pieValuesGrp != null && PointIndex < pieValuesGrp.Length)
+                    if (pieValuesGrp != null && PointIndex >= 0 && PointIndex < pieValuesGrp.Length)
                         v = pieValuesGrp[PointIndex];
                     return v;
                 }
                 else
                 {
                     var pieValues = pie.GetValues();
-                    if (pieValues != null && PointIndex < pieValues.Length)
+                    if (pieValues != null && PointIndex >= 0 && PointIndex < pieValues.Length)
                         return pieValues[PointIndex];
                     return null;
                 }
