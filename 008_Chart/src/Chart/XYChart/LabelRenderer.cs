@@ -94,6 +94,8 @@ namespace C1.Chart
 
         private void ArrangeLabels(IRenderEngine engine, List<Lbl> lbls)
         {
+            var autoLbls = new List<Lbl>();
+            var maxAuto = 0;
             for (int i = 0; i < lbls.Count; i++)
             {
                 // get LabelOptions instance
@@ -103,6 +105,12 @@ namespace C1.Chart
                 var pt0 = lbls[i].Point0;
                 var text = lbls[i].Text;
                 var position = dl.Position;
+                if (position == LabelPosition.Auto)
+                {
+                    if (autoLbls.Count == 0)
+                        maxAuto = dl.MaxAutoLabels;
+                    autoLbls.Add(lbls[i]);
+                }
                 var style = dl.GetStyle();
                 var bdrflag = dl.Border;
                 var bdrStyle = bdrflag ? dl.GetStyle("Border") : null;
@@ -177,9 +185,11 @@ namespace C1.Chart
                 lbls[i].Rect = new _Rect(pt0.X, pt0.Y, sz.Width, sz.Height);
             }
 
-            if (_chart.DataLabel.Position == LabelPosition.Auto)
+            if (_chart.DataLabel != null && _chart.DataLabel.Position == LabelPosition.Auto)
                 ArrangeLabelsAuto(engine, lbls, _chart.DataLabel.MaxAutoLabels);
-            if (_chart.DataLabel.Overlapping == LabelOverlapping.Hide)
+            else if (autoLbls.Count > 0)
+                ArrangeLabelsAuto(engine, autoLbls, maxAuto);
+            if (_chart.DataLabel != null && _chart.DataLabel.Overlapping == LabelOverlapping.Hide)
                 HideOverlappedLabels(lbls, _chart.GetPlotRect(), _chart.DataLabel.OverlappingOptions);
         }
 
