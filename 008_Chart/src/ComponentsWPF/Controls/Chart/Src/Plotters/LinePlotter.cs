@@ -246,6 +246,8 @@ namespace C1.Chart.Plotters
                         {
                             processedXs.Add(double.NaN);
                             processedYs.Add(double.NaN);
+                            if (negatives != null)
+                                negatives.Add(false);
                         }
                         else
                             nullValueIndexes.Add(processedXs.Count - 1);
@@ -259,6 +261,8 @@ namespace C1.Chart.Plotters
                     {
                         processedXs.Add(double.NaN);
                         processedYs.Add(double.NaN);
+                        if (negatives != null)
+                            negatives.Add(false);
                     }
                     else
                         nullValueIndexes.Add(processedXs.Count - 1);
@@ -368,7 +372,7 @@ namespace C1.Chart.Plotters
                         if (drawSymbols)
                         {
                             bool sel = selSt != null && (selIndex == symIndex || isSelected);
-                            bool neg = negatives != null && negatives[symIndex];
+                            bool neg = negatives != null && negatives[i];
                             if (sel)
                             {
                                 engine.SetFill(selSt.Fill);
