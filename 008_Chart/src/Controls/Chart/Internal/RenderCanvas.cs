@@ -80,9 +80,11 @@ namespace C1.WPF.Chart
 		
 		private void RenderCanvas_Unloaded(object sender, RoutedEventArgs e)
 		{
-			Unloaded -= RenderCanvas_Unloaded;
 			if(renderHelper != null)
 				renderHelper.Dispose();
+			renderHelper = null;
+			engine = null;
+			last = Size.Empty;
 		}
 	}
 }
