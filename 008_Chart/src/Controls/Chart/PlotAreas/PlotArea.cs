@@ -33,14 +33,14 @@ namespace C1.WPF.Chart
 		/// </summary>
 		public static readonly DependencyProperty WidthProperty =
 			DependencyProperty.Register("Width", typeof(GridLength), typeof(PlotArea),
-				new PropertyMetadata(null));
+				new PropertyMetadata(GridLength.Auto));
 
 		/// <summary>
 		///	Identifies the HeightProperty dependency property.
 		/// </summary>
 		public static readonly DependencyProperty HeightProperty =
 			DependencyProperty.Register("Height", typeof(GridLength), typeof(PlotArea),
-				new PropertyMetadata(null));
+				new PropertyMetadata(GridLength.Auto));
 
 		#endregion
 
