@@ -248,6 +248,7 @@ namespace C1.Chart
         public static double[] Smma(double[] vals, int period, int shift = 0)
         {
             List<double> list = new List<double>();
+            if (vals == null || vals.Length == 0) return list.ToArray();
             list.Add(vals[0]);
 
             if (period > 0 && vals != null)
@@ -424,11 +425,11 @@ namespace C1.Chart
                 _c[i].Y = f1.Y * m[2, 0] + f2.Y * m[2, 1] + f3.Y * m[2, 2] + f4.Y * m[2, 3];
                 _d[i].Y = f1.Y * m[3, 0] + f2.Y * m[3, 1] + f3.Y * m[3, 2] + f4.Y * m[3, 3];
 
-                if(i>0)
+                // compare the segment from i to i + 1
                 {
                     if(incX != 0)
                     {
-                        int s = Math.Sign(x[i] - x[i - 1]);
+                        int s = Math.Sign(x[i + 1] - x[i]);
                         if (!incX.HasValue && s != 0)
                         {
                             incX = s;
@@ -439,7 +440,7 @@ namespace C1.Chart
 
                     if (incY != 0)
                     {
-                        int s = Math.Sign(y[i] - y[i - 1]);
+                        int s = Math.Sign(y[i + 1] - y[i]);
                         if (!incY.HasValue && s != 0)
                         {
                             incY = s;
@@ -461,6 +462,7 @@ namespace C1.Chart
             int len = (int)val;
             if (len < 0) len = 0;
             if (len > _len - 2) len = _len - 2;
+            if (len < 0) return new _Point(_x[0], _y[0]);
             _Point pt = new _Point();
             double t = val - len;
             pt.X = ((_a[len].X * t + _b[len].X) * t + _c[len].X) * t + _d[len].X;
