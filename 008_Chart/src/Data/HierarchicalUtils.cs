@@ -14,7 +14,7 @@ namespace C1.Chart
             List<TreeItem> items = new List<TreeItem>();
             var bindingNames = string.IsNullOrEmpty(bindingName) ? new List<string>() : bindingName.Split(',').ToList();
             var cv = itemsSource as ICollectionView;
-            if (cv != null && cv.Groups.Count > 0)
+            if (cv != null && cv.Groups != null && cv.Groups.Count > 0)
             {
                 // Use Group in CollectionView if it exist.
                 return ParseGroupCV(cv, binding);
@@ -49,7 +49,7 @@ namespace C1.Chart
 
         public static TreeItem ParseGroup(CollectionViewGroup group, string binding)
         {
-            TreeItem item = new TreeItem { Name = group.Name.ToString() };
+            TreeItem item = new TreeItem { Name = group.Name?.ToString() };
             if (group.Items.Count > 0 && group.Items[0] is CollectionViewGroup)
             {
                 foreach (var subItem in group.Items)
@@ -210,6 +210,7 @@ namespace C1.Chart
         {
             //The father item is not to change
             List<string> tmpList = Slice(bindingName);
+            if (tmpList.Count == 0) return;
             string name = Shift(tmpList).Trim();
             string itemName = DataUtils.GetValue(item, name)?.ToString();
             if (itemName == null) return;
