@@ -389,7 +389,7 @@ namespace C1.Chart
                 }
 
                 if (isSelected)
-                    selSlice = new Slice() { I = i, CX = x, CY = y, R = r, RI = irad, Angle = angle, Sweep = sweep };
+                    selSlice = new Slice() { I = i, CX = x, CY = y, R = r, RI = irad, Angle = angle, Sweep = sweep, G = igr };
 
                 // note: the actual size of a size is determined during layout pass.
                 // here the center offset value only shifts the center of that actual,
@@ -434,7 +434,7 @@ namespace C1.Chart
 
         protected void RenderSelectedSlice(IRenderEngine2 engine, Slice selSlice)
         {
-            DrawSlice(engine, selSlice.I, selSlice.CX, selSlice.CY, selSlice.R, selSlice.RI, selSlice.Angle, selSlice.Sweep);
+            DrawSlice(engine, selSlice.I, selSlice.CX, selSlice.CY, selSlice.R, selSlice.RI, selSlice.Angle, selSlice.Sweep, selSlice.G);
         }
 
         private void DrawSlice(IRenderEngine2 engine, int i, double cx, double cy, double r, double irad, double angle, double sweep, int igr = 0)
@@ -568,6 +568,7 @@ namespace C1.Chart
             public double CX, CY;
             public double R, RI;
             public double Angle, Sweep;
+            public int G;
         }
     }
 
