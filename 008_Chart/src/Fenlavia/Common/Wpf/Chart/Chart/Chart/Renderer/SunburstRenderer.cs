@@ -209,7 +209,7 @@ namespace C1.Chart
         private double GetTotal(TreeItem item)
         {
             double value = 0;
-            var parentItem = item.ParentItem;
+            var parentItem = _processedData.Contains(item) ? null : item.ParentItem;
             if (parentItem != null)
             {
                 foreach (var v in parentItem.Items)
@@ -323,6 +323,12 @@ namespace C1.Chart
             get { return _processedData;  }
             set {
                 _processedData = value;
+                _rootIndex = 0;
+                _index = 0;
+                _level = 1;
+                _values.Clear();
+                _names.Clear();
+                _maps.Clear();
                 _legendLabels.Clear();
                 _sum = CalculateValueAndLevel(_processedData, 1);
             }
