@@ -61,7 +61,7 @@ namespace C1.Chart
                         for (var i = count - 1; i >= 0; i--)
                         {
                             int index = intermediateTotalPositions[i];
-                            var val = index == 0 ? yValueList[index] : yValueList[index - 1];
+                            var val = index == 0 ? yValueList[index] : yValueList[Math.Min(index, yValueList.Count) - 1];
                             if (yValueList.Count > index)
                             {
                                 yValueList.Insert(index, val);
@@ -124,7 +124,7 @@ namespace C1.Chart
                     for (int i = count - 1; i >= 0; i--)
                     {
                         index = _waterfall.IntermediateTotalPositions[i];
-                        string label = arrLabels[labelsIndex];
+                        string label = labelsIndex < arrLabels.Count ? arrLabels[labelsIndex] : string.Empty;
                         if (items.Count > index)
                         {
                             items.Insert(index, label);
