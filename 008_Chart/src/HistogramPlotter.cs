@@ -114,8 +114,8 @@ namespace C1.Chart.Plotters
             if (!isRanged)
             {
                 HistogramAppearance app = ((IHistogramSeries)series).HistogramAppearance;
-                isHistogram = (app | HistogramAppearance.Histogram) == HistogramAppearance.Histogram;
-                isCurve = (app | HistogramAppearance.FrequencyPolygon) == HistogramAppearance.FrequencyPolygon;
+                isHistogram = (app & HistogramAppearance.Histogram) == HistogramAppearance.Histogram;
+                isCurve = (app & HistogramAppearance.FrequencyPolygon) == HistogramAppearance.FrequencyPolygon;
             }
 
             IDistributionSeries dist = (IDistributionSeries)series;
@@ -370,8 +370,8 @@ namespace C1.Chart.Plotters
                     double x = syValsX != null ? syValsX[i] : i;
                     double y = syVals[i];
 
-                    px.Add(xAx.Convert(x + bw / 2));
-                    py.Add(yAx.Convert(y));
+                    px.Add(xAx.Convert(y));
+                    py.Add(yAx.Convert(x + bw / 2));
 
                     orgx = xAx.Convert(GetSymbolOrigin(series, orgY, i, count));
 
