@@ -139,7 +139,7 @@ namespace C1.WPF.Chart
             var dpi = _resourceManager.DPI;
             converter.Initialize(frame, C1.Util.DX.WIC.PixelFormat.Format32bppPBGRA, BitmapDitherType.None, null, 0.0, BitmapPaletteType.Custom);
             C1.Util.DX.Direct2D.Bitmap wicImage = rt.CreateBitmapFromWicBitmap(converter, new BitmapProperties(new C1.Util.DX.Direct2D.PixelFormat(), dpi, dpi));
-            rt.DrawBitmap(wicImage, new RectF((float)x, (float)y, (float)w, (float)h), 1f, BitmapInterpolationMode.Linear, new RectF?(new RectF(0f, 0f, (float)w, (float)h)));
+            rt.DrawBitmap(wicImage, new RectF((float)x, (float)y, (float)w, (float)h), 1f, BitmapInterpolationMode.Linear, new RectF?());
             DXUtil.Dispose<C1.Util.DX.Direct2D.Bitmap>(ref wicImage);
             DXUtil.Dispose<FormatConverter>(ref converter);
             DXUtil.Dispose<BitmapFrameDecode>(ref frame);
