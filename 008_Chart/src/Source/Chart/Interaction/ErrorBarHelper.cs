@@ -203,6 +203,10 @@ namespace C1.Chart
                         {
                             errorValues[i] = mean + stdDev * factory;
                         }
+                        else
+                        {
+                            errorValues[i] = double.NaN;
+                        }
                     }
                 }
                 else if (_errorBar.ErrorAmount == ErrorAmount.StandardError)
