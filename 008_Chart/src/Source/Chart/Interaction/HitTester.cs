@@ -260,7 +260,7 @@ namespace C1.Chart
             if (dist2 <= _radius2)
             {
                 double angle = Math.Atan2(dy, dx) * 180 / Math.PI;
-                double diff = MathUtils.ClampAngle(_angle) - MathUtils.ClampAngle(angle);
+                double diff = MathUtils.ClampAngle(_angle - angle);
                 if (_isFull || Math.Abs(diff) <= _sweep)
                     return true;
             }
@@ -277,7 +277,7 @@ namespace C1.Chart
             double dy = pt.Y - _center.Y;
             double dist2 = dx * dx + dy * dy;
             double angle = Math.Atan2(dy, dx) * 180 / Math.PI;
-            double diff = MathUtils.ClampAngle(_angle) - MathUtils.ClampAngle(angle);
+            double diff = MathUtils.ClampAngle(_angle - angle);
             if (_isFull || Math.Abs(diff) <= _sweep)
                 return Math.Sqrt(dist2) - _radius;
 
@@ -371,7 +371,7 @@ namespace C1.Chart
             double dy = pt.Y - _center.Y;
             double dist2 = dx * dx + dy * dy;
             double angle = Math.Atan2(dy, dx) * 180 / Math.PI;
-            double diff = MathUtils.ClampAngle(_angle) - MathUtils.ClampAngle(angle);
+            double diff = MathUtils.ClampAngle(_angle - angle);
             if (_isFull || Math.Abs(diff) <= _sweep)
             {
                 double dist = Math.Sqrt(dist2);
