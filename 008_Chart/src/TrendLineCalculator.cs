@@ -126,8 +126,7 @@ namespace C1.Chart
 					case FitType.MinY:
 					case FitType.MaxY:
 					case FitType.AverageY:
-						CalculateSimple(xvals, yvals);
-						break;
+						return CalculateSimple(xvals, yvals);
 				}
 				var count = Math.Min(xvals.Length, yvals.Length);
 				var ix = new List<double>();
