@@ -44,6 +44,8 @@ namespace C1.WPF.Chart
         private ObservableCollection<Series> _series = new ObservableCollection<Series>();
         private ObservableCollection<C1.WPF.Chart.Interaction.IBehavior> _behaviors = new ObservableCollection<C1.WPF.Chart.Interaction.IBehavior>();
         private ObservableCollection<IChartLayer> _layers = new ObservableCollection<IChartLayer>();
+        private List<C1.WPF.Chart.Interaction.IBehavior> _attachedBehaviors = new List<C1.WPF.Chart.Interaction.IBehavior>();
+        private List<IChartLayer> _attachedLayers = new List<IChartLayer>();
         private ObservableCollection<PlotArea> _plotAreas = new ObservableCollection<PlotArea>();
         private DataLabel _dataLabel;
         private IList<ISeries> _seriesList;
@@ -584,7 +586,7 @@ namespace C1.WPF.Chart
                 if (itemsSource != null && !string.IsNullOrEmpty(src))
                 {
                     xvals = new List<object>();
-                    var ie = ItemsSource as IEnumerable;
+                    var ie = itemsSource as IEnumerable;
                     if (ie != null)
                     {
                         foreach (var item in ie)
@@ -742,7 +744,7 @@ namespace C1.WPF.Chart
         {
             var s = _legend.HitTest(pt.X, pt.Y);
             s = ChartType == ChartType.Funnel ? 0 : s;
-            if ((s >= 0 && s < Series.Count) || ChartType == ChartType.Funnel)
+            if ((s >= 0 && s < Series.Count) || (ChartType == ChartType.Funnel && Series.Count > 0))
             {
                 var ss = Series[s];
                 if (ss.Visibility == SeriesVisibility.Visible)
@@ -953,6 +955,7 @@ namespace C1.WPF.Chart
                         Interaction.IBehavior l = item as Interaction.IBehavior;
                         if (l != null)
                         {
+                            _attachedBehaviors.Add(l);
                             l.Chart = this;
                             l.OnAttach();
                         }
@@ -961,13 +964,15 @@ namespace C1.WPF.Chart
             }
             else if (e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Reset)
             {
-                if (e.OldItems != null)
+                IList oldItems = e.Action == NotifyCollectionChangedAction.Reset ? _attachedBehaviors.ToList() : e.OldItems;
+                if (oldItems != null)
                 {
-                    foreach (var item in e.OldItems)
+                    foreach (var item in oldItems)
                     {
                         Interaction.IBehavior l = item as Interaction.IBehavior;
                         if (l != null)
                         {
+                            _attachedBehaviors.Remove(l);
                             l.Chart = null;
                             l.OnDetach();
                         }
@@ -987,6 +992,7 @@ namespace C1.WPF.Chart
                         IChartLayer l = item as IChartLayer;
                         if (l != null)
                         {
+                            _attachedLayers.Add(l);
                             l.Chart = this;
                             if (_layersCanvas != null && !(l is C1.Chart.Annotation.IAnnotationLayer))
                             {
@@ -998,13 +1004,15 @@ namespace C1.WPF.Chart
             }
             else if (e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Reset)
             {
-                if (e.OldItems != null)
+                IList oldLayers = e.Action == NotifyCollectionChangedAction.Reset ? _attachedLayers.ToList() : e.OldItems;
+                if (oldLayers != null)
                 {
-                    foreach (var item in e.OldItems)
+                    foreach (var item in oldLayers)
                     {
                         IChartLayer l = item as IChartLayer;
                         if (l != null)
                         {
+                            _attachedLayers.Remove(l);
                             l.Chart = null;
                             if (_layersCanvas != null && !(l is C1.Chart.Annotation.IAnnotationLayer))
                                 _layersCanvas.Children.Remove(item as Control);
