@@ -174,7 +174,7 @@ namespace C1.Chart.Plotters
             List<double> listLows = null;
             List<double> yvals0 = null;
 
-            if (isRanged)
+            if (isRanged && yvals != null)
             {
                 listLows = series.GetValues(0).ToList();
                 yvals0 = series.GetValues((int)ChartSeriesDescriptorIndex.HighValues).ToList();
@@ -208,6 +208,18 @@ namespace C1.Chart.Plotters
             if (parsedx)
             {
                 yvals = (double[])yvals.Clone();
+                if (isRanged)
+                {
+                    var order = Enumerable.Range(0, svals.Length).ToArray();
+                    Array.Sort((double[])svals.Clone(), order);
+                    var lows = listLows.ToList();
+                    var highs = yvals0.ToList();
+                    for (int i = 0; i < order.Length; i++)
+                    {
+                        listLows[i] = lows[order[i]];
+                        yvals0[i] = highs[order[i]];
+                    }
+                }
                 Array.Sort(svals, yvals); // both arrays will be sorted by X!
             }
 
