@@ -133,6 +133,10 @@ namespace CompareAllControl.GridRowItem
             }
 
             int index = Array.IndexOf(selectValues, data);
+            if (index < 0)
+            {
+                return data;
+            }
 
             return selectLabels[index];
         }
