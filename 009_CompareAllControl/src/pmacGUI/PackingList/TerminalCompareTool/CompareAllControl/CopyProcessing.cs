@@ -832,17 +832,18 @@ namespace CompareAllControl
 
                     pointPrm++;
                     // mm→μmの変換
+                    string writeValue1 = pointTableItem.Value1Value;
                     if (pointTableItem.Unit1Value == "1"
                         || pointTableItem.Unit1Value == "0" && commonUnit1 == "1")
                     {
                         if (double.TryParse(pointTableItem.Value1Value, out double value1))
                         {
-                            pointTableItem.Value1Value = (value1 * 1000).ToString("F0");
+                            writeValue1 = (value1 * 1000).ToString("F0");
                         }
                     }
 
                     // Value1
-                    result = _valrivelComm.L7_ParamDataIn(pointPrm, pointTableItem.Value1Value, false);
+                    result = _valrivelComm.L7_ParamDataIn(pointPrm, writeValue1, false);
                     if (result.Result != CONNECT_RESULT.Success
                         && result.Result != CONNECT_RESULT.OccurAlarm)
                     {
@@ -851,13 +852,14 @@ namespace CompareAllControl
 
                     // mm→μmの変換
                     pointPrm++;
+                    string writeValue2 = pointTableItem.Value2Value;
                     if (double.TryParse(pointTableItem.Value2Value, out double value2))
                     {
-                        pointTableItem.Value2Value = (value2 * 1000).ToString("F0");
+                        writeValue2 = (value2 * 1000).ToString("F0");
                     }
 
                     // Value2
-                    result = _valrivelComm.L7_ParamDataIn(pointPrm, pointTableItem.Value2Value, false);
+                    result = _valrivelComm.L7_ParamDataIn(pointPrm, writeValue2, false);
                     if (result.Result != CONNECT_RESULT.Success
                         && result.Result != CONNECT_RESULT.OccurAlarm)
                     {
@@ -1035,7 +1037,7 @@ namespace CompareAllControl
                         }
                         targetItem = driverItem;
 
-                        reseltData = ReadCommonPointTable(inputItem.PointValue);
+                        reseltData = ReadCommonPointTable(new PointTableItem());
                         if (reseltData == null)
                         {
                             continue;
@@ -1061,7 +1063,7 @@ namespace CompareAllControl
                         string? commonUnit1 = itemList.FirstOrDefault(x => x.IsCommon && x.IsDriver)?.PointValue?.Unit1Value;
 
                         // ドライバは設定の再取得を行う
-                        reseltData = ReadPointTable(inputItem.PointValue, no, commonUnit1);
+                        reseltData = ReadPointTable(new PointTableItem(), no, commonUnit1);
                         if (reseltData == null)
                         {
                             continue;
