@@ -148,6 +148,10 @@ namespace OffsetControl
 
             // 原点offset値を算出
             string offsetValue = this.ReadOffsetValue(offsetMin, offsetMax);
+            if (offsetValue.Length == 0)
+            {
+                return false;
+            }
 
             msgYn = _resource.getLanguage("RES_ID_OFFSET_SET_PARAM_MESS");
 
@@ -171,7 +175,10 @@ namespace OffsetControl
         {
             // 現在位置を（パルス）を取得し原点Offset値を算出
             ValrivelCommResult rtResult = this._valrivelComm.L3_CurrentPosOut_Pulse_ACTR();
-            int.TryParse(rtResult.Value, out int currentPos);
+            if (rtResult.Result != CONNECT_RESULT.ACM_OK || !int.TryParse(rtResult.Value, out int currentPos))
+            {
+                return string.Empty;
+            }
 
 
             if (offsetMin < currentPos)
