@@ -99,6 +99,11 @@ namespace Operation1Library
         /// 加速時間
         /// </summary>
         private double _jogAccTime;
+
+        /// <summary>
+        /// JOGボタン再有効化タイマー
+        /// </summary>
+        private System.Threading.Timer _jogTimer;
         #endregion
 
         /// <summary>
@@ -1028,6 +1033,7 @@ namespace Operation1Library
             // タイマー設定
             System.Threading.Timer timer = new System.Threading.Timer(JogTimer);
             timer.Change(waitTimeMs, -1);
+            _jogTimer = timer;
         }
 
         /// <summary>
@@ -1119,6 +1125,7 @@ namespace Operation1Library
             // タイマー設定
             System.Threading.Timer timer = new System.Threading.Timer(JogTimer);
             timer.Change(waitTimeMs, -1);
+            _jogTimer = timer;
         }
 
         /// <summary>
