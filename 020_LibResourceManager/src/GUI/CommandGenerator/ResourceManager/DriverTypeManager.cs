@@ -410,7 +410,17 @@ namespace ResourceManager
             if (version.Length >= 2)
             {
                 int iMajVer = Convert.ToInt32(version[0]);
-                int iMinVer = Convert.ToInt32(version[1]);
+                string strMinVer = version[1];
+                int iDigits = 0;
+                while (iDigits < strMinVer.Length && '0' <= strMinVer[iDigits] && '9' >= strMinVer[iDigits])
+                {
+                    iDigits++;
+                }
+                int iMinVer;
+                if (false == int.TryParse(strMinVer.Substring(0, iDigits), out iMinVer))
+                {
+                    return false;
+                }
 
                 // TS/TH機種とXS機種でO.K.条件を切り分ける
                 if (0 < strRomVer.IndexOf("GS3"))
