@@ -482,6 +482,8 @@ namespace VisualProgramControl.ViewModels
         public MainViewModel DeepCopy(Size size, Point pt ,Action SaveChangeMethod ,double y = 0)
         {
             MainViewModel copyPrg = ShallowCopy();
+            copyPrg._moveList = new List<MainViewModel>(_moveList);
+            copyPrg.NcCodeList = NcCodeList == null ? null : new List<string>(NcCodeList);
             copyPrg.ObjSize = size;
             copyPrg.PointX = pt.X;
             copyPrg.PointY = pt.Y;
