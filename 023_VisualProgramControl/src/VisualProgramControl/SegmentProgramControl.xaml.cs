@@ -495,11 +495,11 @@ public partial class SegmentProgramControl : UserControl
         this.cmbHomePos.SelectedIndex = segPrg.cmbHomePos.SelectedIndex;
         this.cmbHomePosDirection.SelectedIndex = segPrg.cmbHomePosDirection.SelectedIndex;
         this.homePosSpeedCheck.IsChecked = segPrg.homePosSpeedCheck.IsChecked;
-        this.homePosSpeedValue.Value = segPrg.homePosSpeedValue.Value;
         this.cmbHomePosSpeedUnit.SelectedIndex = segPrg.cmbHomePosSpeedUnit.SelectedIndex;
+        this.homePosSpeedValue.Value = segPrg.homePosSpeedValue.Value;
 
-        this.shiftAmountValue.Value = segPrg.shiftAmountValue.Value;
         this.cmbShiftAmountUnit.SelectedIndex = segPrg.cmbShiftAmountUnit.SelectedIndex;
+        this.shiftAmountValue.Value = segPrg.shiftAmountValue.Value;
 
         this.segmentsValue.Value = segPrg.segmentsValue.Value;
         this.moveTimeValue.Value = segPrg.moveTimeValue.Value;
