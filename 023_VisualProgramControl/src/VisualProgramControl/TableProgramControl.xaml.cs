@@ -1705,7 +1705,7 @@ namespace VisualProgramControl
 
             if (value == null)
             {
-                var range = _valueRange[key];
+                var range = _valueRange.ContainsKey(key) ? _valueRange[key] : new ValueRange(null, null, null, null, null);
                 range.Special = string.Empty;
                 _valueRange[key] = range;
                 return;
