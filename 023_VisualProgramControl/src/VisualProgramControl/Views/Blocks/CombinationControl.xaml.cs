@@ -295,6 +295,7 @@ public partial class CombinationControl : IBlock
     private void CreateControl()
     {
         SingleControl? previousControl = null;
+        int blockNumber = 0;
         for (int i = 0; i < SingleBlockList.Count; i++)
         {
             if(SingleBlockList[i] is not SingleControl blockControl){continue;}
@@ -303,11 +304,11 @@ public partial class CombinationControl : IBlock
 
             if (previousControl == null)
             {
-                sc = new SingleControl(blockControl, i +1);
+                sc = new SingleControl(blockControl, blockNumber = i + 1);
             }
             else
             {
-                sc = new SingleControl(blockControl, i + previousControl.BlockNameList.Count - 1);
+                sc = new SingleControl(blockControl, blockNumber += previousControl.BlockNameList.Count - 1);
             }
             sc.MouseEnter += SingleControlMouseEnter;
             stackPanel.Children.Add(sc);
