@@ -174,7 +174,7 @@ namespace VisualProgramControl
             }
 
             // Move the caret one line
-            NcTextBox.CaretIndex = offset + CRLF.Length;
+            NcTextBox.CaretIndex = offset + 1 + CRLF.Length;
         }
 
         private (int, int) GetCurrentPosition(string str, int selectPos)
