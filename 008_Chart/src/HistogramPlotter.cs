@@ -49,7 +49,7 @@ namespace C1.Chart.Plotters
             if (chart.IsRotated())
             {
                 _origin = double.IsNaN(chart.AxisY.Origin) ? 0.0 : chart.AxisY.Origin;
-                if (double.IsNaN(chart.AxisY.LogBase))
+                if (double.IsNaN(chart.AxisX.LogBase))
                 {
                     if (_origin > maxy)
                         maxy = _origin;
