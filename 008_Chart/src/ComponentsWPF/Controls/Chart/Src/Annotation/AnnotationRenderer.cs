@@ -311,7 +311,7 @@ namespace C1.Chart.Annotation
                     var pi = anno.PointIndex;
                     var yVals = series.GetValues(1);
                     var xVals = series.GetValues(0);
-                    if ((yVals != null && pi > yVals.Length - 1) || (xVals != null && pi > xVals.Length - 1))
+                    if ((yVals != null && pi > yVals.Length - 1) || (xVals == null || pi > xVals.Length - 1))
                     {
                         break;
                     }
