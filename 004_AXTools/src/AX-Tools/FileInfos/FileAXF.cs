@@ -333,6 +333,7 @@ namespace AX_Tools.FileInfos
             }
             catch (Exception)
             {
+                throw;
             }
         }
     }
