@@ -30,6 +30,11 @@ namespace AX_Tools.Tests
             var shortResult = new ValrivelCommResult(CONNECT_RESULT.SUCCESS, "3 1 2 3");
             shortResult.ExpandValuesIntoArray();
             Assert.Equal(1000, shortResult.ArrayValueInt.Length);
+
+            // 先頭の個数より値が少ない応答は、ある値だけを取る
+            var fewer = new ValrivelCommResult(CONNECT_RESULT.SUCCESS, "20 1 2 3 4 5 6 7 8 9 10");
+            fewer.ExpandValuesIntoArray();
+            Assert.Equal((20, 10, 0), (fewer.ArrayValueInt.Length, fewer.ArrayValueInt[9], fewer.ArrayValueInt[10]));
         }
 
         [Fact]
