@@ -125,7 +125,9 @@ namespace AX_Tools.Tests
             var copy = Copy(driver);
 
             Assert.True(copy.WriteCommonPointToDriver(P("1", "", "1", "", "1")));
-            Assert.True(copy.WritePointToDriver(0, P("2", "12.5", "0", "30", "0"), "1"));   // 単位「共通」で共通が deg → 1000 倍
+            var edit = P("2", "12.5", "0", "30", "0");
+            Assert.True(copy.WritePointToDriver(0, edit, "1"));   // 単位「共通」で共通が deg → 1000 倍
+            Assert.True(copy.WritePointToDriver(0, edit, "1"));   // 再試行しても編集側の値は変わらない
             Assert.True(copy.WritePointToDriver(1, P("8", "12", "", "", ""), "1"));        // 割出し: 値1 だけを +3 に
             string L9(int no) => driver.Comm.L9_ParamDataOut(no).Value;
             Assert.Equal(new[] { "1", "1", "1" }, new[] { L9(197), L9(198), L9(199) });
