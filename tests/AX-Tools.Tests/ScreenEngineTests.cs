@@ -74,6 +74,14 @@ namespace AX_Tools.Tests
                 Assert.Equal(new[] { 20, 20 }, data.X1Data.Take(2));
                 Assert.Equal(0, data.AlarmCnt);
                 Assert.Equal(0, data.GearInt);
+
+                // 上位の値が下位より大きい: x1 = 2, x1/32 = 3 → 差 -1 の度数
+                driver.Comm.L7_ParamDataIn(92, "8", false);
+                driver.Comm.L7_ParamDataIn(95, "1536", false);
+                control.StartRdataReset();
+                control.Start();
+                WaitFor(() => data.RchckStatus != RchckData.STATUS_TYPE.Start);
+                Assert.Equal(new[] { 0, 0, 2, 0, 0, 0, 0, 0 }, data.TwoRData);
             }
             finally
             {
