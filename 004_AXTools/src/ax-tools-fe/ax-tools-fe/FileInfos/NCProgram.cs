@@ -189,10 +189,6 @@ namespace AX_Tools.FileInfos
 					{
 						//ファイルに出力する際はコロンの後ろを全件変換対象にする
 						int cmtIndex = prg.Value.LastIndexOf(":");
-						if (cmtIndex < 0)
-						{
-							cmtIndex = -1;
-						}
 						string colom = prg.Value.Substring(0, cmtIndex + 1);
 						string subString = prg.Value.Substring(cmtIndex + 1);
 						subString = subString.Replace(SemiColon, SemiColon + "\r\n");
