@@ -228,7 +228,7 @@ namespace DriverStandIn
             return (ram ? _ramPrm : _memoryPrm).TryGetValue(no, out var v) ? v : FactoryValue(no);
         }
 
-        // 工場出荷値: プログラムのパラメータ定義（020 Settings/Param/*.xml、ビルドが出力の Param/ に写す）の初期値。
+        // 工場出荷値: プログラムのパラメータ定義（AX-Tools/Settings/Param/*.xml、ビルドが出力の Param/ に写す）の初期値。
         // ファイルは TypeFile.xml の種別ごとの割当て（TS/TH/MU: T、XS、AXD は分解能で AXD/AXD_E、ほかは S）
         string FactoryValue(int no)
         {

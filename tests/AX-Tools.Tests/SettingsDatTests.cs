@@ -9,7 +9,7 @@ using Xunit;
 
 namespace AX_Tools.Tests
 {
-    // Settings.dat as the build ships it beside the tests (020_LibResourceManager/Settings zipped by AX-Tools.csproj)
+    // Settings.dat as the build ships it beside the tests (AX-Tools/Settings zipped by AX-Tools.csproj)
     public class SettingsDatTests
     {
         private static readonly string DatPath = Path.Combine(AppContext.BaseDirectory, "Settings.dat");
