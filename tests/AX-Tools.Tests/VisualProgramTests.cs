@@ -109,9 +109,9 @@ namespace AX_Tools.Tests
         }
 
         [Fact]
-        public void SpeedRanges_FollowTheFirstCommitsPointTableRangesPerType()
+        public void SpeedRanges_FollowThePointTableRangesPerType()
         {
-            // 最初のコミットの PointTableControl の速度範囲: TS 0.11～300、AXD 0.01～300、AXD-E 0.01～140、XS 0.11～240
+            // PointTableControl の速度範囲: TS 0.11～300、AXD 0.01～300、AXD-E 0.01～140、XS 0.11～240
             var zip = new ZipFileOperation();
             Assert.True(zip.ZipFileOpen(Path.Combine(System.AppContext.BaseDirectory, "Settings.dat"), "unused"));
             foreach (var (suffix, paramFile, range) in new[] { ("", "Param_T", (0.11, 300.0)), ("_AXD_AX4R", "Param_AXD", (0.01, 300.0)),
