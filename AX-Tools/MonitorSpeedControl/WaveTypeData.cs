@@ -42,7 +42,7 @@ namespace MonitorSpeedControl
         {
             string pulse = "pulse";
             string speed = isAxd ? "min-1" : pulse;
-            _waveTypeDic[WaveTypeKeyVal.MOVE_POSI] = CreateItem(isAxd ? speed : pulse, 500);
+            _waveTypeDic[WaveTypeKeyVal.MOVE_POSI] = CreateItem(speed, 500);
             _waveTypeDic[WaveTypeKeyVal.SPEED_FB] = CreateItem(speed, 500);
             _waveTypeDic[WaveTypeKeyVal.SPEED_OPE] = CreateItem(speed, 500);
             _waveTypeDic[WaveTypeKeyVal.I_FB] = CreateItem("%", 100);
