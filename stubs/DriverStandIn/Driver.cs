@@ -224,7 +224,6 @@ namespace DriverStandIn
         {
             if (!Int(arg, out int no) || no < 1) return "*";
             if (no >= 1000) return Status(no) ?? "*";
-            if (no > 999) return "*";
             return (ram ? _ramPrm : _memoryPrm).TryGetValue(no, out var v) ? v : FactoryValue(no);
         }
 
@@ -322,8 +321,7 @@ namespace DriverStandIn
                 bool setCoordinate = false;
                 foreach (Match w in Regex.Matches(block.ToUpperInvariant(), @"([A-Z])\s*([-+]?[0-9]*\.?[0-9]*)"))
                 {
-                    string code = w.Groups[2].Value;
-                    double.TryParse(code, NumberStyles.Float, Inv, out double value);
+                    double.TryParse(w.Groups[2].Value, NumberStyles.Float, Inv, out double value);
                     switch (w.Groups[1].Value)
                     {
                         case "G":
