@@ -45,7 +45,7 @@ namespace C1.WPF.Chart
             _canvas.UpdateLayout();
             var bitmap = new RenderTargetBitmap(w, h, 96, 96, PixelFormats.Pbgra32);
             bitmap.Render(_canvas);
-            BitmapEncoder encoder = fmt == ImageFormat.Bmp ? new BmpBitmapEncoder() : (BitmapEncoder)new PngBitmapEncoder();
+            BitmapEncoder encoder = fmt == ImageFormat.Bmp ? new BmpBitmapEncoder() : new PngBitmapEncoder();
             encoder.Frames.Add(BitmapFrame.Create(bitmap));
             encoder.Save(stream);
         }
