@@ -17,7 +17,7 @@ namespace MonitorSpeedControl
     /// <summary>
     /// 速度モニタ（MonitorSpeedControl.xaml の相互作用ロジック）
     /// 10 スコープ分の計測データを持ち、選択中のスコープの波形を ChSettingCtl / ScaleSettingCtl の設定で表示する。
-    /// 計測そのものは SpeedWaveMeasure。AIゲイン（003）とファイル（FileAXS）からも使われる。
+    /// 計測そのものは SpeedWaveMeasure。AIゲイン（AiGainControl）とファイル（FileAXS）からも使われる。
     /// </summary>
     public partial class MonitorSpeedControl : UserControl
     {

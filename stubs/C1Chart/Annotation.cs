@@ -1,5 +1,5 @@
 // Stand-in for the annotation interfaces of ComponentOne's chart core (C1.Chart.Annotation),
-// read off the 008 annotation classes that implement them and the AnnotationRenderer that calls them.
+// read off the C1.WPF.Chart annotation classes that implement them and the AnnotationRenderer that calls them.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 

@@ -1,4 +1,4 @@
-// Stand-in for smaller ComponentOne C1.WPF.Chart types that FlexChart and Series (008_Chart) use:
+// Stand-in for smaller ComponentOne C1.WPF.Chart types that FlexChart and Series (C1.WPF.Chart) use:
 // the render event arguments, ChartOptions (the values FlexChart hands to its plotters through
 // GetOption) and the animation helper with its option classes. Animation is a renderer feature, so
 // AnimationHelper only keeps the state FlexChart asks for: it animates when AnimationSettings asks it to,

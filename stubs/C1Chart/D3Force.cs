@@ -1,6 +1,6 @@
-// Stand-in for ComponentOne's C1.D3.Force (a port of d3-force) as the 008_Chart label layout uses it:
+// Stand-in for ComponentOne's C1.D3.Force (a port of d3-force) as the C1.WPF.Chart label layout uses it:
 // nodes, links, a simulation that runs its forces until it cools down, a link force, a rectangle
-// collision force and x/y position forces. Only the members 008 calls.
+// collision force and x/y position forces. Only the members C1.WPF.Chart calls.
 using System;
 using System.Collections.Generic;
 

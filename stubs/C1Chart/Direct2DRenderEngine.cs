@@ -1,4 +1,4 @@
-// Stand-in for the 008 Direct2DRenderEngine (C1.WPF.Chart/Direct2DRenderEngine.cs, left out of the build: it
+// Stand-in for the C1.WPF.Chart Direct2DRenderEngine (C1.WPF.Chart/Direct2DRenderEngine.cs, left out of the build: it
 // needs ComponentOne's DirectX wrapper C1.Util.DX). Its callers (RenderCanvas for RenderMode.Direct2D,
 // FlexChart.SaveImage for bitmap formats, AnnotationLayer) get a plain stand-in: it draws with WPF shapes like
 // CanvasRenderEngine and, for export, renders that canvas into a PNG or BMP.

@@ -1,5 +1,5 @@
 // Stand-in for the enums of ComponentOne's chart core (C1.Chart, C1.Chart.Annotation, C1.Chart.Plotters)
-// that the 008_Chart sources use; only the values they name.
+// that the C1.WPF.Chart sources use; only the values they name.
 using System;
 
 namespace C1.Chart

@@ -1,5 +1,5 @@
 // Stand-in for ComponentOne's C1.WPF.Chart.FlexChartBase: the WPF control that FlexChart and C1TreeMap
-// (008_Chart) derive from. It holds what the 008 sources call on it: data source and binding, header and
+// (C1.WPF.Chart) derive from. It holds what the C1.WPF.Chart sources call on it: data source and binding, header and
 // footer, palette, legend, selection, tooltip, the Rendering/Rendered events and the chart style that the
 // renderers ask for. Its default template is built in code: a RenderCanvas named "canvas" under a Canvas
 // named "Layers" (FlexChart) or a RenderCanvasBase (C1TreeMap), the parts their OnApplyTemplate looks for.
@@ -45,7 +45,7 @@ namespace C1.WPF.Chart
             Template = CreateDefaultTemplate(this is C1TreeMap);
         }
 
-        // 008 の OnApplyTemplate が探す部品だけの既定テンプレート
+        // C1.WPF.Chart の OnApplyTemplate が探す部品だけの既定テンプレート
         private static ControlTemplate CreateDefaultTemplate(bool treeMap)
         {
             var root = new FrameworkElementFactory(typeof(Grid));

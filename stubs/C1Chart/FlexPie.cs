@@ -1,6 +1,6 @@
-// Stand-in for ComponentOne's C1.WPF.Chart.FlexPie, the pie chart control that C1Sunburst (008_Chart)
+// Stand-in for ComponentOne's C1.WPF.Chart.FlexPie, the pie chart control that C1Sunburst (C1.WPF.Chart)
 // derives from. It binds ItemsSource (values by Binding, names by BindingName), holds the pie settings the
-// 008 PieRenderer reads, and draws through the 008 PieRenderer on a PieCanvas built into its template.
+// C1.WPF.Chart PieRenderer reads, and draws through its PieRenderer on a PieCanvas built into its template.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for the ComponentOne input helpers that 008_Chart builds on: C1.WPF.Input.C1RangeSlider
+// Stand-in for the ComponentOne input helpers that C1.WPF.Chart builds on: C1.WPF.Input.C1RangeSlider
 // (base of C1AxisScrollbar and C1RangeSelector: a lower and an upper value between Minimum and Maximum)
 // and C1.WPF.Core.C1DragHelper (mouse drag of an element, reported as started / delta / completed).
 using System;

@@ -1,5 +1,5 @@
-// Stand-in for the interfaces of ComponentOne's chart core (C1.Chart) that the 008_Chart sources
-// implement and call. Each interface holds the members read off the 008 classes that implement it
+// Stand-in for the interfaces of ComponentOne's chart core (C1.Chart) that the C1.WPF.Chart sources
+// implement and call. Each interface holds the members read off the C1.WPF.Chart classes that implement it
 // (Axis -> IAxis, Series -> ISeries, CanvasRenderEngine -> IRenderEngine, BasePlotter -> IPlotter,
 // Legend -> ILegend, FlexChart -> IChart, DataLabel -> IDataLabel ...) and only those that are called.
 using System;
@@ -384,7 +384,7 @@ namespace C1.Chart
         HistogramAppearance HistogramAppearance { get; }
     }
 
-    // 以下は 008 が「実装していれば使う」と問い合わせるだけの任意の機能
+    // 以下は C1.WPF.Chart が「実装していれば使う」と問い合わせるだけの任意の機能
     public interface ICustomRendering
     {
         bool OnRendering(IRenderEngine engine);

@@ -1,5 +1,5 @@
 // Stand-in for the geometry structs of ComponentOne's chart core (C1.Chart._Rect, _Point, _Size, _Margin):
-// plain value types with the members the 008_Chart sources use.
+// plain value types with the members the C1.WPF.Chart sources use.
 using System;
 
 namespace C1.Chart

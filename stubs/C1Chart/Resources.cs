@@ -1,5 +1,5 @@
 // Stand-in for the string resources of ComponentOne's chart (C1.WPF.Chart.Resources.C1_WPF_FlexChart):
-// the messages that LeastSquaresFit and MathUtils (008_Chart) throw with.
+// the messages that LeastSquaresFit and MathUtils (C1.WPF.Chart) throw with.
 namespace C1.WPF.Chart.Resources
 {
     internal static class C1_WPF_FlexChart

@@ -1,6 +1,6 @@
 // Stand-in for ComponentOne's chart style types: C1.Chart._Style (the renderer-neutral style),
 // C1.WPF.Chart.ChartStyle (the WPF style object set on axes, series, legend...) and
-// C1.WPF.Chart.XamlFont (the font handed to the render engines). Only the members 008_Chart uses.
+// C1.WPF.Chart.XamlFont (the font handed to the render engines). Only the members C1.WPF.Chart uses.
 using System.Windows;
 using System.Windows.Media;
 

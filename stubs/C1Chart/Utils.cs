@@ -1,4 +1,4 @@
-// Stand-in for the helper classes of ComponentOne's chart core that the 008_Chart sources call:
+// Stand-in for the helper classes of ComponentOne's chart core that the C1.WPF.Chart sources call:
 // C1.Chart.DataUtils (values out of bound items, OLE dates), C1.Chart.TimeUtils (time axis units),
 // C1.Chart.RenderUtils (text, symbols and opacity on an IRenderEngine), C1.Chart.AxisGroupingUtil and
 // C1.WPF.Chart.CollectionHelper (change notification of the bound collection). Only the called members.

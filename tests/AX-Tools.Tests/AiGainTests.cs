@@ -12,7 +12,7 @@ using RM = ResourceManager.ResourceManager;
 
 namespace AX_Tools.Tests
 {
-    // AIゲイン（003）: 探索が使うモデル（AIGainExecData, ScoreTableCellData, ConditionScore, MathClass, SpecifiedParam）
+    // AIゲイン（AiGainControl）: 探索が使うモデル（AIGainExecData, ScoreTableCellData, ConditionScore, MathClass, SpecifiedParam）
     // と、波形の採点（AIGain.CalcAIGainScore）。AIGain は WPF の画面とスコープを持つので、未初期化で採点の欄だけ持たせる
     public class AiGainTests
     {

@@ -14,7 +14,7 @@ using RM = ResourceManager.ResourceManager;
 
 namespace AX_Tools.Tests
 {
-    // 比較・コピー（009）: 比較一覧の一致判定と、CopyProcessing がドライバへ書込む手順（スタンドインに対して）
+    // 比較・コピー（CompareAllControl）: 比較一覧の一致判定と、CopyProcessing がドライバへ書込む手順（スタンドインに対して）
     public class CompareCopyTests
     {
         private const string TS = "Ver4.20.GS3";

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace AX_Tools.Tests
 {
-    // FFT モニタ（011 FftTransform と FftMeasurement）と AI フィルタ（002 AiFilter）の計算
+    // FFT モニタ（FftTransform と FftMeasurement）と AI フィルタ（AiFilter）の計算
     public class FftTests
     {
         public FftTests()

@@ -13,7 +13,7 @@ using static AX_Tools.FileAccess;
 
 namespace AX_Tools.Tests
 {
-    // ファイル（004 FileAccess と FileInfos）: テストが書いたファイルを FileAccess.OpenFile で開き、
+    // ファイル（FileAccess と FileInfos）: テストが書いたファイルを FileAccess.OpenFile で開き、
     // 開いたデータを同じクラスの保存処理で書き直して開き直す。画面から集める SetData（DockTabItem）と
     // NCProgram.SaveFile（Program 画面）は WPF なのでここでは通らない。
     public class FileTests : IDisposable

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace AX_Tools.Tests
 {
-    // I/O モニタ（012 MonitorIoControl）: スタンドインの I/O モニタを開始・受信・停止し、届いた標本を復号する
+    // I/O モニタ（MonitorIoControl）: スタンドインの I/O モニタを開始・受信・停止し、届いた標本を復号する
     public class IoMonitorTests
     {
         public IoMonitorTests()

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace AX_Tools.Tests
 {
-    // 運転・調整パネル（017）のロジック: 試運転設定（スタンドインに対して）、エラーメッセージ、オートチューニングの表
+    // 運転・調整パネル（Operation1Library）のロジック: 試運転設定（スタンドインに対して）、エラーメッセージ、オートチューニングの表
     public class OperationTests
     {
         private const string TS = "Ver4.20.GS3";

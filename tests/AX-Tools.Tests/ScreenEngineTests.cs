@@ -13,7 +13,7 @@ using RM = ResourceManager.ResourceManager;
 
 namespace AX_Tools.Tests
 {
-    // R-check (006)・信号 I/O (021)・ネットワークステータス (014) の画面が使うエンジンを、スタンドインに対して確かめる
+    // R-check・信号 I/O・ネットワークステータス の画面が使うエンジンを、スタンドインに対して確かめる
     public class ScreenEngineTests
     {
         private const string TS = "Ver4.20.GS3";

@@ -9,7 +9,7 @@ using static MonitorSpeedControl.WaveTypeData;
 
 namespace AX_Tools.Tests
 {
-    // 速度モニタ（013 MonitorSpeedControl）: スタンドインで 1 回動かし、トリガ後の波形 1000 点を ScopeData に読む
+    // 速度モニタ（MonitorSpeedControl）: スタンドインで 1 回動かし、トリガ後の波形 1000 点を ScopeData に読む
     public class SpeedMonitorTests
     {
         private const string Move90In05s = "G91A90F0.5";   // 90° を 0.5 秒（1 点 1ms の 1000 点に収まる）

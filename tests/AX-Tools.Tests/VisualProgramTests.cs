@@ -10,7 +10,7 @@ using Xunit;
 
 namespace AX_Tools.Tests
 {
-    // プログラム編集（023）: XMLOrigin の定義、設定値のチェック、ビジュアルプログラムのNC変換
+    // プログラム編集（VisualProgramControl）: XMLOrigin の定義、設定値のチェック、ビジュアルプログラムのNC変換
     // （テーブル・割出しプログラムのNC変換は WPF のコントロールの中にあるため、ここでは扱わない）
     public class VisualProgramTests
     {

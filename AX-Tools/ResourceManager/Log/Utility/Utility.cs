@@ -1,4 +1,4 @@
-// NewlyCreatedDialog (015) が using する名前空間。中で使われる型は無い
+// NewlyCreatedDialog が using する名前空間。中で使われる型は無い
 namespace ResourceManager.Log.Utility
 {
 }
