@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using ValrivelCommLibrary;
@@ -410,14 +411,8 @@ namespace ResourceManager
             if (version.Length >= 2)
             {
                 int iMajVer = Convert.ToInt32(version[0]);
-                string strMinVer = version[1];
-                int iDigits = 0;
-                while (iDigits < strMinVer.Length && '0' <= strMinVer[iDigits] && '9' >= strMinVer[iDigits])
-                {
-                    iDigits++;
-                }
-                int iMinVer;
-                if (false == int.TryParse(strMinVer.Substring(0, iDigits), out iMinVer))
+                // 小数点以下は先頭の数字だけを読む（"10X" → 10）
+                if (false == int.TryParse(new string(version[1].TakeWhile(char.IsAsciiDigit).ToArray()), out int iMinVer))
                 {
                     return false;
                 }
