@@ -223,13 +223,6 @@ namespace C1.Chart
             return binWidth;
         }
 
-        private static int[] ValidIndices(double[] xvals, double[] yvals)
-        {
-            return Enumerable.Range(0, Math.Max(xvals.Length, yvals.Length))
-                .Where(i => (i >= xvals.Length || !double.IsNaN(xvals[i])) && (i >= yvals.Length || !double.IsNaN(yvals[i])))
-                .ToArray();
-        }
-
         //remove isNaN items;
         public void Calculate(Double[] xvals, Double[] yvals, ChartType? type, List<string> names = null)
         {
@@ -242,15 +235,16 @@ namespace C1.Chart
             }
             if (xvals != null && yvals != null)
             {
-                var xs = xvals;
-                var ys = yvals;
-                var keep = ValidIndices(xs, ys);
-                xvals = keep.Where(i => i < xs.Length).Select(i => xs[i]).ToArray(); ;
-                yvals = keep.Where(i => i < ys.Length).Select(i => ys[i]).ToArray(); ;
-                if (names != null && keep.Length < Math.Max(xs.Length, ys.Length))
+                // drop NaN items by position, so that x, y and names stay paired
+                int count = Math.Max(xvals.Length, yvals.Length);
+                var keep = Enumerable.Range(0, count)
+                    .Where(i => (i >= xvals.Length || !double.IsNaN(xvals[i])) && (i >= yvals.Length || !double.IsNaN(yvals[i])))
+                    .ToArray();
+                xvals = keep.Where(i => i < xvals.Length).Select(i => xvals[i]).ToArray();
+                yvals = keep.Where(i => i < yvals.Length).Select(i => yvals[i]).ToArray();
+                if (names != null && keep.Length < count)
                 {
-                    var ns = names;
-                    names = keep.Where(i => i < ns.Count).Select(i => ns[i]).ToList();
+                    names = keep.Where(i => i < names.Count).Select(i => names[i]).ToList();
                 }
                 if (type == null || RenderUtils.IsHistogram(type))
                 {
