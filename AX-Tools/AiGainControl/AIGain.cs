@@ -528,7 +528,7 @@ namespace AiGainControl
             if (ExecuteAutoTuning())
             {
                 //自動チューニング後のL80momの値から周波数を取得
-                var g1 = GetAutoTuningG1(GetAutoTuneCmdSpecifiedValue());
+                var g1 = GetAutoTuningG1(_valrivelComm.L9_ParamDataOut(83).Value);
 
                 //振動検出テーブルからG2の値の取得
                 var g2 = GetAutoTuningG2(g1);
