@@ -119,6 +119,12 @@ namespace AX_Tools.Tests
             Near(new double[] { -10, 0, 10, 20, 30 }, calc.XVals);
             Near(new double[] { 0, 2, 3, 1, 0 }, calc.YVals);
             Near(new double[] { 0, 2, 5, 6, 6 }, calc.CumulativeValues);
+
+            // 幅の自動: 値がみな同じ（標準偏差 0）でも、幅 1 の 1 つのビンに入る
+            var same = new HistogramCalculator();
+            same.Calculate(new double[] { 3, 3, 3 }, new double[] { 3, 3, 3 }, ChartType.Histogram);
+            Near(new double[] { 2, 3, 4 }, same.XVals);
+            Near(new double[] { 0, 3, 0 }, same.YVals);
         }
 
         [Fact]

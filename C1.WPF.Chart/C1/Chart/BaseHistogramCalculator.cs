@@ -220,7 +220,7 @@ namespace C1.Chart
 
             double binWidth = 3.5 * stdev / Math.Pow(values.Length, 1.0f / 3.0f);
 
-            return binWidth;
+            return binWidth > 0 ? binWidth : 1;
         }
 
         //remove isNaN items;
